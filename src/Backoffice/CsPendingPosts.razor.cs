@@ -1,0 +1,9 @@
+using Garmerio.API.Models.Community;
+using Microsoft.AspNetCore.Components;
+namespace Garmerio.Components.Backoffice
+{
+    public partial class CsPendingPosts
+    {
+
+    }
+}

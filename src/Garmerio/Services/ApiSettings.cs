@@ -1,0 +1,7 @@
+namespace Garmerio.Services
+{
+	public static class ApiSettings
+	{
+		public const int TimeoutSeconds = 30;
+	}
+}

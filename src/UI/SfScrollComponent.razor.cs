@@ -1,0 +1,31 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+
+namespace Garmerio.Components.UI
+{
+    /// <summary>
+    /// Wraps content in nested sf-scroll elements and adds a fixed "scrollable" hint with a
+    /// left-arrow icon after the inner area.
+    /// </summary>
+    public class SfScrollComponent : ComponentBase
+    {
+        [Parameter]
+        public RenderFragment ChildContent { get; set; }
+
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
+        {
+            builder.OpenElement(0, "sf-scroll");
+            builder.OpenElement(1, "sf-scroll-inner");
+            builder.OpenElement(2, "sf-scroll-content");
+            builder.AddContent(3, ChildContent);
+            builder.CloseElement();
+            builder.CloseElement();
+            // The hint is placed inside sf-scroll but outside sf-scroll-inner, so it does not
+            // scroll with the content.
+            builder.AddMarkupContent(4, "\r\n\t");
+            builder.AddMarkupContent(5, "<div><i class=\"fal fa-long-arrow-left\"></i>scrollable</div>");
+            builder.CloseElement();
+        }
+    }
+}
