@@ -1,8 +1,8 @@
 using Garmerio.Components.FormInput;
 using Garmerio.Services;
 using Halide;
-using Halide.Identify;
-using Halide.Storage;
+using static Halide.Identify;
+using static Halide.Storage;
 using Microsoft.AspNetCore.Components;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using Halide;
-using Halide.Encoders;
+using static Halide.Encoders;
 using System;
 using System.Threading.Tasks;
 using System.Linq;

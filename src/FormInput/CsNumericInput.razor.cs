@@ -1,4 +1,4 @@
-using Garmerio.Components.Forms;
+using Garmerio.Components.FormInput;
 using Halide;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.CompilerServices;
@@ -74,7 +74,7 @@ namespace Garmerio.Components.FormInput
 			// applies. Scale is always emitted.
 			__builder.AddAttribute(5, "style", (RemSize > 0 ? $"--font-size: {RemSize}rem;" : "") + $" --scale: {Scale};");
 			__builder.AddMarkupContent(6, "\r\n    ");
-			__builder.OpenComponent<Garmerio.Components.Forms.CsInputLabel>(7);
+			__builder.OpenComponent<Garmerio.Components.FormInput.CsInputLabel>(7);
 			__builder.AddAttribute(8, "Content", RuntimeHelpers.TypeCheck<Garmerio.Core.Models.DataEntity>(Content));
 			__builder.AddAttribute(9, "FieldName", RuntimeHelpers.TypeCheck<string>(FieldName));
 			__builder.AddAttribute(10, "Label", RuntimeHelpers.TypeCheck<string>(Label));

@@ -11,8 +11,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Halide;
 using Tewr.Blazor.FileReader;
-using Halide.Temporal;
-using Halide.Cache;
+using static Halide.Temporal;
 using Garmerio.Shared.Services;
 
 namespace Garmerio.Components.FormInput

@@ -318,7 +318,7 @@ namespace Garmerio.Components.Navigation
                         TreeItem currentBranch = GetItemById(RootContent, (Guid)CurrentPageId);
                         if (currentBranch == null || !currentBranch.Expanded)
                         {
-                            APIResponse response = await DataService.GetAsync<List<DataEntity>>(APIRouteService.LineageUrl(CurrentPageId, RootContentId));
+                            APIResponse response = await DataService.GetAsync(APIRouteService.LineageUrl(CurrentPageId, RootContentId));
                             if (response.Status.Code == 200)
                             {
                                 List<DataEntity> lineage = (List<DataEntity>)response.Result;
@@ -393,7 +393,7 @@ namespace Garmerio.Components.Navigation
                     if (item.Content is Course course && item.CompletedUnits >= item.NumUnits)
                     {
                         await DataService.CachePurge("courseContent");
-                        APIResponse response = await DataService.GetAsync<CourseProgress>(APIRouteService.CourseProgress((Guid)item.Content.Id), null, 99, false);
+                        APIResponse response = await DataService.GetAsync(APIRouteService.CourseProgress((Guid)item.Content.Id), null, 99, false);
                         if (response.Status.Code == 200)
                         {
                             course.CourseProgress = (CourseProgress)response.Result;
@@ -812,7 +812,7 @@ namespace Garmerio.Components.Navigation
                 //If a need to reload, load content
                 if (force || RootContent == null || RootContent.Id.ToString() != RootContentId)
                 {
-                    GetResult<EditableContent> result = await StateService.Get<EditableContent>(RootContentId, unpublished: Unpublished,forceRefresh: force);
+                    GetResult<EditableContent> result = await StateService.Get<EditableContent>(RootContentId, unpublished: Unpublished,useCache: !force);
 
                     EditableContent content = null;
 
@@ -865,7 +865,7 @@ namespace Garmerio.Components.Navigation
                         {
                             if (course.CompletionContent.Entity != null && course.CompletionContent.Entity.Id != null)
                             {
-                                GetResult<DataEntity> completionResult = await StateService.Get<DataEntity>(course.CompletionContent.Entity.Id.ToString(), unpublished: false, forceRefresh: true);
+                                GetResult<DataEntity> completionResult = await StateService.Get<DataEntity>(course.CompletionContent.Entity.Id.ToString(), unpublished: false, useCache: false);
                                 course.CompletionContent.Entity = (CourseCompletionContent)completionResult.ContentItem;
                             }
                         }

@@ -7,7 +7,6 @@ using Garmerio.Services;
 using Halide;
 using Garmerio.API.Models.Notifications;
 using Garmerio.API.Models.User;
-using Halide.Storage.Models;
 using Garmerio.Shared.Services;
 
 namespace Garmerio.Components.Notifications

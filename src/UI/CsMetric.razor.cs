@@ -5,8 +5,8 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using Halide;
-using Halide.Temporal;
-using Halide.Storage;
+using static Halide.Temporal;
+using static Halide.Storage;
 
 namespace Garmerio.Components.UI
 {

@@ -9,7 +9,7 @@ using System;
 using System.Threading.Tasks;
 using Tewr.Blazor.FileReader;
 using Halide;
-using Halide.Storage;
+using static Halide.Storage;
 using Microsoft.JSInterop;
 using System.Web;
 

@@ -7,7 +7,7 @@ using Garmerio.Core.Models;
 using Garmerio.API.Models;
 using Tewr.Blazor.FileReader;
 using Halide;
-using Halide.Storage;
+using static Halide.Storage;
 using Microsoft.JSInterop;
 using System.Web;
 

@@ -4,7 +4,7 @@ using Garmerio.API.Models.Content;
 using Garmerio.Components.UI;
 using Garmerio.Core.Models;
 using Halide;
-using Halide.Encoders;
+using static Halide.Encoders;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

@@ -207,7 +207,7 @@ namespace Garmerio.Components.Backoffice.Editor {
       // The item's type must have a public parameterless Approve method that returns the live
       // DataEntity.
       item = (DataEntity)approveMethod.Invoke(item, new object[0]);
-      var postResult = await DataService.PostAsync<DataEntity>(APIRouteService.ContentUrl(nameof(DataEntity)), item, fixedCacheExpires: 99);
+      var postResult = await DataService.PostAsync<DataEntity>(APIRouteService.ContentUrl(nameof(DataEntity)), item);
 
       // The draft is deleted only when posting the live item returns 200. On any other status, the
       // draft stays and can be approved again.

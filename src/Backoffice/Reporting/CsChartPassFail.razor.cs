@@ -1,5 +1,4 @@
 using Fynydd.Halide;
-using Halide.TW;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using Garmerio.Components.Backoffice.Layouts;

@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.RenderTree;
 using Microsoft.AspNetCore.Components.Rendering;
-using Halide.TW;
 using Microsoft.JSInterop;
 using Garmerio.Components.FormInput;
 using Garmerio.Components.UI;

@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Garmerio.API.Models.Content;
 using Halide;
-using Halide.Objects;
+using static Halide.Objects;
 using System;
 using System.Linq;
 using System.Collections.Generic;

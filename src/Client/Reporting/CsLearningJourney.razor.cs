@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
 using Tewr.Blazor.FileReader;
-using Halide.EventArgs;
 using Garmerio.API.Models.Response.ResponseTypes;
 using Garmerio.API.Models.Attachments;
 

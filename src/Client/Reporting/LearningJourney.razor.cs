@@ -12,7 +12,7 @@ using Blazor.FileReader;
 using System.Security.Policy;
 using Microsoft.Extensions.Configuration;
 using Microsoft.AspNetCore.Http;
-using Halide.Encoders;
+using static Halide.Encoders;
 using Garmerio.API;
 using Garmerio.API.Models.Content;
 using Garmerio.API.Models.User;

@@ -187,8 +187,8 @@ namespace Garmerio.Models
                 DataLoaded = true;
                 APIResponse response = new APIResponse() {Status = new Status() {Code = 0, Message = "Request failed after initialization"}};
                 Dictionary<string, object> args = new Dictionary<string, object> { { "total", "all" } };
-                // The node's Unpublished flag is passed as the published argument.
-                response = await DataService.GetAsync(APIRouteService.ContentOutlineUrl(ContentType.Name, Id.Value, CourseId), args, published: Unpublished);
+                // The node's Unpublished flag asks for the unpublished outline.
+                response = await DataService.GetAsync(APIRouteService.ContentOutlineUrl(ContentType.Name, Id.Value, CourseId), args, unpublished: Unpublished);
                 
                 
                 if (response.Status.Code == 200)
@@ -251,7 +251,7 @@ namespace Garmerio.Models
                     // select modes.
                     if (cEl != null && cEl.Id.HasValue && cEl.CompletionContent.Entity != null && !MoveMode && !SelectMode)
                     {
-                        response = await DataService.GetAsync(APIRouteService.ContentUrl(nameof(DataEntity), cEl.CompletionContent.Entity.Id), public_:false, published: Unpublished);
+                        response = await DataService.GetAsync(APIRouteService.ContentUrl(nameof(DataEntity), cEl.CompletionContent.Entity.Id), unpublished: Unpublished);
                         
                         if(response.Status.Code == 200) {
                             var ccc = (CourseCompletionContent)response.Result;

@@ -13,7 +13,7 @@ using Garmerio.API.Models.Response;
 using Garmerio.API.Models.Content;
 using Garmerio.API.Models.User;
 using System.Web;
-using Halide.Objects;
+using static Halide.Objects;
 using Halide;
 using System.Collections.Generic;
 using System.Collections;

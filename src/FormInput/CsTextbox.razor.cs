@@ -1,4 +1,4 @@
-using Fynydd.Halide;
+using Halide;
 using Microsoft.AspNetCore.Components;
 using Garmerio.Components.UI;
 using Microsoft.JSInterop;
@@ -10,12 +10,9 @@ using Microsoft.AspNetCore.Components.Web;
 
 namespace Garmerio.Components.FormInput
 {
-    public class SfTextboxComponent : SfFormControlComponent
+    public class CsTextbox : CsFormControl
     {
-        /// <summary>
-        /// The new modifier hides a same-named type from the base class.
-        /// </summary>
-        public new class SfTextboxOptions
+        public class CsTextboxOptions
         {
             public string MustMatchValue = "";
             public string MustMatchText = "";
@@ -56,8 +53,6 @@ namespace Garmerio.Components.FormInput
         [Parameter]
         public string SlugRootUrl { get; set; }
         [Parameter]
-        public string Label { get; set; } = "";
-        [Parameter]
         public string Value
         {
             // A null stored value is read as an empty string, so Value.Length in Validate is
@@ -78,16 +73,16 @@ namespace Garmerio.Components.FormInput
                     // Both callbacks are started without being awaited, so the setter returns
                     // before they complete. Both also fire when the value is set from DefaultValue
                     // or GetValue, not only on user edits.
+                    Dirty = true;
                     ValueChanged.InvokeAsync(_Value);
                     ChangeEvent.InvokeAsync(_Value);
-                    if (AutoHeight) JS.InvokeVoidAsync("SfTextbox.textareaAutoHeight", controlId);
+                    OnChange.InvokeAsync(this);
+                    if (AutoHeight) JS.InvokeVoidAsync("CsTextbox.textareaAutoHeight", controlId);
                 }
             }
         }
         [Parameter]
         public double Scale { get; set; } = 1;
-        [Parameter]
-        public string Help { get; set; } = "";
         [Parameter]
         public string MaxLength { get; set; } = "";
         [Parameter]
@@ -155,14 +150,14 @@ namespace Garmerio.Components.FormInput
         {
             // The setter is skipped for an equal value, but the height is still adjusted.
             if (Value != value) Value = value;
-            if (AutoHeight) await JS.InvokeVoidAsync("SfTextbox.textareaAutoHeight", controlId);
+            if (AutoHeight) await JS.InvokeVoidAsync("CsTextbox.textareaAutoHeight", controlId);
         }
 
         public async Task<string> GetValue()
         {
             // This reads the current text straight from the element by controlId. Passing it
             // through SetValue applies newline stripping and raises the change callbacks.
-            var value = await JS.InvokeAsync<string>("SfTextbox.getValue", controlId);
+            var value = await JS.InvokeAsync<string>("CsTextbox.getValue", controlId);
             await SetValue(value);
             return Value;
         }
@@ -188,7 +183,7 @@ namespace Garmerio.Components.FormInput
             // Every keydown clears any shown error, so the message stays hidden until the next
             // blur or Validate call.
             ResetState();
-            if (AutoHeight) await JS.InvokeVoidAsync("SfTextbox.textareaAutoHeight", controlId);
+            if (AutoHeight) await JS.InvokeVoidAsync("CsTextbox.textareaAutoHeight", controlId);
             // _Value holds the last committed value. Text typed since then reaches it only through
             // the onchange binder.
             if (args.Key == "Enter") await PressEnterEvent.InvokeAsync(_Value);
@@ -196,10 +191,15 @@ namespace Garmerio.Components.FormInput
 
         public async Task SetFocus()
         {
-            await JS.InvokeVoidAsync("SfHelpers.setFocusById", controlId);
+            await JS.InvokeVoidAsync("JsHelpers.setFocusById", controlId);
         }
 
-        public async Task<bool> Validate(SfTextboxOptions options = null)
+        public override async Task<bool> Validate()
+        {
+            return await Validate(null);
+        }
+
+        public async Task<bool> Validate(CsTextboxOptions options)
         {
             ResetState();
             // An empty required field skips every other check, so its only message is
@@ -248,7 +248,7 @@ namespace Garmerio.Components.FormInput
         {
             // The element with controlId exists only after the first render, so the initial height
             // adjustment waits until then.
-            if (isFirstRender && AutoHeight) await JS.InvokeVoidAsync("SfTextbox.textareaAutoHeight", controlId);
+            if (isFirstRender && AutoHeight) await JS.InvokeVoidAsync("CsTextbox.textareaAutoHeight", controlId);
         }
 
         public async override Task SetParametersAsync(ParameterView parameters)
@@ -307,82 +307,47 @@ namespace Garmerio.Components.FormInput
         {
             // Sequence numbers must stay fixed for each source position, because the renderer
             // diffs on them. Renumbering or reusing one corrupts updates.
-            __builder.OpenElement(0, "sf-textbox");
+            __builder.OpenElement(0, "div");
             __builder.AddAttribute(1, "id", Id);
             __builder.AddAttribute(2, "type", InputType);
             __builder.AddAttribute(3, "role", "textbox");
-            __builder.AddMultipleAttributes(4, WrapperAttributes);
+            __builder.AddAttribute(4, "cs-textbox", true);
+            __builder.AddAttribute(5, "cs-form-control", true);
+            __builder.AddMultipleAttributes(6, WrapperAttributes);
             // The font size is emitted only for a positive RemSize. When Width is empty, the
             // element is displayed as a block.
-            __builder.AddAttribute(5, "style", (RemSize > 0 ? "--font-size: " + RemSize  + "rem;" : "") + (Strings.IsEmpty(Width) ? "--display: block;" : "") + " --scale: " + Scale + ";");
-            __builder.OpenComponent<SfGridComponent>(6);
-            // A positive percentage splits the grid into label and input columns. For example, 30
-            // gives "30fr 70fr". Zero or less leaves the columns unset.
-            __builder.AddAttribute(7, "Cols", (HorizontalLabelColumnWidthPct > 0 ? HorizontalLabelColumnWidthPct + "fr " + (100 - HorizontalLabelColumnWidthPct) + "fr" : ""));
-            __builder.AddAttribute(8, "PhabCols", (PhabHorizontalLabelColumnWidthPct > 0 ? PhabHorizontalLabelColumnWidthPct + "fr " + (100 - PhabHorizontalLabelColumnWidthPct) + "fr" : ""));
-            __builder.AddAttribute(9, "TabpCols", (TabpHorizontalLabelColumnWidthPct > 0 ? TabpHorizontalLabelColumnWidthPct + "fr " + (100 - TabpHorizontalLabelColumnWidthPct) + "fr" : ""));
-            __builder.AddAttribute(10, "TablCols", (TablHorizontalLabelColumnWidthPct > 0 ? TablHorizontalLabelColumnWidthPct + "fr " + (100 - TablHorizontalLabelColumnWidthPct) + "fr" : ""));
-            __builder.AddAttribute(11, "NoteCols", (NoteHorizontalLabelColumnWidthPct > 0 ? NoteHorizontalLabelColumnWidthPct + "fr " + (100 - NoteHorizontalLabelColumnWidthPct) + "fr" : ""));
-            __builder.AddAttribute(12, "DeskCols", (DeskHorizontalLabelColumnWidthPct > 0 ? DeskHorizontalLabelColumnWidthPct + "fr " + (100 - DeskHorizontalLabelColumnWidthPct) + "fr" : ""));
-            __builder.AddAttribute(13, "ElasCols", (ElasHorizontalLabelColumnWidthPct > 0 ? ElasHorizontalLabelColumnWidthPct + "fr " + (100 - ElasHorizontalLabelColumnWidthPct) + "fr" : ""));
-            __builder.AddAttribute(14, "RowGap", HorizontalRowGap);
-            __builder.AddAttribute(15, "PhabRowGap", PhabHorizontalRowGap);
-            __builder.AddAttribute(16, "TabpRowGap", TabpHorizontalRowGap);
-            __builder.AddAttribute(17, "TablRowGap", TablHorizontalRowGap);
-            __builder.AddAttribute(18, "NoteRowGap", NoteHorizontalRowGap);
-            __builder.AddAttribute(19, "DeskRowGap", DeskHorizontalRowGap);
-            __builder.AddAttribute(20, "ElasRowGap", ElasHorizontalRowGap);
-            __builder.AddAttribute(21, "ColGap", HorizontalColGap);
-            __builder.AddAttribute(22, "PhabColGap", PhabHorizontalColGap);
-            __builder.AddAttribute(23, "TabpColGap", TabpHorizontalColGap);
-            __builder.AddAttribute(24, "TablColGap", TablHorizontalColGap);
-            __builder.AddAttribute(25, "NoteColGap", NoteHorizontalColGap);
-            __builder.AddAttribute(26, "DeskColGap", DeskHorizontalColGap);
-            __builder.AddAttribute(27, "ElasColGap", ElasHorizontalColGap);
-            __builder.AddAttribute(28, "ChildContent", (RenderFragment)((__builder2) => {
-                if (Strings.HasValue(Label) || Strings.HasValue(Help))
-                {
-                    __builder2.OpenComponent<SfGridItemComponent>(29);
-                    __builder2.AddAttribute(30, "VerticalAlignItems", "flex-start");
-                    __builder2.AddAttribute(31, "ChildContent", (RenderFragment)((__builder3) => {
-                        __builder3.OpenComponent<SfGridComponent>(32);
-                        __builder3.AddAttribute(33, "RowGap", "0.25rem");
-                        __builder3.AddAttribute(34, "ChildContent", (RenderFragment)((__builder4) => {
-                            if (Strings.HasValue(Label))
-                            {
-                                __builder4.OpenComponent<SfGridItemComponent>(35);
-                                __builder4.AddAttribute(36, "ChildContent", (RenderFragment)((__builder5) => {
-                                    __builder5.OpenElement(37, "label");
-                                    __builder5.AddAttribute(38, "sf-control-label", true);
-                                    __builder5.AddAttribute(39, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, SetFocus));
-                                    // Label is inserted as markup rather than encoded text, so any
-                                    // HTML in it renders as given. The same holds for Help.
-                                    __builder5.AddContent(40, (MarkupString)Label);
-                                    __builder5.CloseElement();
-                                }));
-                                __builder4.CloseComponent();
-                            }
-                            if (Strings.HasValue(Help))
-                            {
-                                __builder4.OpenComponent<SfGridItemComponent>(41);
-                                __builder4.AddAttribute(42, "ChildContent", (RenderFragment)((__builder5) => {
-                                    __builder5.OpenElement(43, "small");
-                                    __builder5.AddAttribute(44, "sf-control-label", true);
-                                    __builder5.AddContent(45, (MarkupString)Help);
-                                    __builder5.CloseElement();
-                                }));
-                                __builder4.CloseComponent();
-                            }
-                        }));
-                        __builder3.CloseComponent();
-                    }));
-                    __builder2.CloseComponent();
-                }
-                __builder2.OpenComponent<SfGridItemComponent>(46);
-                __builder2.AddAttribute(47, "VerticalAlignItems", "flex-start");
-                __builder2.AddAttribute(48, "ChildContent", (RenderFragment)((__builder3) => {
+            __builder.AddAttribute(7, "style", (RemSize > 0 ? "--font-size: " + RemSize  + "rem;" : "") + (Strings.IsEmpty(Width) ? "--display: block;" : "") + " --scale: " + Scale + ";");
+            __builder.OpenComponent<CsInputLabel>(8);
+            __builder.AddAttribute(9, "Content", Content);
+            __builder.AddAttribute(10, "FieldName", FieldName);
+            __builder.AddAttribute(11, "Label", Label);
+            __builder.AddAttribute(12, "Help", Help);
+            __builder.AddAttribute(13, "SetFocus", EventCallback.Factory.Create(this, SetFocus));
+            __builder.AddAttribute(14, "Required", Required);
+            __builder.AddAttribute(15, "HorizontalLabelColumnWidthRem", HorizontalLabelColumnWidthRem);
+            __builder.AddAttribute(16, "PhabHorizontalLabelColumnWidthRem", PhabHorizontalLabelColumnWidthRem);
+            __builder.AddAttribute(17, "TabpHorizontalLabelColumnWidthRem", TabpHorizontalLabelColumnWidthRem);
+            __builder.AddAttribute(18, "TablHorizontalLabelColumnWidthRem", TablHorizontalLabelColumnWidthRem);
+            __builder.AddAttribute(19, "NoteHorizontalLabelColumnWidthRem", NoteHorizontalLabelColumnWidthRem);
+            __builder.AddAttribute(20, "DeskHorizontalLabelColumnWidthRem", DeskHorizontalLabelColumnWidthRem);
+            __builder.AddAttribute(21, "ElasHorizontalLabelColumnWidthRem", ElasHorizontalLabelColumnWidthRem);
+            __builder.AddAttribute(22, "HorizontalColGap", HorizontalColGap);
+            __builder.AddAttribute(23, "PhabHorizontalColGap", PhabHorizontalColGap);
+            __builder.AddAttribute(24, "TabpHorizontalColGap", TabpHorizontalColGap);
+            __builder.AddAttribute(25, "TablHorizontalColGap", TablHorizontalColGap);
+            __builder.AddAttribute(26, "NoteHorizontalColGap", NoteHorizontalColGap);
+            __builder.AddAttribute(27, "DeskHorizontalColGap", DeskHorizontalColGap);
+            __builder.AddAttribute(28, "ElasHorizontalColGap", ElasHorizontalColGap);
+            __builder.AddAttribute(29, "HorizontalRowGap", HorizontalRowGap);
+            __builder.AddAttribute(30, "PhabHorizontalRowGap", PhabHorizontalRowGap);
+            __builder.AddAttribute(31, "TabpHorizontalRowGap", TabpHorizontalRowGap);
+            __builder.AddAttribute(32, "TablHorizontalRowGap", TablHorizontalRowGap);
+            __builder.AddAttribute(33, "NoteHorizontalRowGap", NoteHorizontalRowGap);
+            __builder.AddAttribute(34, "DeskHorizontalRowGap", DeskHorizontalRowGap);
+            __builder.AddAttribute(35, "ElasHorizontalRowGap", ElasHorizontalRowGap);
+            __builder.AddAttribute(48, "InputTemplate", (RenderFragment)((__builder3) => {
                     __builder3.OpenElement(49, "div");
-                    __builder3.AddAttribute(50, "sf-wrapper", true);
+                    __builder3.AddAttribute(50, "cs-wrapper", true);
                     // Trim removes the trailing space left by the last class that was added.
                     __builder3.AddAttribute(51, "class", ((NoFrame ? "no-frame " : "") + (NoIcon ? "no-icon " : "") + (LabelMode ? "label-mode " : "")).Trim());
                     __builder3.AddAttribute(52, "style", Strings.HasValue(Width) ? "--tabp-width: " + Width + ";" : "");
@@ -421,7 +386,7 @@ namespace Garmerio.Components.FormInput
                         __builder3.AddMarkupContent(65, "<span></span>\r\n                    ");
                         __builder3.OpenElement(66, "input");
                         __builder3.AddAttribute(67, "type", InputType);
-                        __builder3.AddAttribute(68, "sf-textbox-input", true);
+                        __builder3.AddAttribute(68, "cs-textbox-input", true);
                         __builder3.AddAttribute(69, "id", controlId);
                         __builder3.AddMultipleAttributes(70, InputAttributes);
                         __builder3.AddAttribute(71, "placeholder", Placeholder);
@@ -437,7 +402,7 @@ namespace Garmerio.Components.FormInput
                     {
                         __builder3.OpenElement(77, "input");
                         __builder3.AddAttribute(78, "type", InputType);
-                        __builder3.AddAttribute(79, "sf-textbox-input", true);
+                        __builder3.AddAttribute(79, "cs-textbox-input", true);
                         __builder3.AddAttribute(80, "id", controlId);
                         __builder3.AddMultipleAttributes(81, InputAttributes);
                         __builder3.AddAttribute(82, "placeholder", Placeholder);
@@ -454,7 +419,7 @@ namespace Garmerio.Components.FormInput
                     {
                         __builder3.OpenElement(89, "input");
                         __builder3.AddAttribute(90, "type", InputType);
-                        __builder3.AddAttribute(91, "sf-textbox-input", true);
+                        __builder3.AddAttribute(91, "cs-textbox-input", true);
                         __builder3.AddAttribute(92, "id", controlId);
                         __builder3.AddMultipleAttributes(93, InputAttributes);
                         __builder3.AddAttribute(94, "placeholder", Placeholder);
@@ -485,12 +450,10 @@ namespace Garmerio.Components.FormInput
                         __builder3.CloseElement();
                     }
                     __builder3.OpenElement(106, "span");
-                    __builder3.AddAttribute(107, "sf-validation-message", true);
+                    __builder3.AddAttribute(107, "cs-validation-message", true);
                     __builder3.AddContent(108, ErrorMessage);
                     __builder3.CloseElement();
                 }));
-                __builder2.CloseComponent();
-            }));
             __builder.CloseComponent();
             __builder.CloseElement();
         }

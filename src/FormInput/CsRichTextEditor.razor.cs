@@ -8,14 +8,14 @@ namespace Garmerio.Components.FormInput
     using Microsoft.AspNetCore.Components.Web;
     using Microsoft.JSInterop;
     using Garmerio.Components.UI;
-    using Fynydd.Halide;
+    using Halide;
 
     /// <summary>
     /// Rich-text form field backed by a contenteditable div. Markup holds the last HTML read from
     /// the editor and is pushed back out through MarkupChanged, ChangeEvent and OnChange, so the
     /// parent sees every edit.
     /// </summary>
-    public class SfRichTextEditorComponent : SfFormControlComponent
+    public class CsRichTextEditor : CsFormControl
     {
 		/// <summary>
 		/// One id per instance. It identifies the editable div, and the placeholder div uses it
@@ -25,36 +25,58 @@ namespace Garmerio.Components.FormInput
 
         [Inject] protected IJSRuntime JS { get; set; }
 
-        [Parameter] public string Label { get; set; } = "";
-        [Parameter] public string Help { get; set; } = "";
         [Parameter] public string RequiredText { get; set; } = "";
         [Parameter] public string Markup { get; set; } = "";
         [Parameter] public bool Required { get; set; } = false;
         [Parameter] public bool NoFrame { get; set; }
         [Parameter] public double? ToolbarScale { get; set; }
+        [Parameter] public bool SimpleMode { get; set; }
+        [Parameter] public bool TableMode { get; set; }
+        [Parameter] public bool ClickToEdit { get; set; }
+        // CsContentProperties passes this to every field control. The editor accepts it so the
+        // render does not fail on an unknown parameter, but does not use it.
+        [Parameter] public bool ShowUnpublished { get; set; }
         [Parameter] public EventCallback<string> ChangeEvent { get; set; }
         [Parameter] public EventCallback<string> MarkupChanged { get; set; }
 
         private ElementReference editorDiv;
 
-        private SfTextboxComponent addLinkTextbox;
-        private SfTextboxComponent addLinkTooltipTextbox;
-        private SfCheckboxComponent addLinkCheckbox;
+        private CsTextbox addLinkTextbox;
+        private CsTextbox addLinkTooltipTextbox;
+        private CsCheckbox addLinkCheckbox;
 
-        private SfTextboxComponent tableColumnsTextbox;
-        private SfTextboxComponent tableRowsTextbox;
-        private SfCheckboxComponent useHeaderRowCheckbox;
+        private CsTextbox tableColumnsTextbox;
+        private CsTextbox tableRowsTextbox;
+        private CsCheckbox useHeaderRowCheckbox;
 
         private string ErrorMessage = "";
         private Dictionary<string, object> WrapperAttributes { get; set; } = new Dictionary<string, object>();
 
         private bool Initialized { get; set; }
 
+        /// <summary>
+        /// False while a ClickToEdit editor still shows its markup read-only. It is set by
+        /// RenderEditor, or in OnParametersSetAsync when ClickToEdit is off, and never cleared, so
+        /// an editor that has been shown stays in place.
+        /// </summary>
+        private bool editing;
+
+        /// <summary>
+        /// True once OnAfterRenderAsync has set up the editor DOM from Markup. JS calls that need
+        /// the editor on the page check it first.
+        /// </summary>
+        private bool editorReady;
+
         public bool Valid { get; set; } = true;
+
+        [Parameter]
         public string Value 
         {
             get =>
                 this.Markup;
+
+            set =>
+                this.Markup = value;
         }
 
         /// <summary>
@@ -123,11 +145,11 @@ namespace Garmerio.Components.FormInput
                     {
                         // This call is not awaited, because a property setter cannot await. The
                         // save is sent before any later awaited JS call from the same handler.
-                        this.JS.InvokeVoidAsync("SfRichTextEditor.saveSelection", this.editorDiv);
+                        this.JS.InvokeVoidAsync("CsRichTextEditor.saveSelection", this.editorDiv);
                     }
                     else
                     {
-                        this.JS.InvokeAsync<string>("SfRichTextEditor.clearSelection", this.editorDiv);
+                        this.JS.InvokeAsync<string>("CsRichTextEditor.clearSelection", this.editorDiv);
                     }
                 }
             }
@@ -147,11 +169,11 @@ namespace Garmerio.Components.FormInput
 
                     if (this._addingTable)
                     {
-                        this.JS.InvokeVoidAsync("SfRichTextEditor.saveSelection", this.editorDiv);
+                        this.JS.InvokeVoidAsync("CsRichTextEditor.saveSelection", this.editorDiv);
                     }
                     else
                     {
-                        this.JS.InvokeAsync<string>("SfRichTextEditor.clearSelection", this.editorDiv);
+                        this.JS.InvokeAsync<string>("CsRichTextEditor.clearSelection", this.editorDiv);
                     }
                 }
             }
@@ -194,9 +216,32 @@ namespace Garmerio.Components.FormInput
             }
         }
 
+        /// <summary>
+        /// A ClickToEdit editor that is still read-only has no editable div to focus, so it is
+        /// switched into editing instead, as a click on its markup would.
+        /// </summary>
         public async Task SetFocus()
         {
-            await this.JS.InvokeVoidAsync("SfHelpers.setFocusById", this.controlId);
+            if (!this.editorReady)
+            {
+                await this.RenderEditor();
+
+                return;
+            }
+
+            await this.JS.InvokeVoidAsync("JsHelpers.setFocusById", this.controlId);
+        }
+
+        /// <summary>
+        /// Switches a ClickToEdit editor from its read-only markup to the editor. The editor DOM is
+        /// then set up from Markup in OnAfterRenderAsync, as on a normal first render. On an editor
+        /// that is already editing this only re-renders.
+        /// </summary>
+        public async Task RenderEditor()
+        {
+            this.editing = true;
+
+            await this.InvokeAsync(this.StateHasChanged);
         }
 
         private void ResetState()
@@ -210,11 +255,32 @@ namespace Garmerio.Components.FormInput
         /// A null value is stored as an empty string, so ValueIsEmpty and the string calls in
         /// OnAfterRenderAsync never see null from this path.
         /// </summary>
-        private async Task SetValue(string value)
+        public async Task SetValue(string value)
         {
             this.Markup = value == null ? string.Empty : value;
+            this.Dirty = true;
 
-            await this.GetContent();
+            if (this.editorReady)
+            {
+                // Markup is pushed into the editor the same way the first render does, and
+                // GetContent then reads it back, notifies listeners and sets the placeholder.
+                await this.JS.InvokeVoidAsync("CsRichTextEditor.setHtml", this.controlId, this.Markup);
+
+                await this.GetContent();
+            }
+            else
+            {
+                // The editor is not on the page yet (ClickToEdit before the click). It picks up
+                // Markup when it is first rendered, so only the listeners and the read-only view
+                // are updated here.
+                await this.MarkupChanged.InvokeAsync(this.Markup);
+
+                await this.ChangeEvent.InvokeAsync(this.Markup);
+
+                await this.OnChange.InvokeAsync(this);
+
+                this.StateHasChanged();
+            }
         }
 
         /// <summary>
@@ -233,7 +299,7 @@ namespace Garmerio.Components.FormInput
         /// </summary>
         private async Task<string> GetContentFromEditor()
         {
-            var content = await this.JS.InvokeAsync<string>("SfRichTextEditor.getInnerHtml", this.editorDiv);
+            var content = await this.JS.InvokeAsync<string>("CsRichTextEditor.getInnerHtml", this.editorDiv);
 
             if (content.HasValue())
             {
@@ -251,7 +317,7 @@ namespace Garmerio.Components.FormInput
             {
                 // When the editor returns null or empty, its DOM is cleared and the canonical
                 // empty form is returned. Callers therefore always get a non-empty string.
-                await this.JS.InvokeVoidAsync("SfRichTextEditor.clearHtml", this.editorDiv);
+                await this.JS.InvokeVoidAsync("CsRichTextEditor.clearHtml", this.editorDiv);
                 content = "<p><br></p>";
             }
 
@@ -264,7 +330,16 @@ namespace Garmerio.Components.FormInput
         /// </summary>
         private async Task GetContent()
         {
-            this.Markup = await this.GetContentFromEditor();
+            var content = await this.GetContentFromEditor();
+
+            // Keyup and blur also run this when nothing was edited, so only a real difference
+            // marks the field dirty.
+            if (content != this.Markup)
+            {
+                this.Dirty = true;
+            }
+
+            this.Markup = content;
 
             // This has to be called here to make bindings work
             await this.MarkupChanged.InvokeAsync(this.Markup);
@@ -281,7 +356,7 @@ namespace Garmerio.Components.FormInput
                 this.Markup = "<p><br></p>";
                 // The empty editor is reset to a single paragraph holding a line break, so new
                 // typing lands inside a <p> rather than as a bare text node.
-                await this.JS.InvokeVoidAsync("SfRichTextEditor.setHtml", this.controlId, this.Markup);
+                await this.JS.InvokeVoidAsync("CsRichTextEditor.setHtml", this.controlId, this.Markup);
                 this.HidePlaceholder = false;
             }
             else
@@ -314,7 +389,7 @@ namespace Garmerio.Components.FormInput
 
         private async Task FormatSelection(EventArgs args, string format, string value = "")
         {
-            await this.JS.InvokeAsync<string>("SfRichTextEditor.formatSelection", this.editorDiv, format, value);
+            await this.JS.InvokeAsync<string>("CsRichTextEditor.formatSelection", this.editorDiv, format, value);
 
             await this.GetContent();
         }
@@ -335,7 +410,7 @@ namespace Garmerio.Components.FormInput
 
             str = str.Replace("&nbsp;", " ");
 
-            await this.JS.InvokeVoidAsync("SfRichTextEditor.setHtml", this.controlId, str);
+            await this.JS.InvokeVoidAsync("CsRichTextEditor.setHtml", this.controlId, str);
 
             await this.GetContent();
         }
@@ -347,8 +422,8 @@ namespace Garmerio.Components.FormInput
         /// </summary>
         private async Task AddSelectionTable(EventArgs args, string cols = "3", string rows = "3", bool useHeaderRow = true)
         {
-            await this.JS.InvokeVoidAsync("SfRichTextEditor.restoreSelection", this.editorDiv);
-            await this.JS.InvokeVoidAsync("SfRichTextEditor.addTable", this.editorDiv, cols, rows, useHeaderRow);
+            await this.JS.InvokeVoidAsync("CsRichTextEditor.restoreSelection", this.editorDiv);
+            await this.JS.InvokeVoidAsync("CsRichTextEditor.addTable", this.editorDiv, cols, rows, useHeaderRow);
 
             await this.GetContent();
 
@@ -382,7 +457,9 @@ namespace Garmerio.Components.FormInput
             this.Markup = this.Markup + "<p>" + this.RandomLoremIpsum + "</p>";
 
             this.HidePlaceholder = true;
-            await this.JS.InvokeVoidAsync("SfRichTextEditor.setHtml", this.controlId, this.Markup);
+            await this.JS.InvokeVoidAsync("CsRichTextEditor.setHtml", this.controlId, this.Markup);
+
+            this.Dirty = true;
 
             // This has to be called here to make bindings work
             await this.MarkupChanged.InvokeAsync(this.Markup);
@@ -406,7 +483,9 @@ namespace Garmerio.Components.FormInput
             }
 
             this.HidePlaceholder = true;
-            await this.JS.InvokeVoidAsync("SfRichTextEditor.addTag", this.editorDiv, tag);
+            await this.JS.InvokeVoidAsync("CsRichTextEditor.addTag", this.editorDiv, tag);
+
+            this.Dirty = true;
 
             await this.MarkupChanged.InvokeAsync(this.Markup);
 
@@ -444,10 +523,10 @@ namespace Garmerio.Components.FormInput
 
             if (this.addingLink)
             {
-                await this.addLinkTextbox.SetValue(await this.JS.InvokeAsync<string>("SfRichTextEditor.getSelectionHyperlinkUrl", this.editorDiv));
-                await this.addLinkTooltipTextbox.SetValue(await this.JS.InvokeAsync<string>("SfRichTextEditor.getSelectionHyperlinkTooltip", this.editorDiv));
+                await this.addLinkTextbox.SetValue(await this.JS.InvokeAsync<string>("CsRichTextEditor.getSelectionHyperlinkUrl", this.editorDiv));
+                await this.addLinkTooltipTextbox.SetValue(await this.JS.InvokeAsync<string>("CsRichTextEditor.getSelectionHyperlinkTooltip", this.editorDiv));
 
-                var selectedTarget = await this.JS.InvokeAsync<string>("SfRichTextEditor.getSelectionHyperlinkTarget", this.editorDiv);
+                var selectedTarget = await this.JS.InvokeAsync<string>("CsRichTextEditor.getSelectionHyperlinkTarget", this.editorDiv);
                 // Only the "_blank" target ticks the new-window box. Any other target, or none,
                 // leaves it unticked.
                 this.addLinkCheckbox.SetValue(selectedTarget == "_blank");
@@ -462,8 +541,8 @@ namespace Garmerio.Components.FormInput
         /// </summary>
         private async Task AddSelectionHyperlink(EventArgs args, string url = "#", string tooltip = "", string target = "_self")
         {
-            await this.JS.InvokeVoidAsync("SfRichTextEditor.restoreSelection", this.editorDiv);
-            await this.JS.InvokeAsync<string>("SfRichTextEditor.addSelectionHyperlink", this.editorDiv, url, tooltip, target);
+            await this.JS.InvokeVoidAsync("CsRichTextEditor.restoreSelection", this.editorDiv);
+            await this.JS.InvokeAsync<string>("CsRichTextEditor.addSelectionHyperlink", this.editorDiv, url, tooltip, target);
 
             await this.GetContent();
 
@@ -478,7 +557,7 @@ namespace Garmerio.Components.FormInput
 
         private async Task RemoveSelectionHyperlink(EventArgs args)
         {
-            await this.JS.InvokeVoidAsync("SfRichTextEditor.removeSelectionHyperlink", this.editorDiv);
+            await this.JS.InvokeVoidAsync("CsRichTextEditor.removeSelectionHyperlink", this.editorDiv);
 
             await this.GetContent();
 
@@ -488,15 +567,18 @@ namespace Garmerio.Components.FormInput
         }
 
 		/// <summary>
-		/// On first render the editor DOM is set up from Markup. This can only happen once
-		/// editorDiv has been captured, which is after the first render.
+		/// On the first render that contains the editor, the editor DOM is set up from Markup. This
+		/// can only happen once editorDiv has been captured, which is after that render. Without
+		/// ClickToEdit that is the first render; with it, the render after RenderEditor.
 		/// </summary>
 		protected override async Task OnAfterRenderAsync(bool isFirstRender)
 		{
-			if (isFirstRender)
+			if (this.editing && !this.editorReady)
 			{
-                await this.JS.InvokeVoidAsync("SfRichTextEditor.setDefaults", this.editorDiv);
-                await this.JS.InvokeVoidAsync("SfRichTextEditor.clearHtml", this.editorDiv);
+                this.editorReady = true;
+
+                await this.JS.InvokeVoidAsync("CsRichTextEditor.setDefaults", this.editorDiv);
+                await this.JS.InvokeVoidAsync("CsRichTextEditor.clearHtml", this.editorDiv);
 
                 // When stripping HTML leaves the string unchanged, Markup holds no tags. It is
                 // wrapped in <p>, so plain text such as "Hello" becomes "<p>Hello</p>". An empty
@@ -508,7 +590,7 @@ namespace Garmerio.Components.FormInput
 
                 // setHtml takes the control id, while the other editor calls take the element
                 // reference.
-                await this.JS.InvokeVoidAsync("SfRichTextEditor.setHtml", this.controlId, this.Markup);
+                await this.JS.InvokeVoidAsync("CsRichTextEditor.setHtml", this.controlId, this.Markup);
 
                 if (this.ValueIsEmpty())
                 {
@@ -530,6 +612,13 @@ namespace Garmerio.Components.FormInput
                 this.Initialized = true;
 			}
 
+            // Once ClickToEdit is off the editor is shown, for example when the parent unit is
+            // expanded.
+            if (!this.ClickToEdit)
+            {
+                this.editing = true;
+            }
+
 			await base.OnParametersSetAsync();
 		}
 
@@ -545,112 +634,78 @@ namespace Garmerio.Components.FormInput
 		}
 
         /// <summary>
-        /// The layout is a grid with an optional label column and an editor column. Each
-        /// Horizontal*ColumnWidthPct is turned into an "Nfr Mfr" split per breakpoint by
-        /// ColumnWidths.
+        /// The label, help text and column layout come from CsInputLabel, with the editor passed in
+        /// as its InputTemplate. Clicking the label calls SetFocus.
         /// </summary>
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            builder.OpenElement(0, "sf-richtext");
+            builder.OpenElement(0, "cs-richtext");
             builder.AddMultipleAttributes(1, this.WrapperAttributes);
-            builder.OpenComponent<SfGridComponent>(2);
-            builder.AddAttribute(3, "Cols", ColumnWidths(this.HorizontalLabelColumnWidthPct));
-            builder.AddAttribute(4, "PhabCols", ColumnWidths(this.PhabHorizontalLabelColumnWidthPct));
-            builder.AddAttribute(5, "TabpCols", ColumnWidths(this.TabpHorizontalLabelColumnWidthPct));
-            builder.AddAttribute(6, "TablCols", ColumnWidths(this.TablHorizontalLabelColumnWidthPct));
-            builder.AddAttribute(7, "NoteCols", ColumnWidths(this.NoteHorizontalLabelColumnWidthPct));
-            builder.AddAttribute(8, "DeskCols", ColumnWidths(this.DeskHorizontalLabelColumnWidthPct));
-            builder.AddAttribute(9, "ElasCols", ColumnWidths(this.ElasHorizontalLabelColumnWidthPct));
-            builder.AddAttribute(10, "RowGap", this.HorizontalRowGap);
-            builder.AddAttribute(11, "PhabRowGap", this.PhabHorizontalRowGap);
-            builder.AddAttribute(12, "TabpRowGap", this.TabpHorizontalRowGap);
-            builder.AddAttribute(13, "TablRowGap", this.TablHorizontalRowGap);
-            builder.AddAttribute(14, "NoteRowGap", this.NoteHorizontalRowGap);
-            builder.AddAttribute(15, "DeskRowGap", this.DeskHorizontalRowGap);
-            builder.AddAttribute(16, "ElasRowGap", this.ElasHorizontalRowGap);
-            builder.AddAttribute(17, "ColGap", this.HorizontalColGap);
-            builder.AddAttribute(18, "PhabColGap", this.PhabHorizontalColGap);
-            builder.AddAttribute(19, "TabpColGap", this.TabpHorizontalColGap);
-            builder.AddAttribute(20, "TablColGap", this.TablHorizontalColGap);
-            builder.AddAttribute(21, "NoteColGap", this.NoteHorizontalColGap);
-            builder.AddAttribute(22, "DeskColGap", this.DeskHorizontalColGap);
-            builder.AddAttribute(23, "ElasColGap", this.ElasHorizontalColGap);
-            builder.AddAttribute(24, "ChildContent", (RenderFragment)(grid =>
-            {
-                // The label grid item is added only when there is a label or help text. With
-                // neither, the editor is the only grid item.
-                if (this.Label.HasValue() || this.Help.HasValue())
-                {
-                    grid.OpenComponent<SfGridItemComponent>(0);
-                    grid.AddAttribute(1, "VerticalAlignItems", "flex-start");
-                    grid.AddAttribute(2, "ChildContent", (RenderFragment)this.BuildLabels);
-                    grid.CloseComponent();
-                }
-
-                grid.OpenComponent<SfGridItemComponent>(3);
-                grid.AddAttribute(4, "VerticalAlignItems", "flex-start");
-                grid.AddAttribute(5, "ChildContent", (RenderFragment)this.BuildEditor);
-                grid.CloseComponent();
-            }));
+            builder.OpenComponent<CsInputLabel>(2);
+            builder.AddAttribute(3, "Content", this.Content);
+            builder.AddAttribute(4, "FieldName", this.FieldName);
+            builder.AddAttribute(5, "Label", this.Label);
+            builder.AddAttribute(6, "Help", this.Help);
+            builder.AddAttribute(7, "SetFocus", EventCallback.Factory.Create(this, this.SetFocus));
+            builder.AddAttribute(8, "Required", this.Required);
+            builder.AddAttribute(9, "HorizontalLabelColumnWidthRem", this.HorizontalLabelColumnWidthRem);
+            builder.AddAttribute(10, "PhabHorizontalLabelColumnWidthRem", this.PhabHorizontalLabelColumnWidthRem);
+            builder.AddAttribute(11, "TabpHorizontalLabelColumnWidthRem", this.TabpHorizontalLabelColumnWidthRem);
+            builder.AddAttribute(12, "TablHorizontalLabelColumnWidthRem", this.TablHorizontalLabelColumnWidthRem);
+            builder.AddAttribute(13, "NoteHorizontalLabelColumnWidthRem", this.NoteHorizontalLabelColumnWidthRem);
+            builder.AddAttribute(14, "DeskHorizontalLabelColumnWidthRem", this.DeskHorizontalLabelColumnWidthRem);
+            builder.AddAttribute(15, "ElasHorizontalLabelColumnWidthRem", this.ElasHorizontalLabelColumnWidthRem);
+            builder.AddAttribute(16, "HorizontalColGap", this.HorizontalColGap);
+            builder.AddAttribute(17, "PhabHorizontalColGap", this.PhabHorizontalColGap);
+            builder.AddAttribute(18, "TabpHorizontalColGap", this.TabpHorizontalColGap);
+            builder.AddAttribute(19, "TablHorizontalColGap", this.TablHorizontalColGap);
+            builder.AddAttribute(20, "NoteHorizontalColGap", this.NoteHorizontalColGap);
+            builder.AddAttribute(21, "DeskHorizontalColGap", this.DeskHorizontalColGap);
+            builder.AddAttribute(22, "ElasHorizontalColGap", this.ElasHorizontalColGap);
+            builder.AddAttribute(23, "HorizontalRowGap", this.HorizontalRowGap);
+            builder.AddAttribute(24, "PhabHorizontalRowGap", this.PhabHorizontalRowGap);
+            builder.AddAttribute(25, "TabpHorizontalRowGap", this.TabpHorizontalRowGap);
+            builder.AddAttribute(26, "TablHorizontalRowGap", this.TablHorizontalRowGap);
+            builder.AddAttribute(27, "NoteHorizontalRowGap", this.NoteHorizontalRowGap);
+            builder.AddAttribute(28, "DeskHorizontalRowGap", this.DeskHorizontalRowGap);
+            builder.AddAttribute(29, "ElasHorizontalRowGap", this.ElasHorizontalRowGap);
+            builder.AddAttribute(30, "InputTemplate", (RenderFragment)this.BuildEditor);
             builder.CloseComponent();
             builder.CloseElement();
         }
 
-        private void BuildLabels(RenderTreeBuilder builder)
-        {
-            builder.OpenComponent<SfGridComponent>(0);
-            builder.AddAttribute(1, "RowGap", "0.25rem");
-            builder.AddAttribute(2, "ChildContent", (RenderFragment)(labels =>
-            {
-                if (this.Label.HasValue())
-                {
-                    labels.OpenComponent<SfGridItemComponent>(0);
-                    labels.AddAttribute(1, "ChildContent", (RenderFragment)(item =>
-                    {
-                        item.OpenElement(0, "label");
-                        item.AddAttribute(1, "sf-control-label", true);
-                        // Clicking the label focuses the editor by its control id, because a label
-                        // element has no for target here.
-                        item.AddAttribute(2, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, this.SetFocus));
-                        // Label and Help are rendered as raw HTML, not encoded text.
-                        item.AddContent(3, (MarkupString)this.Label);
-                        item.CloseElement();
-                    }));
-                    labels.CloseComponent();
-                }
-
-                if (this.Help.HasValue())
-                {
-                    labels.OpenComponent<SfGridItemComponent>(2);
-                    labels.AddAttribute(3, "ChildContent", (RenderFragment)(item =>
-                    {
-                        item.OpenElement(0, "small");
-                        item.AddAttribute(1, "sf-control-label", true);
-                        item.AddContent(2, (MarkupString)this.Help);
-                        item.CloseElement();
-                    }));
-                    labels.CloseComponent();
-                }
-            }));
-            builder.CloseComponent();
-        }
-
         private void BuildEditor(RenderTreeBuilder builder)
         {
+            // A ClickToEdit editor shows its markup read-only until RenderEditor switches it into
+            // editing. The region keeps its frames apart from the editor's in the diff.
+            if (!this.editing)
+            {
+                builder.OpenRegion(45);
+                this.BuildReadOnly(builder);
+                builder.CloseRegion();
+
+                return;
+            }
+
             builder.OpenElement(0, "div");
-            builder.AddAttribute(1, "sf-toolbar", true);
+            builder.AddAttribute(1, "cs-toolbar", true);
             // ToolbarScale becomes a CSS custom property that the toolbar styles read. When
             // ToolbarScale is unset, the style attribute is empty.
             builder.AddAttribute(2, "style", this.ToolbarScale.HasValue ? "--toolbar-scale: " + this.ToolbarScale.ToString() + ";" : "");
 
-            AddToolbarGroup(builder, 3, true,
-                ("Format selection as normal paragraph text", "fas fa-paragraph", this.FormatCallback("formatBlock", "p")),
-                ("Format selection as header 1", "fas fa-h1", this.FormatCallback("formatBlock", "h1")),
-                ("Format selection as header 2", "fas fa-h2", this.FormatCallback("formatBlock", "h2")),
-                ("Format selection as header 3", "fas fa-h3", this.FormatCallback("formatBlock", "h3")),
-                ("Format selection as header 4", "fas fa-h4", this.FormatCallback("formatBlock", "h4")));
+            // SimpleMode keeps only the text style group below, without the headings, blocks,
+            // inserts, links and their panels.
+            if (!this.SimpleMode)
+            {
+                AddToolbarGroup(builder, 3, true,
+                    ("Format selection as normal paragraph text", "fas fa-paragraph", this.FormatCallback("formatBlock", "p")),
+                    ("Format selection as header 1", "fas fa-h1", this.FormatCallback("formatBlock", "h1")),
+                    ("Format selection as header 2", "fas fa-h2", this.FormatCallback("formatBlock", "h2")),
+                    ("Format selection as header 3", "fas fa-h3", this.FormatCallback("formatBlock", "h3")),
+                    ("Format selection as header 4", "fas fa-h4", this.FormatCallback("formatBlock", "h4")));
+            }
 
-            AddToolbarGroup(builder, 4, true,
+            AddToolbarGroup(builder, 4, !this.SimpleMode,
                 ("Toggle selection as bold", "fas fa-bold", this.FormatCallback("bold")),
                 ("Toggle selection as italic", "fas fa-italic", this.FormatCallback("italic")),
                 ("Toggle selection as underlined", "fas fa-underline", this.FormatCallback("underline")),
@@ -658,75 +713,92 @@ namespace Garmerio.Components.FormInput
                 ("Remove text styles from a selection", "fas fa-remove-format", this.FormatCallback("removeFormat")),
                 ("Super clean pasted markup", "fas fa-shower", EventCallback.Factory.Create<MouseEventArgs>(this, this.SuperClean)));
 
-            AddToolbarGroup(builder, 5, true,
-                ("Make selection a block quote", "fas fa-quote-left", this.FormatCallback("formatBlock", "blockquote")),
-                ("Align selection left", "fas fa-align-left", this.FormatCallback("justifyLeft")),
-                ("Align selection center", "fas fa-align-center", this.FormatCallback("justifyCenter")),
-                ("Align selection right", "fas fa-align-right", this.FormatCallback("justifyRight")));
-
-            AddToolbarGroup(builder, 6, true,
-                ("Insert horizontal line", "far fa-horizontal-rule", EventCallback.Factory.Create<MouseEventArgs>(this, args => this.AddTag("hr"))),
-                ("Insert table", "fas fa-table", EventCallback.Factory.Create<MouseEventArgs>(this, args => this.OpenAddTable(args))),
-                ("Toggle selection as a bullet list", "fas fa-list", this.FormatCallback("insertUnorderedList")),
-                ("Toggle selection as a numbered list", "fas fa-list-ol", this.FormatCallback("insertOrderedList")));
-
-            AddToolbarGroup(builder, 7, false,
-                ("Add a hyperlink", "fas fa-link", EventCallback.Factory.Create<MouseEventArgs>(this, args => this.OpenAddLink(args))),
-                ("Remove a hyperlink", "fas fa-unlink", EventCallback.Factory.Create<MouseEventArgs>(this, args => this.RemoveSelectionHyperlink(args))),
-                ("Add Lorem Ipsum", "fas fa-flask", EventCallback.Factory.Create<MouseEventArgs>(this, args => this.AddLoremIpsum(args))));
-
-            builder.OpenElement(8, "div");
-            builder.AddAttribute(9, "sf-toolbar-link", true);
-            // The panel stays in the DOM and is shown or hidden through the "open" class. This
-            // keeps the captured textbox and checkbox references valid while the panel is closed.
-            builder.AddAttribute(10, "class", "add-link-panel " + (this.addingLink ? "open" : ""));
-            builder.OpenElement(11, "div");
-            builder.AddAttribute(12, "sf-toolbar-link-wrapper", true);
-            builder.OpenComponent<SfGridComponent>(13);
-            builder.AddAttribute(14, "RowGap", "1rem");
-            builder.AddAttribute(15, "ColGap", "3%");
-            builder.AddAttribute(16, "TabpCols", "1.25fr 1.25fr 1fr");
-            builder.AddAttribute(17, "ChildContent", (RenderFragment)(panel =>
+            if (!this.SimpleMode)
             {
-                AddPanelTextbox(panel, 0, "http://example.com OR /page", "Link Address", null, "0", "250", textbox => this.addLinkTextbox = textbox);
-                AddPanelTextbox(panel, 1, "This is a link to...", "Link Tooltip Text", null, "0", "250", textbox => this.addLinkTooltipTextbox = textbox);
-                AddPanelCheckbox(panel, 2, "New Window?", null, checkbox => this.addLinkCheckbox = checkbox);
-                AddPanelButton(panel, 3, "Save", EventCallback.Factory.Create<MouseEventArgs>(this, args =>
-                    this.AddSelectionHyperlink(args, this.addLinkTextbox.Value, this.addLinkTooltipTextbox.Value, this.addLinkCheckbox.Value ? "_blank" : "_self")));
-            }));
-            builder.CloseComponent();
-            builder.CloseElement();
-            builder.CloseElement();
+                AddToolbarGroup(builder, 5, true,
+                    ("Make selection a block quote", "fas fa-quote-left", this.FormatCallback("formatBlock", "blockquote")),
+                    ("Align selection left", "fas fa-align-left", this.FormatCallback("justifyLeft")),
+                    ("Align selection center", "fas fa-align-center", this.FormatCallback("justifyCenter")),
+                    ("Align selection right", "fas fa-align-right", this.FormatCallback("justifyRight")));
 
-            builder.OpenElement(18, "div");
-            builder.AddAttribute(19, "sf-toolbar-table", true);
-            builder.AddAttribute(20, "class", "add-table-panel " + (this.addingTable ? "open" : ""));
-            builder.OpenElement(21, "div");
-            builder.AddAttribute(22, "sf-toolbar-table-wrapper", true);
-            builder.OpenComponent<SfGridComponent>(23);
-            builder.AddAttribute(24, "RowGap", "1rem");
-            builder.AddAttribute(25, "ColGap", "3%");
-            builder.AddAttribute(26, "TabpCols", "1.25fr 1.25fr 1fr");
-            builder.AddAttribute(27, "ChildContent", (RenderFragment)(panel =>
-            {
-                // Both fields allow at most two characters, so the values sent to addTable never
-                // exceed "99".
-                AddPanelTextbox(panel, 0, "# Columns", "# Columns", "3", "1", "2", textbox => this.tableColumnsTextbox = textbox);
-                AddPanelTextbox(panel, 1, "# Rows", "# Rows", "3", "1", "2", textbox => this.tableRowsTextbox = textbox);
-                AddPanelCheckbox(panel, 2, "First row header?", true, checkbox => this.useHeaderRowCheckbox = checkbox);
-                AddPanelButton(panel, 3, "Insert Table", EventCallback.Factory.Create<MouseEventArgs>(this, args =>
-                    this.AddSelectionTable(args, this.tableColumnsTextbox.Value, this.tableRowsTextbox.Value, this.useHeaderRowCheckbox.Value)));
-            }));
-            builder.CloseComponent();
-            builder.CloseElement();
-            builder.CloseElement();
+                // The table button, like the table panel below, is shown only in TableMode.
+                var insertButtons = new List<(string Title, string Icon, EventCallback<MouseEventArgs> OnClick)>
+                {
+                    ("Insert horizontal line", "far fa-horizontal-rule", EventCallback.Factory.Create<MouseEventArgs>(this, args => this.AddTag("hr"))),
+                };
+
+                if (this.TableMode)
+                {
+                    insertButtons.Add(("Insert table", "fas fa-table", EventCallback.Factory.Create<MouseEventArgs>(this, args => this.OpenAddTable(args))));
+                }
+
+                insertButtons.Add(("Toggle selection as a bullet list", "fas fa-list", this.FormatCallback("insertUnorderedList")));
+                insertButtons.Add(("Toggle selection as a numbered list", "fas fa-list-ol", this.FormatCallback("insertOrderedList")));
+
+                AddToolbarGroup(builder, 6, true, insertButtons.ToArray());
+
+                AddToolbarGroup(builder, 7, false,
+                    ("Add a hyperlink", "fas fa-link", EventCallback.Factory.Create<MouseEventArgs>(this, args => this.OpenAddLink(args))),
+                    ("Remove a hyperlink", "fas fa-unlink", EventCallback.Factory.Create<MouseEventArgs>(this, args => this.RemoveSelectionHyperlink(args))),
+                    ("Add Lorem Ipsum", "fas fa-flask", EventCallback.Factory.Create<MouseEventArgs>(this, args => this.AddLoremIpsum(args))));
+
+                builder.OpenElement(8, "div");
+                builder.AddAttribute(9, "cs-toolbar-link", true);
+                // The panel stays in the DOM and is shown or hidden through the "open" class.
+                // This keeps the captured textbox and checkbox references valid while the panel
+                // is closed.
+                builder.AddAttribute(10, "class", "add-link-panel " + (this.addingLink ? "open" : ""));
+                builder.OpenElement(11, "div");
+                builder.AddAttribute(12, "cs-toolbar-link-wrapper", true);
+                builder.OpenComponent<CsGrid>(13);
+                builder.AddAttribute(14, "RowGap", "1rem");
+                builder.AddAttribute(15, "ColGap", "3%");
+                builder.AddAttribute(16, "TabpCols", "1.25fr 1.25fr 1fr");
+                builder.AddAttribute(17, "ChildContent", (RenderFragment)(panel =>
+                {
+                    AddPanelTextbox(panel, 0, "http://example.com OR /page", "Link Address", null, "0", "250", textbox => this.addLinkTextbox = textbox);
+                    AddPanelTextbox(panel, 1, "This is a link to...", "Link Tooltip Text", null, "0", "250", textbox => this.addLinkTooltipTextbox = textbox);
+                    AddPanelCheckbox(panel, 2, "New Window?", null, checkbox => this.addLinkCheckbox = checkbox);
+                    AddPanelButton(panel, 3, "Save", EventCallback.Factory.Create<MouseEventArgs>(this, args =>
+                        this.AddSelectionHyperlink(args, this.addLinkTextbox.Value, this.addLinkTooltipTextbox.Value, this.addLinkCheckbox.Value ? "_blank" : "_self")));
+                }));
+                builder.CloseComponent();
+                builder.CloseElement();
+                builder.CloseElement();
+
+                if (this.TableMode)
+                {
+                    builder.OpenElement(18, "div");
+                    builder.AddAttribute(19, "cs-toolbar-table", true);
+                    builder.AddAttribute(20, "class", "add-table-panel " + (this.addingTable ? "open" : ""));
+                    builder.OpenElement(21, "div");
+                    builder.AddAttribute(22, "cs-toolbar-table-wrapper", true);
+                    builder.OpenComponent<CsGrid>(23);
+                    builder.AddAttribute(24, "RowGap", "1rem");
+                    builder.AddAttribute(25, "ColGap", "3%");
+                    builder.AddAttribute(26, "TabpCols", "1.25fr 1.25fr 1fr");
+                    builder.AddAttribute(27, "ChildContent", (RenderFragment)(panel =>
+                    {
+                        // Both fields allow at most two characters, so the values sent to
+                        // addTable never exceed "99".
+                        AddPanelTextbox(panel, 0, "# Columns", "# Columns", "3", "1", "2", textbox => this.tableColumnsTextbox = textbox);
+                        AddPanelTextbox(panel, 1, "# Rows", "# Rows", "3", "1", "2", textbox => this.tableRowsTextbox = textbox);
+                        AddPanelCheckbox(panel, 2, "First row header?", true, checkbox => this.useHeaderRowCheckbox = checkbox);
+                        AddPanelButton(panel, 3, "Insert Table", EventCallback.Factory.Create<MouseEventArgs>(this, args =>
+                            this.AddSelectionTable(args, this.tableColumnsTextbox.Value, this.tableRowsTextbox.Value, this.useHeaderRowCheckbox.Value)));
+                    }));
+                    builder.CloseComponent();
+                    builder.CloseElement();
+                    builder.CloseElement();
+                }
+            }
 
             builder.CloseElement();
 
             // The placeholder sits in its own div beside the contenteditable, not inside it. This
             // keeps the prompt text out of the editor's HTML and out of Markup.
             builder.OpenElement(28, "div");
-            builder.AddAttribute(29, "sf-wrapper", true);
+            builder.AddAttribute(29, "cs-wrapper", true);
             builder.AddAttribute(30, "class", this.NoFrame ? "no-frame" : "");
 
             builder.OpenElement(31, "div");
@@ -751,23 +823,45 @@ namespace Garmerio.Components.FormInput
             builder.CloseElement();
 
             builder.OpenElement(42, "span");
-            builder.AddAttribute(43, "sf-validation-message", true);
+            builder.AddAttribute(43, "cs-validation-message", true);
             builder.AddContent(44, this.ErrorMessage);
+            builder.CloseElement();
+        }
+
+        /// <summary>
+        /// The read-only view of a ClickToEdit editor: Markup rendered as HTML in the same wrapper
+        /// as the editor, with no toolbar, and the placeholder while it is empty. A click renders
+        /// the editor. The validation message is kept, so Validate can still show an error.
+        /// </summary>
+        private void BuildReadOnly(RenderTreeBuilder builder)
+        {
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "cs-wrapper", true);
+            builder.AddAttribute(2, "class", this.NoFrame ? "no-frame" : "");
+            builder.AddAttribute(3, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, this.RenderEditor));
+
+            builder.OpenElement(4, "div");
+            builder.AddAttribute(5, "placeholder", true);
+            builder.AddAttribute(6, "class", this.ValueIsEmpty() ? "" : "hidden");
+            builder.AddContent(7, this.DailyRichtextPlaceholder);
+            builder.CloseElement();
+
+            builder.OpenElement(8, "div");
+            builder.AddAttribute(9, "cs-click-to-edit", true);
+            builder.AddContent(10, (MarkupString)this.Markup);
+            builder.CloseElement();
+
+            builder.CloseElement();
+
+            builder.OpenElement(11, "span");
+            builder.AddAttribute(12, "cs-validation-message", true);
+            builder.AddContent(13, this.ErrorMessage);
             builder.CloseElement();
         }
 
         private EventCallback<MouseEventArgs> FormatCallback(string format, string value = "")
         {
             return EventCallback.Factory.Create<MouseEventArgs>(this, args => this.FormatSelection(args, format, value));
-        }
-
-        /// <summary>
-        /// Turns a label width percentage into a two-column fraction split. 30 becomes "30fr 70fr".
-        /// Zero or a negative value gives "", which leaves the grid at its default columns.
-        /// </summary>
-        private static string ColumnWidths(double labelWidthPct)
-        {
-            return labelWidthPct > 0 ? labelWidthPct.ToString() + "fr " + (100 - labelWidthPct).ToString() + "fr" : "";
         }
 
         /// <summary>
@@ -778,7 +872,7 @@ namespace Garmerio.Components.FormInput
         {
             builder.OpenRegion(sequence);
             builder.OpenElement(0, "span");
-            builder.AddAttribute(1, "sf-toolbar-group", true);
+            builder.AddAttribute(1, "cs-toolbar-group", true);
 
             for (var i = 0; i < buttons.Length; i++)
             {
@@ -801,7 +895,7 @@ namespace Garmerio.Components.FormInput
 
             if (withDivider)
             {
-                builder.AddMarkupContent(8, " <span sf-toolbar-divider></span>");
+                builder.AddMarkupContent(8, " <span cs-toolbar-divider></span>");
             }
 
             builder.CloseElement();
@@ -814,13 +908,13 @@ namespace Garmerio.Components.FormInput
         /// capture. A null defaultValue leaves DefaultValue unset, so the textbox keeps its own
         /// default.
         /// </summary>
-        private static void AddPanelTextbox(RenderTreeBuilder builder, int sequence, string placeholder, string label, string defaultValue, string minLength, string maxLength, Action<SfTextboxComponent> capture)
+        private static void AddPanelTextbox(RenderTreeBuilder builder, int sequence, string placeholder, string label, string defaultValue, string minLength, string maxLength, Action<CsTextbox> capture)
         {
             builder.OpenRegion(sequence);
-            builder.OpenComponent<SfGridItemComponent>(0);
+            builder.OpenComponent<CsGridItem>(0);
             builder.AddAttribute(1, "ChildContent", (RenderFragment)(item =>
             {
-                item.OpenComponent<SfTextboxComponent>(0);
+                item.OpenComponent<CsTextbox>(0);
                 item.AddAttribute(1, "Placeholder", placeholder);
                 item.AddAttribute(2, "Label", label);
 
@@ -832,7 +926,7 @@ namespace Garmerio.Components.FormInput
                 item.AddAttribute(4, "Scale", 0.75);
                 item.AddAttribute(5, "MinLength", minLength);
                 item.AddAttribute(6, "MaxLength", maxLength);
-                item.AddComponentReferenceCapture(7, component => capture((SfTextboxComponent)component));
+                item.AddComponentReferenceCapture(7, component => capture((CsTextbox)component));
                 item.CloseComponent();
             }));
             builder.CloseComponent();
@@ -843,13 +937,13 @@ namespace Garmerio.Components.FormInput
         /// Same pattern as the textbox. A null defaultValue leaves the checkbox's own default in
         /// place.
         /// </summary>
-        private static void AddPanelCheckbox(RenderTreeBuilder builder, int sequence, string label, bool? defaultValue, Action<SfCheckboxComponent> capture)
+        private static void AddPanelCheckbox(RenderTreeBuilder builder, int sequence, string label, bool? defaultValue, Action<CsCheckbox> capture)
         {
             builder.OpenRegion(sequence);
-            builder.OpenComponent<SfGridItemComponent>(0);
+            builder.OpenComponent<CsGridItem>(0);
             builder.AddAttribute(1, "ChildContent", (RenderFragment)(item =>
             {
-                item.OpenComponent<SfCheckboxComponent>(0);
+                item.OpenComponent<CsCheckbox>(0);
                 item.AddAttribute(1, "Label", label);
                 item.AddAttribute(2, "Scale", 0.75);
 
@@ -860,7 +954,7 @@ namespace Garmerio.Components.FormInput
 
                 item.AddAttribute(4, "TrueLabel", "Yes");
                 item.AddAttribute(5, "FalseLabel", "No");
-                item.AddComponentReferenceCapture(6, component => capture((SfCheckboxComponent)component));
+                item.AddComponentReferenceCapture(6, component => capture((CsCheckbox)component));
                 item.CloseComponent();
             }));
             builder.CloseComponent();
@@ -870,7 +964,7 @@ namespace Garmerio.Components.FormInput
         private static void AddPanelButton(RenderTreeBuilder builder, int sequence, string text, EventCallback<MouseEventArgs> onClick)
         {
             builder.OpenRegion(sequence);
-            builder.OpenComponent<SfGridItemComponent>(0);
+            builder.OpenComponent<CsGridItem>(0);
             // The column span from 1 to -1 makes the button take a full row at the breakpoint
             // named by the "Tabp" prefix, below the three input columns.
             builder.AddAttribute(1, "TabpColStart", "1");

@@ -5,23 +5,23 @@ using Microsoft.AspNetCore.Components.Web;
 namespace Garmerio.Components.UI
 {
     /// <summary>
-    /// Wraps content in nested sf-scroll elements and adds a fixed "scrollable" hint with a
+    /// Wraps content in nested cs-scroll elements and adds a fixed "scrollable" hint with a
     /// left-arrow icon after the inner area.
     /// </summary>
-    public class SfScrollComponent : ComponentBase
+    public class CsScroll : ComponentBase
     {
         [Parameter]
         public RenderFragment ChildContent { get; set; }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            builder.OpenElement(0, "sf-scroll");
-            builder.OpenElement(1, "sf-scroll-inner");
-            builder.OpenElement(2, "sf-scroll-content");
+            builder.OpenElement(0, "cs-scroll");
+            builder.OpenElement(1, "cs-scroll-inner");
+            builder.OpenElement(2, "cs-scroll-content");
             builder.AddContent(3, ChildContent);
             builder.CloseElement();
             builder.CloseElement();
-            // The hint is placed inside sf-scroll but outside sf-scroll-inner, so it does not
+            // The hint is placed inside cs-scroll but outside cs-scroll-inner, so it does not
             // scroll with the content.
             builder.AddMarkupContent(4, "\r\n\t");
             builder.AddMarkupContent(5, "<div><i class=\"fal fa-long-arrow-left\"></i>scrollable</div>");

@@ -1,0 +1,64 @@
+using System.Threading.Tasks;
+using Bunit;
+using Garmerio.Components.FormInput;
+using Xunit;
+
+namespace Garmerio.Tests
+{
+    public class CsTextboxValidationTests : BunitContext
+    {
+        public CsTextboxValidationTests() { JSInterop.Mode = JSRuntimeMode.Loose; }
+
+        private async Task<(bool Valid, string Markup)> Validate(string value, System.Action<ComponentParameterCollectionBuilder<CsTextbox>> parameters, CsTextbox.CsTextboxOptions options = null)
+        {
+            var cut = Render<CsTextbox>(p => { parameters(p); p.Add(x => x.Value, value); });
+            var valid = await cut.InvokeAsync(() => options == null ? cut.Instance.Validate() : cut.Instance.Validate(options));
+            return (valid, cut.Markup);
+        }
+
+        [Fact]
+        public async Task EmptyRequiredFieldShowsOnlyTheRequiredText()
+        {
+            var result = await Validate("", p => p.Add(x => x.Required, true).Add(x => x.RequiredText, "Name is required").Add(x => x.MinLength, "3"));
+            Assert.False(result.Valid);
+            Assert.Contains("Name is required", result.Markup);
+            Assert.DoesNotContain("at least", result.Markup);
+        }
+
+        [Theory]
+        [InlineData("ab", "Must be at least 3 characters")]
+        [InlineData("abcdefg", "Must be fewer than 5 characters")]
+        public async Task LengthOutsideTheLimitsIsInvalid(string value, string message)
+        {
+            var result = await Validate(value, p => p.Add(x => x.MinLength, "3").Add(x => x.MaxLength, "5"));
+            Assert.False(result.Valid);
+            Assert.Contains(message, result.Markup);
+        }
+
+        [Fact]
+        public async Task PatternDecidesValidity()
+        {
+            System.Action<ComponentParameterCollectionBuilder<CsTextbox>> code = p => p.Add(x => x.ValidationPattern, "^[0-9]{6,6}$").Add(x => x.ValidationText, "Must be 6 numbers");
+            Assert.False((await Validate("12a456", code)).Valid);
+            Assert.True((await Validate("123456", code)).Valid);
+        }
+
+        [Fact]
+        public async Task EmailTypeChecksTheAddressFormat()
+        {
+            var result = await Validate("not-an-email", p => p.Add(x => x.InputType, "email"));
+            Assert.False(result.Valid);
+            Assert.Contains("Invalid email address format", result.Markup);
+        }
+
+        [Fact]
+        public async Task MustMatchComparesExactly()
+        {
+            var options = new CsTextbox.CsTextboxOptions { MustMatchValue = "Secret1!", MustMatchText = "Passwords must match" };
+            var mismatch = await Validate("secret1!", p => { }, options);
+            Assert.False(mismatch.Valid);
+            Assert.Contains("Passwords must match", mismatch.Markup);
+            Assert.True((await Validate("Secret1!", p => { }, options)).Valid);
+        }
+    }
+}
