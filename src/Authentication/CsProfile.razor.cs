@@ -90,7 +90,7 @@ namespace Garmerio.Components.Authentication
         {
             switch (Avatar.Status)
             {
-                case CsImageCropper.CropperStatus.NoUpdates:
+                case CsImageCropper.CropperStatus.None:
                     break;
                 case CsImageCropper.CropperStatus.Deleted:
                     Avatar.DefaultImageUrl = string.Empty;
@@ -168,7 +168,7 @@ namespace Garmerio.Components.Authentication
                 {
                     // The route comes from the runtime type name, so a Member and a plain User
                     // each post to their own content endpoint.
-                    var _apiResult = await DataService.PostAsync(APIRouteService.ContentUrl(StateService.CurrentUser.GetType().Name), ChangedUser, onProgress: async (int pct) => {
+                    var _apiResult = await DataService.PostAsync(APIRouteService.ContentUrl(StateService.CurrentUser.GetType().Name), ChangedUser, progressDelegateMethod: async (int pct) => {
                         // A progress value of 0 shows just "Saving"; after that the percentage is
                         // appended, e.g. 45 becomes "Saving 45%".
                         saveButtonText = "<i class=\"far fa-sync fa-spin\"></i> Saving" + (pct == 0 ? "" : " " + pct.ToString() + "%");
@@ -193,7 +193,7 @@ namespace Garmerio.Components.Authentication
                             await DataService.CacheAdd("authContent", "user", _user);
 
                             // set current user
-                            await DataService.SetCurrentUser(_user, authenticate: true);
+                            await DataService.SetCurrentUser(_user);
 
                             errorMessage = StateService.CreateResult(IStateService.ResultType.Success, "Profile updated!", resultId);
                         }
@@ -253,7 +253,7 @@ namespace Garmerio.Components.Authentication
 
                 try
                 {
-                    var _apiResult = await DataService.PostAsync(APIRouteService.ContentUrl(StateService.CurrentUser.GetType().Name), ChangedUser, onProgress: async (int pct) => {
+                    var _apiResult = await DataService.PostAsync(APIRouteService.ContentUrl(StateService.CurrentUser.GetType().Name), ChangedUser, progressDelegateMethod: async (int pct) => {
                         changeUsernameButtonText = "<i class=\"far fa-sync fa-spin\"></i> Saving" + (pct == 0 ? "" : " " + pct.ToString() + "%");
                         StateHasChanged();
                         await Task.FromResult<object>(null);
@@ -349,7 +349,7 @@ namespace Garmerio.Components.Authentication
                             await StateService.SetSignedIn(_auth.User, _auth.AccessToken);
 
                             // update password and save changes
-                            var _apiResult = await DataService.PostAsync(APIRouteService.ContentUrl(StateService.CurrentUser.GetType().Name), ChangedUser, onProgress: async (int pct) => {
+                            var _apiResult = await DataService.PostAsync(APIRouteService.ContentUrl(StateService.CurrentUser.GetType().Name), ChangedUser, progressDelegateMethod: async (int pct) => {
                                 changePasswordButtonText = "<i class=\"far fa-sync fa-spin\"></i> Saving" + (pct == 0 ? "" : " " + pct.ToString() + "%");
                                 StateHasChanged();
                                 await Task.FromResult<object>(null);
@@ -499,7 +499,7 @@ namespace Garmerio.Components.Authentication
                         await DataService.CacheAdd("authContent", "user", _member);
 
                         // set current user
-                        await DataService.SetCurrentUser((UserBase)_member, authenticate: true);
+                        await DataService.SetCurrentUser((UserBase)_member);
                     }
 
                     // Changes made in OnAfterRenderAsync do not trigger a render on their own.

@@ -25,7 +25,6 @@ using System.Security.Policy;
 using Microsoft.Extensions.Configuration;
 using HttpReceiver = Microsoft.AspNetCore.Http;
 using static Garmerio.Core.Models.UserProfile;
-using Garmerio.Components.FormInput.Utilities;
 
 namespace Garmerio.Components.Authentication
 {

@@ -50,7 +50,7 @@ namespace Garmerio.Components.Backoffice
     private void PreprocessImages(Garmerio.API.Models.User.User user)
     {
       // Check status
-      if (Avatar.Status != FormInput.CsImageCropper.CropperStatus.NoChange)
+      if (Avatar.Status != FormInput.CsImageCropper.CropperStatus.None)
       {
         // Marked for deletion?
         if (Avatar.Status == FormInput.CsImageCropper.CropperStatus.Deleted)

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using Bunit;
+using ApiServer;
+using Garmerio.Services;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Garmerio.Tests
+{
+    /// <summary>
+    /// A bUnit context with the library's own registration, talking to a fresh API stand-in in
+    /// process (its data file as shipped).
+    /// </summary>
+    public abstract class ApiTestContext : BunitContext
+    {
+        protected const string Prefix = "http://localhost/api/";
+        protected readonly WebApplication Api;
+
+        protected ApiTestContext()
+        {
+            JSInterop.Mode = JSRuntimeMode.Loose;
+            Api = ApiServerApp.Build(new string[0], builder => builder.WebHost.UseTestServer());
+            Api.StartAsync().GetAwaiter().GetResult();
+            Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { { "ApiPrefix", Prefix }, { "ClientPrefix", "http://localhost:5000/" } }).Build());
+            Services.AddGarmerio();
+            Services.AddScoped(_ => Api.GetTestClient());
+        }
+
+        protected IStateService State => Services.GetRequiredService<IStateService>();
+        protected IDataService Data => Services.GetRequiredService<IDataService>();
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            if (disposing) Api.DisposeAsync().AsTask().GetAwaiter().GetResult();
+        }
+    }
+}
