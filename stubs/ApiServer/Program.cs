@@ -54,8 +54,16 @@ namespace ApiServer
         public static Answer Fail(int code, string message) => new Answer(code, null, null, message);
     }
 
-    public static class ApiServerApp
+    public static partial class ApiServerApp
     {
+        /// <summary>Each area's routes, in a file of its own (Routes.Area.cs).</summary>
+        static partial void MapAccount(Action<string, string, Func<Call, Answer>> map);
+        static partial void MapEditor(Action<string, string, Func<Call, Answer>> map);
+        static partial void MapLearning(Action<string, string, Func<Call, Answer>> map);
+        static partial void MapCommunity(Action<string, string, Func<Call, Answer>> map);
+        static partial void MapAdministration(Action<string, string, Func<Call, Answer>> map);
+        static partial void MapReports(Action<string, string, Func<Call, Answer>> map);
+
         public static WebApplication Build(string[] args, Action<WebApplicationBuilder> configure = null)
         {
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
@@ -90,6 +98,12 @@ namespace ApiServer
             Map("GET", "auth/superuser", HasSuperUser);
             Map("POST", "auth/superuser/create", CreateSuperUser);
             Map("POST", "member/signup/2", CompleteSignup);
+            MapAccount(Map);
+            MapEditor(Map);
+            MapLearning(Map);
+            MapCommunity(Map);
+            MapAdministration(Map);
+            MapReports(Map);
             return app;
         }
 
