@@ -595,5 +595,12 @@ namespace ApiServer
 
         /// <summary>The stand-in sends no mail: it writes it to its console.</summary>
         public static void Mail(string to, string subject, string body) => Console.WriteLine($"[mail] to {to}: {subject}{Environment.NewLine}{body}");
+
+        /// <summary>A new six-digit code for this purpose and email, held until it is used.</summary>
+        public string IssueCode(string purpose, string email)
+        {
+            if (!codes.TryGetValue(purpose, out var byEmail)) { codes[purpose] = byEmail = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase); }
+            return byEmail[email] = Random.Shared.Next(0, 1000000).ToString("000000");
+        }
     }
 }

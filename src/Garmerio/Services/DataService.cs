@@ -8,6 +8,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Garmerio.API.Models.Attributes;
 using Garmerio.API.Models.Response;
@@ -289,7 +290,7 @@ namespace Garmerio.Services
 			var chunkSize = overrideChunks.HasValue && overrideChunks.Value > 0 ? Math.Max(1, body.Length / overrideChunks.Value + 1) : ChunkSizeBytes;
 			if (progressDelegateMethod != null) await progressDelegateMethod(0);
 			var request = Request(HttpMethod.Post, url);
-			request.Content = new ProgressContent(body, chunkSize, progressDelegateMethod);
+			request.Content = new ProgressContent(body, chunkSize, OnCallersContext(progressDelegateMethod));
 			var response = await Send(request);
 			if (progressDelegateMethod != null) await progressDelegateMethod(100);
 			return response;
@@ -298,6 +299,26 @@ namespace Garmerio.Services
 		public async Task<HttpResponseMessage> DeleteAsync(string url, IDictionary<string, object> queryString = null, bool unpublished = false)
 		{
 			return await HttpClient.SendAsync(Request(HttpMethod.Delete, BuildUrl(url, queryString, ("unpublished", unpublished ? true : null))));
+		}
+
+		/// <summary>
+		/// The delegate run on the caller's synchronization context (a component's renderer), since the
+		/// body is written on another thread.
+		/// </summary>
+		private static Func<int, Task> OnCallersContext(Func<int, Task> progress)
+		{
+			var context = SynchronizationContext.Current;
+			if (progress == null || context == null) return progress;
+			return percent =>
+			{
+				var done = new TaskCompletionSource();
+				context.Post(async _ =>
+				{
+					try { await progress(percent); done.SetResult(); }
+					catch (Exception e) { done.SetException(e); }
+				}, null);
+				return done.Task;
+			};
 		}
 
 		/// <summary>
