@@ -56,10 +56,17 @@ namespace ApiServer
         /// <summary>The model type a route names (DataEntity and its subtypes; "User" is the administrator).</summary>
         public static Type FindType(string name) => name != null && types.TryGetValue(name, out Type type) ? type : null;
 
+        /// <summary>The data file, then each area's data.{area}.json beside it.</summary>
         public static Store Load(string path)
         {
             if (!File.Exists(path)) { throw new FileNotFoundException("The API stand-in's data file is missing", path); }
             var file = (DataFile)Json.Read(File.ReadAllText(path), typeof(DataFile));
+            foreach (string area in Directory.GetFiles(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path) + ".*.json").OrderBy(f => f))
+            {
+                var more = (DataFile)Json.Read(File.ReadAllText(area), typeof(DataFile));
+                file.Entities.AddRange(more.Entities);
+                foreach (var purpose in more.Codes) { file.Codes[purpose.Key] = purpose.Value; }
+            }
             var store = new Store();
             foreach (var purpose in file.Codes)
             {
