@@ -595,5 +595,22 @@ namespace ApiServer
 
         /// <summary>The stand-in sends no mail: it writes it to its console.</summary>
         public static void Mail(string to, string subject, string body) => Console.WriteLine($"[mail] to {to}: {subject}{Environment.NewLine}{body}");
+
+        // ---------------------------------------------------------------- for a member's learning (Routes.Learning.cs)
+
+        /// <summary>A course's lesson pages in reading order, as the view sees them.</summary>
+        public List<Lesson> PagesOf(Guid rootId, View view) => Pages(rootId, view);
+
+        /// <summary>The course content at the top of the tree the entity is in (the entity itself at the top), if any.</summary>
+        public CourseContent CourseOf(DataEntity entity) => RootOf(entity, null);
+
+        /// <summary>Changes a value the server keeps beside a record's content (a count), in the record and every stored version.</summary>
+        public void Amend(Guid id, Action<DataEntity> change)
+        {
+            DataEntity record = Find(id);
+            if (record == null) { return; }
+            change(record);
+            foreach (DataEntity version in history[id]) { change(version); }
+        }
     }
 }

@@ -22,7 +22,6 @@ using Tewr.Blazor.FileReader;
 using Garmerio.API.Models;
 using Garmerio.API.Models.Content;
 using Garmerio.Core.Models;
-using Garmerio.Components.Client.Services;
 using Garmerio.Components.UI;
 
 namespace Garmerio.Components.Client.ContentBlocks

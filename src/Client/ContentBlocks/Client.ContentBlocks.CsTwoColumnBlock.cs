@@ -18,7 +18,6 @@ using System.Linq;
 
 using Garmerio.API.Models;
 using Garmerio.Core.Models;
-using Garmerio.Components.Client.Services;
 using Garmerio.Components.UI;
 
 namespace Garmerio.Components.Client.ContentBlocks

@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 
 using Garmerio.API.Models;
 using Garmerio.Core.Models;
-using Garmerio.Components.Client.Services;
 using Garmerio.Components.UI;
 
 namespace Garmerio.Components.Client.ContentBlocks

@@ -96,7 +96,6 @@ namespace Garmerio.API.Models.Community
         public DataEntity TopContent { get; set; }
 
         public bool AwaitingApproval { get; set; }
-        public bool Deleted { get; set; }
         public bool DislikeThresholdReached { get; set; }
 
         public int NumDirectPosts { get; set; }

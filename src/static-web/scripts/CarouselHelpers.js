@@ -46,6 +46,20 @@ window.CarouselHelpers = (function () {
         buildNodes(c);
     }
 
+    // Whether the dots show at the current width: the carousel's --cs-{size}-show-nodes (or
+    // --cs-show-nodes) set on the dot strip, from the current size down; shown when none is set.
+    function showNodes(nodes) {
+        var rems = window.innerWidth / remPixels(), sizes = ["phab"];
+        if (rems >= 48) sizes.unshift("tabp");
+        if (rems >= 64) sizes.unshift("tabl");
+        if (rems >= 90) sizes.unshift("elas");
+        for (var i = 0; i < sizes.length; i++) {
+            var v = nodes.style.getPropertyValue("--cs-" + sizes[i] + "-show-nodes").trim();
+            if (v) return v !== "0";
+        }
+        return nodes.style.getPropertyValue("--cs-show-nodes").trim() !== "0";
+    }
+
     function buildNodes(c) {
         var nodes = document.getElementById(c.id + "-nodes");
         if (!nodes) return;
@@ -57,13 +71,14 @@ window.CarouselHelpers = (function () {
             var slide = all[i];
             var label = slide ? slide.getAttribute("data-node-label") : "";
             var known = c.states[i] !== undefined ? c.states[i] : (slide ? slide.getAttribute("data-default-state") : "");
-            if (label) dot.textContent = label;
+            // A label may be markup (an icon).
+            if (label) dot.innerHTML = label;
             if (known) dot.classList.add(known);
             if (i === c.index) dot.classList.add("active");
             dot.addEventListener("click", scrollTo.bind(null, c.id, i));
             nodes.appendChild(dot);
         }
-        nodes.style.display = pages <= 1 && nodes.classList.contains("hide-single-node") ? "none" : "";
+        nodes.style.display = !showNodes(nodes) || (pages <= 1 && nodes.classList.contains("hide-single-node")) ? "none" : "";
     }
 
     function scrollTo(id, index) {

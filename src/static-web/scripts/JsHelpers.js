@@ -1,5 +1,6 @@
-// JsHelpers: focus, clipboard, closing the tree and menu layouts, and dragging units onto drop
-// targets (through interact.js where the host page loads it), for the library's C# and markup.
+// JsHelpers: focus, clipboard, closing the tree and menu layouts, hiding and showing elements, downloads,
+// and dragging units onto drop targets (through interact.js where the host page loads it), for the
+// library's C# and markup.
 window.JsHelpers = (function () {
     "use strict";
 
@@ -43,6 +44,31 @@ window.JsHelpers = (function () {
         closeMenu: function (id) {
             var el = byId(id);
             if (el) el.classList.remove("open");
+        },
+        // Hidden elements carry the "hide" class.
+        hideObject: function (id) {
+            var el = byId(id);
+            if (el) el.classList.add("hide");
+        },
+        unhideObject: function (id) {
+            var el = byId(id);
+            if (el) el.classList.remove("hide");
+        },
+        // Hides every element of the class.
+        hideObjects: function (className) {
+            Array.prototype.forEach.call(document.getElementsByClassName(className), function (el) {
+                el.classList.add("hide");
+            });
+        },
+        // Saves the file at the address under the name given.
+        download: function (url, filename) {
+            var link = document.createElement("a");
+            link.href = url;
+            link.download = filename || "";
+            link.style.display = "none";
+            document.body.appendChild(link);
+            link.click();
+            document.body.removeChild(link);
         },
         // Elements matching the selector (now or later) can be dragged; they snap back when
         // dropped, since the drop target's handler reorders the items in C#.
