@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Garmerio.API.Models.Content;
 using Garmerio.Services;
@@ -157,7 +158,7 @@ namespace Garmerio.Components.Client.ContentBlocks
                             __builder3.OpenElement(76, "p");
                             __builder3.AddAttribute(77, "class", "signature");
                             __builder3.AddMarkupContent(78, "\r\n                                    ");
-                            __builder3.AddContent(79, CsTree.Course.Instructor);
+                            __builder3.AddContent(79, CsTree.Course.Instructor?.FirstOrDefault());
                             __builder3.AddMarkupContent(80, "\r\n                                ");
                             __builder3.CloseElement();
                             __builder3.AddMarkupContent(81, "\r\n");

@@ -62,6 +62,8 @@ namespace Garmerio.API.Models.Community
         public PropertyItem<ContentImage> Thumbnail { get; set; } = new PropertyItem<ContentImage>();
 
         public Guid[] Members { get; set; }
+        /// <summary>The posts of its discussion (replies, for a post), each a child record under "Posts".</summary>
+        public EntityList<Post> Posts { get; set; } = new EntityList<Post>();
         public int NumDirectPosts { get; set; }
         public int NumTotalPosts { get; set; }
     }
@@ -98,6 +100,8 @@ namespace Garmerio.API.Models.Community
         public bool AwaitingApproval { get; set; }
         public bool DislikeThresholdReached { get; set; }
 
+        /// <summary>The posts of its discussion (replies, for a post), each a child record under "Posts".</summary>
+        public EntityList<Post> Posts { get; set; } = new EntityList<Post>();
         public int NumDirectPosts { get; set; }
         public int NumTotalPosts { get; set; }
         public int Likes { get; set; }

@@ -8,6 +8,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Garmerio.API.Models.Attributes;
 using Garmerio.API.Models.Response;
@@ -289,7 +290,20 @@ namespace Garmerio.Services
 			var chunkSize = overrideChunks.HasValue && overrideChunks.Value > 0 ? Math.Max(1, body.Length / overrideChunks.Value + 1) : ChunkSizeBytes;
 			if (progressDelegateMethod != null) await progressDelegateMethod(0);
 			var request = Request(HttpMethod.Post, url);
-			request.Content = new ProgressContent(body, chunkSize, progressDelegateMethod);
+			// The body is written off the caller's thread: the share sent is told on the caller's own context
+			// (a component's), where the delegate may render.
+			var context = SynchronizationContext.Current;
+			Func<int, Task> progress = progressDelegateMethod == null || context == null ? progressDelegateMethod : pct =>
+			{
+				var told = new TaskCompletionSource();
+				context.Post(async _ =>
+				{
+					try { await progressDelegateMethod(pct); told.SetResult(); }
+					catch (Exception e) { told.SetException(e); }
+				}, null);
+				return told.Task;
+			};
+			request.Content = new ProgressContent(body, chunkSize, progress);
 			var response = await Send(request);
 			if (progressDelegateMethod != null) await progressDelegateMethod(100);
 			return response;
