@@ -162,6 +162,20 @@ namespace Garmerio.Tests
             cut.WaitForAssertion(() => Assert.Contains("Please enter a comment", cut.Find("[cs-community-reply]").TextContent), Wait);
         }
 
+        [Fact]
+        public async Task AVideoIsDoneWhenItsPlayerSaysItEnded()
+        {
+            await SignIn();
+            VimeoUnit video = (await Read<Lesson>(Page2)).Units.OfType<VimeoUnit>().Single();
+            UnitBase done = null;
+            var cut = Render<CsVimeoBlock>(p => p.Add(x => x.Content, video).Add(x => x.OnComplete, unit => done = unit));
+            var init = JSInterop.VerifyInvoke("VimeoHelpers.initVideo");
+            Assert.Equal(video.Id.Value.GuidToId(), init.Arguments[0]);
+            Assert.Null(done);
+            await cut.InvokeAsync(() => cut.Instance.VideoWatched());
+            Assert.Same(video, done);
+        }
+
         // ---------------------------------------------------------------- the rules
 
         /// <summary>The blocks a page lists (a section is drawn by CsSectionBlock itself, around the blocks after it).</summary>
