@@ -141,7 +141,8 @@ namespace Garmerio.Tests
         public async Task AMemberLikesAnArticle()
         {
             await SignIn();
-            var cut = Render<CsLikeDislike>(p => p.Add(x => x.Content, State.Get<Article>(Article.ToString()).Result.ContentItem));
+            Article shown = (await State.Get<Article>(Article.ToString())).ContentItem;
+            var cut = Render<CsLikeDislike>(p => p.Add(x => x.Content, shown));
             cut.FindAll("a").First(a => a.TextContent.Contains("Like")).Click();
             cut.WaitForAssertion(() => Assert.Contains("Remove like", cut.Markup), Wait);
             var article = await Read<Article>(Article);
