@@ -271,7 +271,7 @@ namespace ApiServer
             var match = pages.FirstOrDefault(x => Store.NormalizePath(x.Shown.Url) == path);
             if (match.Record == null) { match = pages.FirstOrDefault(x => Store.NormalizePath(x.Shown.Url) == bare); }
             if (match.Record == null) { match = pages.FirstOrDefault(x => x.Shown.Slug != null && Store.NormalizePath(x.Shown.Slug) == bare); }
-            return match.Record == null ? NotFound() : Answer.Ok(call.Store.Compose(match.Record, view, view.Depth));
+            return match.Record == null ? NotFound() : ForMember(call, Answer.Ok(call.Store.Compose(match.Record, view, view.Depth)));
         }
 
         /// <summary>Entities of a type scored by the weighted fields against the query, as SearchResults.</summary>

@@ -609,5 +609,22 @@ namespace ApiServer
             if (!codes.TryGetValue(purpose, out var byEmail)) { codes[purpose] = byEmail = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase); }
             return byEmail[email] = Random.Shared.Next(0, 1000000).ToString("000000");
         }
+
+        // ---------------------------------------------------------------- for a member's learning (Routes.Learning.cs)
+
+        /// <summary>A course's lesson pages in reading order, as the view sees them.</summary>
+        public List<Lesson> PagesOf(Guid rootId, View view) => Pages(rootId, view);
+
+        /// <summary>The course content at the top of the tree the entity is in (the entity itself at the top), if any.</summary>
+        public CourseContent CourseOf(DataEntity entity) => RootOf(entity, null);
+
+        /// <summary>Changes a value the server keeps beside a record's content (a count), in the record and every stored version.</summary>
+        public void Amend(Guid id, Action<DataEntity> change)
+        {
+            DataEntity record = Find(id);
+            if (record == null) { return; }
+            change(record);
+            foreach (DataEntity version in history[id]) { change(version); }
+        }
     }
 }
