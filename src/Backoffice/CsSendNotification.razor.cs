@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using Halide;
 using System.Linq;
 using Garmerio.Shared.Services;
-using Garmerio.Core.Models;
 
 namespace Garmerio.Components.Backoffice {
     public partial class CsSendNotification {
@@ -92,7 +91,7 @@ namespace Garmerio.Components.Backoffice {
 
             Notification.Author.Entity = StateService.CurrentUser as User;
             var result = await DataService.PostAsync<Notification>(APIRouteService.ContentUrl("Notification"),
-                Notification, onProgressChange: async (pct) => {
+                Notification, progressDelegateMethod: async (pct) => {
                     // A percentage of 0 shows "Sending...", and 40 shows "Sending... 40%".
                     await StateService.SetButtonState(SendButton, "Sending..." + (pct == 0 ? "" : " " + pct.ToString() + "%"), "busy", () => StateHasChanged());
                 });

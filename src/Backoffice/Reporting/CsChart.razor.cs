@@ -73,11 +73,11 @@ namespace Garmerio.Components.Backoffice.Reporting
                         // Must match a key the RenderChart switch handles; "30" falls through to
                         // the default 30-day range.
                         item.AddAttribute(26, "DefaultValue", (object)"30");
-                        item.AddAttribute(27, "Options", new Dictionary<string, object>
+                        item.AddAttribute(27, "Options", new List<ListboxOption>
                         {
-                            { "Last 30 Days", "30" },
-                            { "This Quarter", "Q" },
-                            { "This Year", "Y" }
+                            new("Last 30 Days", "30"),
+                            new("This Quarter", "Q"),
+                            new("This Year", "Y")
                         });
                         item.AddComponentReferenceCapture(28, value => Range = (CsListbox)value);
                         item.CloseComponent();

@@ -1,7 +1,6 @@
 using Fynydd.Halide;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
-using Garmerio.Components.Backoffice.Layouts;
 using Garmerio.Components.FormInput;
 using Garmerio.Components.UI;
 using Garmerio.Core.Models;

@@ -40,7 +40,7 @@ partial class CsChartPassFail
                     // Display text maps to a period code: "30" days, "Q" quarter, "Y" year.
                     // Without an empty option the first entry, last 30 days, is the initial
                     // choice.
-                    __builder4.AddAttribute(18, "Options", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.Dictionary<System.String, System.Object>>(new System.Collections.Generic.Dictionary<System.String, System.Object>() { { "Last 30 Days", "30" }, { "This Quarter", "Q" }, { "This Year", "Y" } }));
+                    __builder4.AddAttribute(18, "Options", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.List<ListboxOption>>(new System.Collections.Generic.List<ListboxOption>() { new("Last 30 Days", "30"), new("This Quarter", "Q"), new("This Year", "Y") }));
                     __builder4.CloseComponent();
                 }));
                 __builder3.CloseComponent();

@@ -56,6 +56,9 @@ namespace Garmerio.API.Models.User
         /// <summary>The person's roles (MemberRole for members, UserRole for administrators).</summary>
         public virtual PointerList<DataEntity> Roles { get; set; } = new PointerList<DataEntity>();
 
+        /// <summary>A person's name is their full name (what the content cards and pickers show), else the one set.</summary>
+        public override string Name { get => FullName.Length > 0 ? FullName : base.Name; set => base.Name = value; }
+
         public new UserBase Clone()
         {
             return (UserBase)base.Clone();

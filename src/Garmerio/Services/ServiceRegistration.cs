@@ -17,6 +17,7 @@ namespace Garmerio.Services
 			services.AddMemoryCache();
 			services.AddHttpContextAccessor();
 			services.AddSingleton<Halide.ICacheService, Halide.MemoryCacheService>();
+			services.AddSingleton<ICachingService, CachingService>();
 			services.AddScoped(_ => new HttpClient { Timeout = TimeSpan.FromSeconds(ApiSettings.TimeoutSeconds) });
 			services.AddScoped<IAPIRouteService, APIRouteService>();
 			services.AddScoped<IClientRouteService, ClientRouteService>();

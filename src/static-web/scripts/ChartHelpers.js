@@ -1,6 +1,7 @@
 // ChartHelpers: the dashboard's pie and trend-line charts, drawn with Chart.js (Chart.min.js,
 // loaded by the BackOffice host) into a canvas made inside the chart's element. The data come
-// as Google-style tables: a header row, then one row per slice or per point.
+// as Google-style tables: a header row, then one row per slice or per point. The activity line
+// charts draw on a canvas of their own, given its labels and one count per label.
 window.ChartHelpers = (function () {
     "use strict";
 
@@ -21,6 +22,40 @@ window.ChartHelpers = (function () {
             charts[id].destroy();
             delete charts[id];
         }
+    }
+
+    // A line chart on the canvas with this id; the canvas may still be on its way into the page,
+    // so it is looked for again on the next frames.
+    function drawLineChart(canvasId, labels, data, yAxisLabel, tries) {
+        var canvas = document.getElementById(String(canvasId));
+        if (!canvas || !window.Chart) {
+            if (tries > 0) window.requestAnimationFrame(function () { drawLineChart(canvasId, labels, data, yAxisLabel, tries - 1); });
+            return;
+        }
+        disposeChart(canvasId);
+        charts[canvasId] = new Chart(canvas.getContext("2d"), {
+            type: "line",
+            data: {
+                labels: labels || [],
+                datasets: [{
+                    data: data || [],
+                    borderColor: "#00A8EB",
+                    backgroundColor: "rgba(0, 168, 235, 0.15)",
+                    pointRadius: 2,
+                    lineTension: 0.3
+                }]
+            },
+            options: {
+                legend: { display: false },
+                animation: { duration: 400 },
+                scales: {
+                    yAxes: [{
+                        ticks: { beginAtZero: true, precision: 0 },
+                        scaleLabel: { display: !!yAxisLabel, labelString: yAxisLabel || "" }
+                    }]
+                }
+            }
+        });
     }
 
     function remPixels() {
@@ -89,6 +124,20 @@ window.ChartHelpers = (function () {
         },
         disposeGoogleChart: function (id) {
             disposeChart(id);
+        },
+        initLineChart: function (canvasId, labels, data, yAxisLabel) {
+            drawLineChart(canvasId, labels, data, yAxisLabel, 20);
+        },
+        renderChart: function (canvasId, labels, data, yAxisLabel) {
+            var chart = charts[canvasId];
+            if (!chart || chart.canvas !== document.getElementById(String(canvasId))) {
+                drawLineChart(canvasId, labels, data, yAxisLabel, 20);
+                return;
+            }
+            chart.data.labels = labels || [];
+            chart.data.datasets[0].data = data || [];
+            chart.options.scales.yAxes[0].scaleLabel = { display: !!yAxisLabel, labelString: yAxisLabel || "" };
+            chart.update();
         }
     };
 })();
