@@ -127,10 +127,10 @@ namespace Garmerio.Components.Backoffice
                         };
                     }
 
-                    API.Models.Response.APIResponse<QuickItem> Response = await DataService.PostAsync<QuickItem>(
+                    API.Models.Response.APIResponse Response = await DataService.PostAsync<QuickItem>(
                         APIRouteService.ContentUrl("QuickItem"),
                         Item,
-                        progressFunction: async pct => {
+                        progressDelegateMethod: async pct => {
                             // A zero percentage shows "Creating..." alone; 45 gives "Creating...
                             // 45%".
                             await StateService.SetButtonState(CreateButton, "Creating..." + (pct == 0 ? "" : $" {pct}%"), "busy", () => StateHasChanged());

@@ -223,7 +223,7 @@ namespace Garmerio.Components.Backoffice.Editor
                             item.OpenComponent<CsHeading>(13);
                             item.AddAttribute(14, "ShowBottomMargin", Content.Id.HasValue);
                             item.AddAttribute(15, "HeadingTag", "h1");
-                            item.AddAttribute(16, "HeadingText", "Duplicate &ldquo;" + ContentExtensions.GetName(Content) + "&rdquo;?");
+                            item.AddAttribute(16, "HeadingText", "Duplicate &ldquo;" + Extensions.ContentExtensions.GetName(Content) + "&rdquo;?");
                             item.CloseComponent();
 
                             if (Content.Id.HasValue)

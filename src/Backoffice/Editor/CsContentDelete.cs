@@ -115,7 +115,7 @@ namespace Garmerio.Components.Backoffice.Editor
                                 // The node is removed from the tree in place and the parent
                                 // becomes the current page, so the tree stays consistent without
                                 // reloading it.
-                                CsTree.DeleteItemByContentId(CsTree.RootContent, Content.Id.Value);
+                                CsTree.DeleteItemByContentId(CsTree.RootContent, Content.Id.Value, null);
                                 if (editableContent != null && editableContent.ParentId != null)
                                 {
                                     CsTree.SetCurrentPageId(editableContent.ParentId);

@@ -1,5 +1,4 @@
 using Garmerio.API.Models.Attributes;
-using Garmerio.Components.Editor;
 using Garmerio.Components.FormInput;
 using Garmerio.Components.Navigation;
 using Garmerio.Components.UI;
@@ -7,7 +6,6 @@ using Garmerio.Core.API;
 using Garmerio.Core.Models;
 using Garmerio.Extensions;
 using Garmerio.Services;
-using Garmerio.State;
 using Halide;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Http;

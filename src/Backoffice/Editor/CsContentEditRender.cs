@@ -372,7 +372,7 @@ namespace Garmerio.Components.Backoffice.Editor
                     {
                         var completionContent = new CourseCompletionContent { Name = "Certificate of Completion" };
                         completionContent.Units.Add(new CourseCompleteUnit { Id = Guid.NewGuid(), Name = "Certificate of Completion", ShowFinalScore = true });
-                        var postResult = await DataService.PostAsync(APIRouteService.ContentUrl("DataEntity"), completionContent, parentContentId: Content.Id, linkProperty: "CompletionContent", relationshipType: RelationshipType.Self);
+                        var postResult = await DataService.PostAsync(APIRouteService.ContentUrl("DataEntity"), completionContent, parentId: Content.Id, parentProperty: "CompletionContent", parentRelationship: RelationshipType.Self);
                         if (postResult.Status.Code == 200)
                         {
                             var course = (Course)Content;

@@ -166,7 +166,7 @@ namespace Garmerio.Components.Backoffice.Editor
                     response = await DataService.PostAsync<DataEntity>(
                         APIRouteService.ContentUrl("DataEntity"),
                         updateContent,
-                        progressAction: async (pct) =>
+                        progressDelegateMethod: async (pct) =>
                         await StateService.SetButtonState(approving ? ApproveButton : publish ? PublishButton : SaveButton, (approving ? "Approving" : publish ? "Publishing" : "Saving Progress") + (pct == 0 ? "" : " " + pct.ToString() + "%"), "busy", () => StateHasChanged()),
                         publish: publish,
                         parentId: editableContent?.ParentId,

@@ -96,7 +96,7 @@ namespace Garmerio.Components.Backoffice.Editor
                                     // The item is removed from the tree before the parent is
                                     // re-synced, so the reload rebuilds it from the reverted data
                                     // rather than keeping the old node.
-                                    CsTree.DeleteItemByContentId(CsTree.RootContent, (Guid)Content.Id);
+                                    CsTree.DeleteItemByContentId(CsTree.RootContent, (Guid)Content.Id, null);
                                     await CsTree.RunSync(parent.Id);
                                 }
                             }

@@ -4,7 +4,6 @@ namespace Garmerio.Components.Backoffice.Editor
     using Garmerio.Components.UI;
     using Garmerio.Core.Models;
     using Garmerio.Services;
-    using Garmerio.Utilities;
     using Garmerio.Shared.Services;
     using Microsoft.AspNetCore.Components;
     using Microsoft.AspNetCore.Components.Web;
