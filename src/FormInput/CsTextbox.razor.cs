@@ -184,9 +184,9 @@ namespace Garmerio.Components.FormInput
             // blur or Validate call.
             ResetState();
             if (AutoHeight) await JS.InvokeVoidAsync("CsTextbox.textareaAutoHeight", controlId);
-            // _Value holds the last committed value. Text typed since then reaches it only through
-            // the onchange binder.
-            if (args.Key == "Enter") await PressEnterEvent.InvokeAsync(_Value);
+            // Enter does not commit the text (the keypress is cancelled), so the text is read
+            // from the box.
+            if (args.Key == "Enter") await PressEnterEvent.InvokeAsync(await GetValue());
         }
 
         public async Task SetFocus()

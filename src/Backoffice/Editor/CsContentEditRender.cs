@@ -491,7 +491,7 @@ namespace Garmerio.Components.Backoffice.Editor
                     {
                         await CsTree.SetRootContentId(Guid.Parse(RootContentId));
                     }
-                    else if (!Strings.HasValue(RootContentId) && CsTree != null)
+                    else if (!Strings.HasValue(RootContentId) && CsTree != null && Content != null)
                     {
                         CsTree.SetNewRootContent(Content);
                     }

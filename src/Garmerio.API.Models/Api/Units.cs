@@ -42,15 +42,15 @@ namespace Garmerio.API.Models.Content
 
         [ColorPickerField("Background Colour", 3, Labels = new[] { "Primary", "Secondary", "Blue", "Dark", "White", "Success", "Danger" }, Values = new object[] { "primary", "secondary", "blue", "dark", "white", "success", "danger" }, ShowNone = true)]
         [IsContentSetting]
-        public string BackgroundColor { get; set; }
+        public string BackgroundColor { get; set; } = "";
 
         [ColorPickerField("Text Colour", 4, Labels = new[] { "Primary", "Secondary", "Blue", "Dark", "White", "Success", "Danger" }, Values = new object[] { "primary", "secondary", "blue", "dark", "white", "success", "danger" }, ShowNone = true)]
         [IsContentSetting]
-        public string ForegroundColor { get; set; }
+        public string ForegroundColor { get; set; } = "";
 
         [ColorPickerField("Widget Colour", 5, Labels = new[] { "Primary", "Secondary", "Blue", "Dark", "White", "Success", "Danger" }, Values = new object[] { "primary", "secondary", "blue", "dark", "white", "success", "danger" }, ShowNone = true)]
         [IsContentSetting]
-        public string WidgetColor { get; set; }
+        public string WidgetColor { get; set; } = "";
 
         [ImageField("Background Photo", 6)]
         [IsContentSetting]

@@ -15,11 +15,13 @@ namespace Garmerio.API.Models.User
         [ListColumn("First Name", 1, Width = "1fr")]
         [TextField("First Name", 1, MaxLength = 100)]
         [Sortable("First Name", 1)]
+        [ShortCode("{{FirstName}}", "First name", 1)]
         public string FirstName { get; set; }
 
         [ListColumn("Last Name", 2, Width = "1fr")]
         [TextField("Last Name", 2, MaxLength = 100)]
         [Sortable("Last Name", 2)]
+        [ShortCode("{{LastName}}", "Last name", 2)]
         public string LastName { get; set; }
 
         [JsonIgnore]
@@ -27,12 +29,15 @@ namespace Garmerio.API.Models.User
 
         [ListColumn("Email", 3, Width = "1.5fr")]
         [TextField("Email", 3, InputType = "email", Autocorrect = false, Spellcheck = false, ValidationPattern = @"^[^@\s]+@[^@\s]+\.[^@\s]+$", ValidationText = "Enter a valid email address")]
+        [ShortCode("{{Email}}", "Email address", 3)]
         public string Email { get; set; }
 
         [TextField("Username", 4, Autocorrect = false, Spellcheck = false)]
+        [ShortCode("{{Username}}", "Username", 4)]
         public string Username { get; set; }
 
         [TextField("Job Title", 5)]
+        [ShortCode("{{JobTitle}}", "Job title", 5)]
         public string JobTitle { get; set; }
 
         [TextField("Location", 6)]
@@ -80,7 +85,7 @@ namespace Garmerio.API.Models.User
     }
 
     /// <summary>A learner.</summary>
-    [MetaData("Member", "fal fa-user")]
+    [MetaData("Member", "fal fa-user", CustomEditComponent = "CsMemberLists")]
     [ListView("Members", "fal fa-user")]
     [ListGrid(DefaultSortField = "LastName", SearchFields = "FirstName:2,LastName:2,Email:1,Username:1", ShowVersions = false, ShowDuplicate = false)]
     [ListItem]

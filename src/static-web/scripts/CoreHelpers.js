@@ -30,7 +30,10 @@ window.CoreHelpers = (function () {
         },
         toggleClass: function (id, className) {
             var el = byId(id);
-            if (el) el.classList.toggle(className);
+            if (el && className) el.classList.toggle(className);
+        },
+        toggleClassBySelector: function (selector, className) {
+            document.querySelectorAll(selector).forEach(function (el) { el.classList.toggle(className); });
         },
         remPixels: remPixels,
         isMobile: function () {

@@ -89,6 +89,41 @@ window.JsHelpers = (function () {
                         propertyIndex == null ? null : String(propertyIndex));
                 }
             });
+        },
+        // Shows and hides by the "hide" class (loading views and content areas).
+        hideObject: function (id) {
+            var el = byId(id);
+            if (el) el.classList.add("hide");
+        },
+        unhideObject: function (id) {
+            var el = byId(id);
+            if (el) el.classList.remove("hide");
+        },
+        // An editor (or a block's editor) shows its content fields or its settings fields: the
+        // element carries "showing-content" or "showing-settings", and its own tab links (not
+        // those of the blocks inside it) carry "active".
+        setContentTab: function (id, tab) {
+            var el = byId(id);
+            if (!el) return;
+            el.classList.remove("showing-content", "showing-settings");
+            el.classList.add("showing-" + tab);
+            el.querySelectorAll(".content-tab, .settings-tab").forEach(function (link) {
+                if (link.parentElement.closest(".showing-content, .showing-settings") !== el) return;
+                link.classList.toggle("active", link.classList.contains(tab + "-tab"));
+            });
+        },
+        // A block (or the block picker's drawer) is open unless it carries "collapsed"; its
+        // chevron, if it has one, turns with it.
+        toggleUnit: function (id, expanded) {
+            var el = byId(id);
+            if (el) el.classList.toggle("collapsed", !expanded);
+            var chevron = byId(id + "-chevron");
+            if (chevron) chevron.classList.toggle("fa-rotate-90", !!expanded);
+        },
+        // The Client app's preview of an item, in a window of the device's size.
+        openPreview: function (url, width, height) {
+            var features = width > 0 && height > 0 ? "width=" + width + ",height=" + height + ",resizable=yes,scrollbars=yes" : "";
+            window.open(url, "garmerio-preview", features);
         }
     };
 })();
