@@ -150,7 +150,7 @@ namespace Garmerio.Components.Backoffice
                     {
                         // On success Creating stays true, so the button stays active and further
                         // clicks are ignored until navigation completes.
-                        NavigationManager.NavigateTo(ClientRoutes.EditUrl(Response.Result.Id.Value));
+                        NavigationManager.NavigateTo(ClientRoutes.EditUrl(Response.Result.Id));
                     }
                 }
                 else

@@ -29,7 +29,7 @@ namespace ApiServer
 
         /// <summary>
         /// A course (with one lesson) or an article from a QuickItem: a section holding the introductory text and
-        /// the file to open or download. Answers the new course or article.
+        /// the file to open or download. Answers the quick item with the id of the new course or article.
         /// </summary>
         private static Answer CreateQuickItem(Call call)
         {
@@ -75,7 +75,7 @@ namespace ApiServer
                 var saved = call.Store.Save(lesson, new SaveOptions { ParentId = record.Id, ParentProperty = "Children", Relationship = RelationshipType.Self }, call.User);
                 if (saved.Code != 200) { return Answer.Fail(saved.Code, saved.Message); }
             }
-            return Answer.Ok(call.Store.Compose(record, call.Latest, call.View.Depth));
+            return Answer.Ok(new QuickItem { Id = record.Id, Name = item.Name, ItemType = item.ItemType, DateCreated = record.DateCreated, LastUpdated = record.LastUpdated });
         }
     }
 }

@@ -278,7 +278,8 @@ namespace Garmerio.API.Models.Content
     public class Question : EditableContent
     {
         [ListColumn("Question", 1, Width = "1fr")]
-        [RichTextField("Question", 1, SimpleMode = true)]
+        [RichTextField("Question", 1, SimpleMode = true, RequiredText = "The question needs its text")]
+        [Attributes.Required]
         public string QuestionText { get; set; }
 
         [ImageField("Question Image", 2)]
