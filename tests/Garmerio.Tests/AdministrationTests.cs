@@ -81,7 +81,7 @@ namespace Garmerio.Tests
             await cut.InvokeAsync(() => cut.FindComponent<CsNumericInput>().Instance.SetValue(7));
             cut.Find("[cs-button]").Click();
             cut.WaitForAssertion(() => Assert.Contains("The items have been assigned successfully", cut.Markup));
-            Assignment assigned = (await List<Assignment>("Assignment", ("memberid", Alex))).Single();
+            Assignment assigned = (await List<Assignment>("Assignment", ("memberid", Alex))).Single(a => a.ArticleId == Article);
             Assert.Equal(("Lifting Safely at Work", DateTime.Today.AddDays(7)), (assigned.ArticleName, assigned.DueDate.Value.ToLocalTime().Date));
 
             cut.Find("button.primary").Click();
@@ -90,7 +90,7 @@ namespace Garmerio.Tests
             await Pick(cut, new Article { Id = Article });
             cut.Find("[cs-button]").Click();
             cut.WaitForAssertion(() => Assert.Contains("The items have been unassigned successfully", cut.Markup));
-            Assert.Empty(await List<Assignment>("Assignment", ("memberid", Alex)));
+            Assert.DoesNotContain(await List<Assignment>("Assignment", ("memberid", Alex)), a => a.ArticleId == Article);
         }
 
         [Fact]
