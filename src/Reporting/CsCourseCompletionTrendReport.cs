@@ -98,10 +98,10 @@ namespace Garmerio.Components.Reporting
                         break;
                     case "monthly":
                         intervalLabel = "Month";
-                        // A doubled quote inside a quoted .NET format writes a literal apostrophe,
+                        // A backslash-escaped quote in a .NET format writes a literal apostrophe,
                         // so the label is the month abbreviation, an apostrophe and a two-digit
                         // year.
-                        dateFormat = "MMM ''yy";
+                        dateFormat = "MMM \\'yy";
                         break;
                     case "yearly":
                         intervalLabel = "Year";

@@ -42,7 +42,7 @@ namespace Garmerio.Components.Reporting
             if (firstRender)
             {
                 // Fetched once, on first render; at most 99 categories are offered.
-                var response = await DataService.GetAsync(APIRouteService.UniqueValuesUrl(typeof(Course), "Category"), pageSize: 99);
+                var response = await DataService.GetAsync(APIRouteService.UniqueValuesUrl(typeof(Course), "Category"), total: 99);
 
                 // On any other status only "All Categories" remains, but the report still loads.
                 if (response.Status.Code == StatusCodes.Status200OK)

@@ -102,7 +102,7 @@ namespace Garmerio.Components.Reporting
                             label = "Week"; dateFormat = "MMM d";
                             break;
                         case "monthly":
-                            label = "Month"; dateFormat = "MMM ''yy";
+                            label = "Month"; dateFormat = "MMM \\'yy";
                             break;
                         case "yearly":
                             label = "Year"; dateFormat = "yyyy";

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Halide;
 using System.Collections.Generic;
-using Garmerio.Components.Admin;
 using Garmerio.Components.UI;
 using Garmerio.Components.FormInput;
 using Garmerio.API.Models.Reports;

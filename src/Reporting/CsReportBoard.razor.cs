@@ -115,7 +115,7 @@ namespace Garmerio.Components.Reporting
         /// <summary>
         /// Only stores the sort. It applies on the next LoadData.
         /// </summary>
-        public void UpdateSort(string field, bool asc)
+        public void UpdateSort(string field, bool asc = false)
         {
             SortField = field;
             SortAsc = asc;
@@ -126,7 +126,7 @@ namespace Garmerio.Components.Reporting
             Refreshing = true;
             LoadingData = true;
             StateHasChanged();
-            await DataService.GetAsync(APIRouteService.RefreshReportUrl(ReportType), refreshCache:99);
+            await DataService.GetAsync(APIRouteService.RefreshReportUrl(ReportType));
             // Skips the cache read so the data just rebuilt is shown.
             await LoadData(overrideUseCache:false);
             LastRefresh = DateTime.UtcNow;
@@ -197,7 +197,7 @@ namespace Garmerio.Components.Reporting
                 {
                     // The key covers the filters, page, page size and sort, so each view of the
                     // report is cached on its own.
-                    cacheKey = DataService.GetUrl(APIRouteService.ReportUrl(ReportType), query, page: start ?? 0, pageSize:pageSize, sortField: SortField, sortAsc: SortAsc);
+                    cacheKey = DataService.GetUrl(APIRouteService.ReportUrl(ReportType), query, start: start ?? 0, total:pageSize, sort: SortField, sortasc: SortAsc);
                     
 
                     // With the API prefix removed, the key is a relative path.
@@ -226,8 +226,8 @@ namespace Garmerio.Components.Reporting
                     LoadingData = true;
                     StateHasChanged();
 
-                    response = await DataService.GetAsync(APIRouteService.ReportUrl(ReportType), query, page: start ?? 0, pageSize:pageSize,
-                        sortField: SortField, sortAsc: SortAsc);
+                    response = await DataService.GetAsync(APIRouteService.ReportUrl(ReportType), query, start: start ?? 0, total:pageSize,
+                        sort: SortField, sortasc: SortAsc);
 
                     if (useCache)
                     {
@@ -251,7 +251,7 @@ namespace Garmerio.Components.Reporting
             {
                 APIResponse response = await DataService.GetAsync(
                     APIRouteService.DownloadReportUrl(ReportType,
-                        TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Hours), query, refreshCache: 99);
+                        TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Hours), query);
                 if (response.Status.Code == 200)
                 {
                     string name = ReportType.Name;

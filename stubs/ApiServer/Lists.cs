@@ -126,5 +126,8 @@ namespace ApiServer
                 string[] parts = f.Split(':');
                 return (parts[0].Trim(), parts.Length > 1 && double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double w) ? w : 1d);
             }).Where(f => f.Item1.Length > 0).ToList();
+
+        /// <summary>The order the sort uses: nulls first, text without case, then the values' own order.</summary>
+        public static IComparer<object> Order => order;
     }
 }

@@ -387,6 +387,7 @@ namespace ApiServer
         private static Answer Authenticate(Call call)
         {
             UserBase user = call.Store.Authenticate(call.Q("username"), call.Q("email"), call.Q("password"));
+            if (user is Member) { call.Store.Save(new SignIn { MemberId = user.Id }, new SaveOptions(), user); }
             return user == null ? Answer.Fail(401, "The username or password is not right") : SignedIn(call, user);
         }
 

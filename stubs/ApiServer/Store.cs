@@ -609,5 +609,8 @@ namespace ApiServer
             if (!codes.TryGetValue(purpose, out var byEmail)) { codes[purpose] = byEmail = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase); }
             return byEmail[email] = Random.Shared.Next(0, 1000000).ToString("000000");
         }
+
+        /// <summary>When the store was loaded: the time of the stand-in's start.</summary>
+        public DateTime Loaded { get; } = DateTime.UtcNow;
     }
 }

@@ -89,6 +89,19 @@ window.JsHelpers = (function () {
                         propertyIndex == null ? null : String(propertyIndex));
                 }
             });
+        },
+        // Saves base64 data as a file with the given type and name, as the browser's download.
+        downloadBytes: function (base64, contentType, fileName) {
+            var binary = atob(base64 || ""), bytes = new Uint8Array(binary.length);
+            for (var i = 0; i < binary.length; i++) bytes[i] = binary.charCodeAt(i);
+            var url = URL.createObjectURL(new Blob([bytes], { type: contentType || "application/octet-stream" }));
+            var link = document.createElement("a");
+            link.href = url;
+            link.download = fileName || "download";
+            document.body.appendChild(link);
+            link.click();
+            document.body.removeChild(link);
+            setTimeout(function () { URL.revokeObjectURL(url); }, 1000);
         }
     };
 })();
