@@ -626,5 +626,8 @@ namespace ApiServer
             change(record);
             foreach (DataEntity version in history[id]) { change(version); }
         }
+
+        /// <summary>When the store was loaded: the time of the stand-in's start.</summary>
+        public DateTime Loaded { get; } = DateTime.UtcNow;
     }
 }
