@@ -21,16 +21,16 @@ namespace Garmerio.Components.Backoffice
         protected async Task Approve()
         {
             Content.AwaitingApproval = false;
-            await DataService.PostAsync(url: APIRouteService.ContentUrl(nameof(Post)),
-                                        data: Content);
+            await DataService.PostAsync(endpoint: APIRouteService.ContentUrl(nameof(Post)),
+                                        model: Content);
             this.StateHasChanged();
         }
 
         protected async Task Decline()
         {
             Content.AwaitingApproval = false;
-            await DataService.PostAsync(url: APIRouteService.ContentUrl(nameof(Post)),
-                                        data: Content);
+            await DataService.PostAsync(endpoint: APIRouteService.ContentUrl(nameof(Post)),
+                                        model: Content);
             await DataService.DeleteAsync(APIRouteService.ContentUrl(Content.GetType().Name, Content.Id));
             Deleted = true;
             this.StateHasChanged();

@@ -22,3 +22,4 @@ namespace Garmerio.Core.Enums { internal static class NamespaceMarker { } }
 namespace Garmerio.Core.Models.Composition { internal static class NamespaceMarker { } }
 namespace Garmerio.Core.Static { internal static class NamespaceMarker { } }
 namespace Garmerio.Shared.Models { internal static class NamespaceMarker { } }
+namespace Garmerio.API.Rest { internal static class NamespaceMarker { } }

@@ -13,11 +13,17 @@ namespace Garmerio.Components.UI
         [Parameter]
         public RenderFragment ChildContent { get; set; }
 
+        /// <summary>The content keeps its own width (at least the scroller's), so wider content scrolls.</summary>
+        [Parameter]
+        public bool AutoWidth { get; set; }
+
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenElement(0, "cs-scroll");
             builder.OpenElement(1, "cs-scroll-inner");
             builder.OpenElement(2, "cs-scroll-content");
+            if (AutoWidth)
+                builder.AddAttribute(6, "style", "width: max-content; min-width: 100%;");
             builder.AddContent(3, ChildContent);
             builder.CloseElement();
             builder.CloseElement();

@@ -41,12 +41,12 @@ namespace Garmerio.Components.Backoffice.Editor {
 
         //If we are only applicable for one add type, it's simply this type in the list that we should simply add:
         if(this.ApplicableTypes.Count == 1) {
-          await ContentPicker.AddUnit(args, this.ApplicableTypes.First(), ShowPicker: false);
+          await ContentPicker.AddUnit(args, this.ApplicableTypes.First(), expandAdd: false);
 
         }
         else {
           // Several applicable types, or none, open the picker instead.
-          await ContentPicker.ToggleAddUnit();
+          await ContentPicker.ToggleAddUnit(args);
         }
       }
     }

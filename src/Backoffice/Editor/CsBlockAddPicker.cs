@@ -1,4 +1,4 @@
-using CsContentProperties;
+using static Garmerio.Components.Backoffice.Editor.CsContentProperties;
 using Garmerio.API.Models.Attributes;
 using Garmerio.API.Models.Content;
 using Garmerio.Components.UI;

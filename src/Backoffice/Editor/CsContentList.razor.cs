@@ -138,7 +138,7 @@ namespace Garmerio.Components.Backoffice.Editor {
     public async Task DoSearch(string query = null, Dictionary<string, string> queryParams = null) {
       Content = null; StateHasChanged();
 
-      if (query != null) {
+      if (query != null && Search != null) {
         await Search.SetValue(query);
       }
 

@@ -535,8 +535,8 @@ namespace Garmerio.Components.Backoffice.Editor
                 {
                     if (oldValue is PropertyItem<ContentImage> imagePropItem)
                     {
-                        // Unchanged leaves the current image entity as it is.
-                        if (value.Status != CsImageCropper.CropperStatus.Unchanged)
+                        // None leaves the current image entity as it is.
+                        if (value.Status != CsImageCropper.CropperStatus.None)
                         {
                             if (value.Status == CsImageCropper.CropperStatus.Deleted)
                             {

@@ -182,7 +182,7 @@ namespace Garmerio.Components.Client.Community
                                 formGrid.AddAttribute(41, "ChildContent", (RenderFragment)(buttonItem =>
                                 {
                                     buttonItem.OpenComponent<FormInput.CsButton>(43);
-                                    buttonItem.AddAttribute(44, "Label", ButtonText);
+                                    buttonItem.AddAttribute(44, "DefaultLabel", ButtonText);
                                     buttonItem.AddAttribute(45, "OnClickEvent", EventCallback.Factory.Create<MouseEventArgs>(this, SubmitPost));
                                     buttonItem.AddComponentReferenceCapture(46, value => ReplyButton = (FormInput.CsButton)value);
                                     buttonItem.CloseComponent();

@@ -243,7 +243,7 @@ namespace Garmerio.Components.Client.Community
                     renderLoading = 2;
 
                     // Ensure whether the user is authenticated
-                    await StateService.EnsureUserAuthenticated(authenticate: false);
+                    await StateService.EnsureUserAuthenticated(requireAdministrator: false);
 
                     // Update the UI, if we happen to authenticate during authentication
                     if (StateService.IsAuthenticated)

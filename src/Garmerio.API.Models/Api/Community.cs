@@ -62,6 +62,8 @@ namespace Garmerio.API.Models.Community
         public PropertyItem<ContentImage> Thumbnail { get; set; } = new PropertyItem<ContentImage>();
 
         public Guid[] Members { get; set; }
+        /// <summary>The posts of its discussion (replies, for a post), each a child record under "Posts".</summary>
+        public EntityList<Post> Posts { get; set; } = new EntityList<Post>();
         public int NumDirectPosts { get; set; }
         public int NumTotalPosts { get; set; }
     }
@@ -72,7 +74,13 @@ namespace Garmerio.API.Models.Community
     [ListGrid(DefaultSortField = "DateCreated", DefaultSortAsc = false, AllowNew = false, SearchFields = "Name:2,Content:1")]
     public class Post : EditableContent, IDiscussable, IInteractive
     {
-        [RichTextField("Post", 1, SimpleMode = true)]
+        /// <summary>A discussion's title (a reply's is made for it).</summary>
+        [TextField("Title", 0, MaxLength = 150, RequiredText = "Give the discussion a title")]
+        [Required]
+        public override string Name { get => base.Name; set => base.Name = value; }
+
+        [RichTextField("Post", 1, SimpleMode = true, RequiredText = "Write what the discussion is about")]
+        [Required]
         public string Content { get; set; }
 
         public PointerItem<UserBase> Member { get; set; } = new PointerItem<UserBase>();
@@ -96,9 +104,10 @@ namespace Garmerio.API.Models.Community
         public DataEntity TopContent { get; set; }
 
         public bool AwaitingApproval { get; set; }
-        public bool Deleted { get; set; }
         public bool DislikeThresholdReached { get; set; }
 
+        /// <summary>The posts of its discussion (replies, for a post), each a child record under "Posts".</summary>
+        public EntityList<Post> Posts { get; set; } = new EntityList<Post>();
         public int NumDirectPosts { get; set; }
         public int NumTotalPosts { get; set; }
         public int Likes { get; set; }

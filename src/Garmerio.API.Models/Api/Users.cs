@@ -92,6 +92,8 @@ namespace Garmerio.API.Models.User
 
         /// <summary>The members of this member's private discussions.</summary>
         public Guid[] Members { get; set; }
+        /// <summary>The posts of its discussion (replies, for a post), each a child record under "Posts".</summary>
+        public EntityList<Community.Post> Posts { get; set; } = new EntityList<Community.Post>();
         public int NumDirectPosts { get; set; }
         public int NumTotalPosts { get; set; }
     }

@@ -24,6 +24,8 @@ namespace Garmerio.Core.Models
         public int LatestVersion { get; set; }
         public DataEntity VersionSavedByUser { get; set; }
         public virtual string Name { get; set; }
+        /// <summary>Removed, but kept so what hangs off it still shows (a deleted post's replies).</summary>
+        public bool Deleted { get; set; }
 
         internal static readonly JsonSerializerSettings CloneSettings = new JsonSerializerSettings
         {

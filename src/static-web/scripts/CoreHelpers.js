@@ -42,6 +42,11 @@ window.CoreHelpers = (function () {
         isTabl: function () {
             return viewportRems() >= 64;
         },
+        // Scrolls the element into view, smoothly.
+        scrollToObject: function (id) {
+            var el = byId(id);
+            if (el) el.scrollIntoView({ behavior: "smooth", block: "start" });
+        },
         getUrl: function () {
             return window.location.href;
         },
