@@ -23,3 +23,4 @@ namespace Garmerio.Core.Models.Composition { internal static class NamespaceMark
 namespace Garmerio.Core.Static { internal static class NamespaceMarker { } }
 namespace Garmerio.Shared.Models { internal static class NamespaceMarker { } }
 namespace Garmerio.API.Services { internal static class NamespaceMarker { } }
+namespace Garmerio.API.Rest { internal static class NamespaceMarker { } }

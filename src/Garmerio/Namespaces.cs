@@ -2,3 +2,6 @@
 namespace Garmerio.Components.Modal { internal static class NamespaceMarker { } }
 namespace Garmerio.Data.API { internal static class NamespaceMarker { } }
 namespace Garmerio.Data.Client.State { internal static class NamespaceMarker { } }
+namespace Garmerio.Components.FormData { internal static class NamespaceMarker { } }
+namespace Garmerio.Components.Utility { internal static class NamespaceMarker { } }
+namespace Garmerio.Routes { internal static class NamespaceMarker { } }

@@ -74,7 +74,13 @@ namespace Garmerio.API.Models.Community
     [ListGrid(DefaultSortField = "DateCreated", DefaultSortAsc = false, AllowNew = false, SearchFields = "Name:2,Content:1")]
     public class Post : EditableContent, IDiscussable, IInteractive
     {
-        [RichTextField("Post", 1, SimpleMode = true)]
+        /// <summary>A discussion's title (a reply's is made for it).</summary>
+        [TextField("Title", 0, MaxLength = 150, RequiredText = "Give the discussion a title")]
+        [Required]
+        public override string Name { get => base.Name; set => base.Name = value; }
+
+        [RichTextField("Post", 1, SimpleMode = true, RequiredText = "Write what the discussion is about")]
+        [Required]
         public string Content { get; set; }
 
         public PointerItem<UserBase> Member { get; set; } = new PointerItem<UserBase>();
