@@ -183,7 +183,8 @@ namespace ApiServer
             Post privateThread = chain.OfType<Post>().LastOrDefault(p => p.IsPrivate);
 
             post.Id ??= Guid.NewGuid();
-            post.Member.Entity = existing?.Member.Entity ?? (UserBase)Store.Stub(call.User);
+            UserBase named = call.Admin ? call.Store.Find(post.Member.Entity?.Id) as UserBase : null;
+            post.Member.Entity = existing?.Member.Entity ?? (UserBase)Store.Stub(named ?? call.User);
             post.Parent = PostRef(chain[0]);
             post.RootContent = PostRef(root);
             post.TopContent = PostRef((DataEntity)top ?? root);

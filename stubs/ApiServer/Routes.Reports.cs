@@ -481,13 +481,13 @@ namespace ApiServer
             yield return new CommunityUsageReport
             {
                 TopicCount = s.All<Topic>().Count(t => InPeriod(t.DateCreated, since)),
-                DiscussionCount = posts.Count(Starts), ReplyCount = posts.Count(p => p.TopContent != null),
+                DiscussionCount = posts.Count(Starts), ReplyCount = posts.Count(p => !Starts(p)),
                 LikedCount = interactions.Count(i => i.Liked), DislikedCount = interactions.Count(i => i.Disliked)
             };
         }
 
         /// <summary>The first post of a discussion (a comment on content is no discussion).</summary>
-        private static bool Starts(Post post) => post.TopContent == null && post.RootContent is not Article && post.RootContent is not Course;
+        private static bool Starts(Post post) => (post.TopContent == null || post.TopContent.Id == post.RootContent?.Id) && post.RootContent is not Article && post.RootContent is not Course;
 
         private static bool Hidden(Post post) => post.Deleted || post.AwaitingApproval || post.DislikeThresholdReached;
 

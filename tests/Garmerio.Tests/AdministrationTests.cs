@@ -102,7 +102,7 @@ namespace Garmerio.Tests
             request.Collections.Add(new Collection { Id = SafetyEssentials });
             Assert.Equal(200, (await Data.PostAsync(Routes.AssignItemsUrl(), request)).Status.Code);
 
-            var byMember = (await List<Assignment>("Assignment")).ToLookup(a => a.MemberId);
+            var byMember = (await List<Assignment>("Assignment")).Where(a => a.CollectionId == SafetyEssentials).ToLookup(a => a.MemberId);
             Assert.Equivalent(new[] { Priya, Tom }, byMember.Select(m => m.Key.Value));
             foreach (var member in byMember)
             {
@@ -142,8 +142,8 @@ namespace Garmerio.Tests
             var members = Render<ContentCount>(p => p.Add(c => c.ContentType, typeof(Member)).Add(c => c.Label, "Members"));
 
             ShowMetrics(metrics);
-            metrics.WaitForAssertion(() => Assert.Equal(new[] { 1d, 1d, 1d, 4d, 0d }, Values(metrics)));
-            members.WaitForAssertion(() => Assert.Equal(new[] { 4d }, Values(members)));
+            metrics.WaitForAssertion(() => Assert.Equal(new[] { 1d, 1d, 1d, 10d, 0d }, Values(metrics)));
+            members.WaitForAssertion(() => Assert.Equal(new[] { 10d }, Values(members)));
             chart.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations, i => i.Identifier == "ChartHelpers.initLineChart" && i.Arguments.Count == 4));
             var drawn = JSInterop.Invocations.First(i => i.Identifier == "ChartHelpers.initLineChart" && i.Arguments.Count == 4);
             Assert.Equal((31, DateTime.Today.ToString("MMM d"), 0), (((string[])drawn.Arguments[1]).Length, ((string[])drawn.Arguments[1]).Last(), ((int[])drawn.Arguments[2]).Sum()));

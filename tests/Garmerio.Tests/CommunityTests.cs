@@ -100,7 +100,8 @@ namespace Garmerio.Tests
             var list = Render<CsCommunityDiscussionsList>(p => p.Add(x => x.Content, topic));
             list.WaitForAssertion(() => Assert.Contains("Where are the first aid kits?", list.Markup));
             var box = list.Find("input[type=search]");
-            box.Change("forklift");
+            JSInterop.Setup<string>("CsTextbox.getValue", _ => true).SetResult("zebra");
+            box.Change("zebra");
             box.KeyDown(new KeyboardEventArgs { Key = "Enter" });
             list.WaitForAssertion(() => Assert.Contains("No posts match", list.Markup));
 

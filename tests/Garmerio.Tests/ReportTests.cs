@@ -199,7 +199,8 @@ namespace Garmerio.Tests
         {
             var cut = Report<CsArticleStatisticsReport>();
             await Choose(cut, 1, "all");
-            Assert.Equal(new[] { "Lifting Safely at Work", "Jordan Lee", "Safety", "1", "1", "4" }, Cells(cut, 9, 6));
+            var cells = Cells(cut, 0, 1000);
+            Assert.Equal(new[] { "Lifting Safely at Work", "Jordan Lee", "Safety", "1", "1", "4" }, cells.Skip(Array.IndexOf(cells, "Lifting Safely at Work")).Take(6));
         }
 
         [Fact]
@@ -215,7 +216,8 @@ namespace Garmerio.Tests
         public async Task DiscussionStatisticsListsTheTeamsNewDiscussion()
         {
             await PriyaStartsADiscussion();
-            Assert.Equal(new[] { "Forklift keys", "Priya Shah", "0" }, Cells(Report<CsDiscussionStatisticsReport>(new List<Guid> { Warehouse }), 8, 3));
+            var cells = Cells(Report<CsDiscussionStatisticsReport>(new List<Guid> { Warehouse }), 0, 1000);
+            Assert.Equal(new[] { "Forklift keys", "Priya Shah", "0" }, cells.Skip(Array.IndexOf(cells, "Forklift keys")).Take(3));
         }
 
         [Fact]
