@@ -311,7 +311,9 @@ namespace Garmerio.Tests
         {
             var cut = Render<CsSettingsSection>(p => p.Add(s => s.Section, "Community"));
             WaitForForms(cut);
+            var approval = cut.FindComponents<CsCheckbox>().First(c => c.Instance.Label == "Approve posts before they show");
             Act(() => cut.Find("#Moderation [cs-checkbox] svg").Click());
+            cut.WaitForAssertion(() => Assert.True(approval.Instance.Value), Wait);
             Act(() => cut.FindAll("#Moderation [cs-button]").First(b => b.TextContent.Trim() == "Save Settings").Click());
             await Eventually(async () =>
                 Assert.True(((IEnumerable<DataEntity>)(await Data.GetAsync(Routes.SettingsUrl("Community"))).Result).OfType<CommunityModerationSettings>().Single().RequireApproval));
