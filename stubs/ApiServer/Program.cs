@@ -104,6 +104,7 @@ namespace ApiServer
             MapCommunity(Map);
             MapAdministration(Map);
             MapReports(Map);
+            MapJourney(Map);
             return app;
         }
 

@@ -73,17 +73,17 @@ namespace Garmerio.Components.Client.Reporting {
                     // requests are pending then fail the check above, so the data is not fetched
                     // twice.
                     renderLoading = 2;
-                    await StateService.EnsureUserAuthenticated(isAttempt: false);
+                    await StateService.EnsureUserAuthenticated(requireAdministrator: false);
                     if (StateService.IsAuthenticated) {
                         if (StateService.CurrentUser is Member) {
                             // Each count is the paging total, not the number of items returned. A
                             // response that is not 200 leaves the field unchanged, which is 0
                             // unless an earlier load set it.
-                            GetResult<EntityList<Course>> numAssignedCourses = await StateService.Get<EntityList<Course>>("Course", tabViewIndex: 0, filters: new Dictionary<string, string> { { "courses", "my" } }, setLevelAs: 0);
+                            GetResult<EntityList<Course>> numAssignedCourses = await StateService.Get<EntityList<Course>>("Course", levels: 0, queryParams: new Dictionary<string, string> { { "courses", "my" } }, total: 0);
                             if (numAssignedCourses.Response.Status.Code == 200) {
                                 NumAssigned = numAssignedCourses.Response.Paging.TotalResults;
                             }
-                            GetResult<EntityList<Article>> numAssignedArticles = await StateService.Get<EntityList<Article>>("Article", tabViewIndex: 0, filters: new Dictionary<string, string> { { "filter", "my" } }, setLevelAs: 0);
+                            GetResult<EntityList<Article>> numAssignedArticles = await StateService.Get<EntityList<Article>>("Article", levels: 0, queryParams: new Dictionary<string, string> { { "filter", "my" } }, total: 0);
                             if (numAssignedArticles.Response.Status.Code == 200) {
                                 // Assigned, in-progress and completed each add the course total
                                 // and the article total. For example, 3 courses and 2 articles
@@ -92,20 +92,20 @@ namespace Garmerio.Components.Client.Reporting {
                                 NumAssigned += numAssignedArticles.Response.Paging.TotalResults;
                             }
 
-                            numAssignedCourses = await StateService.Get<EntityList<Course>>("Course", tabViewIndex: 0, filters: new Dictionary<string, string> { { "courses", "inprogress" } }, setLevelAs: 0);
+                            numAssignedCourses = await StateService.Get<EntityList<Course>>("Course", levels: 0, queryParams: new Dictionary<string, string> { { "courses", "inprogress" } }, total: 0);
                             if (numAssignedCourses.Response.Status.Code == 200) {
                                 NumInProgress = numAssignedCourses.Response.Paging.TotalResults;
                             }
-                            numAssignedArticles = await StateService.Get<EntityList<Article>>("Article", tabViewIndex: 0, filters: new Dictionary<string, string> { { "filter", "assignedinprogress" } }, setLevelAs: 0);
+                            numAssignedArticles = await StateService.Get<EntityList<Article>>("Article", levels: 0, queryParams: new Dictionary<string, string> { { "filter", "assignedinprogress" } }, total: 0);
                             if (numAssignedArticles.Response.Status.Code == 200) {
                                 NumInProgress += numAssignedArticles.Response.Paging.TotalResults;
                             }
 
-                            numAssignedCourses = await StateService.Get<EntityList<Course>>("Course", tabViewIndex: 0, filters: new Dictionary<string, string> { { "courses", "completed" } }, setLevelAs: 0);
+                            numAssignedCourses = await StateService.Get<EntityList<Course>>("Course", levels: 0, queryParams: new Dictionary<string, string> { { "courses", "completed" } }, total: 0);
                             if (numAssignedCourses.Response.Status.Code == 200) {
                                 NumCompleted = numAssignedCourses.Response.Paging.TotalResults;
                             }
-                            numAssignedArticles = await StateService.Get<EntityList<Article>>("Article", tabViewIndex: 0, filters: new Dictionary<string, string> { { "filter", "completed" } }, setLevelAs: 0);
+                            numAssignedArticles = await StateService.Get<EntityList<Article>>("Article", levels: 0, queryParams: new Dictionary<string, string> { { "filter", "completed" } }, total: 0);
                             if (numAssignedArticles.Response.Status.Code == 200) {
                                 NumCompleted += numAssignedArticles.Response.Paging.TotalResults;
                             }

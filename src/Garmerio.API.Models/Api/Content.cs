@@ -379,8 +379,9 @@ namespace Garmerio.API.Models.Content
         public string CollectionName { get; set; }
         public string CollectionTitle { get; set; }
         public string CollectionSubtitle { get; set; }
-        /// <summary>The course's or article's name.</summary>
-        public string ItemName { get; set; }
+        /// <summary>The course's or article's name (when not given, the item's, else the course's or article's name).</summary>
+        public string ItemName { get => itemName ?? Item?.Name ?? CourseName ?? ArticleName; set => itemName = value; }
+        private string itemName;
         public DateTime? DueDate { get; set; }
         public DataEntity Item { get; set; }
         public CourseProgress Progress { get; set; }

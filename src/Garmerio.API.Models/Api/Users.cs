@@ -15,11 +15,13 @@ namespace Garmerio.API.Models.User
         [ListColumn("First Name", 1, Width = "1fr")]
         [TextField("First Name", 1, MaxLength = 100)]
         [Sortable("First Name", 1)]
+        [ShortCode("{{FirstName}}", "First Name", 1)]
         public string FirstName { get; set; }
 
         [ListColumn("Last Name", 2, Width = "1fr")]
         [TextField("Last Name", 2, MaxLength = 100)]
         [Sortable("Last Name", 2)]
+        [ShortCode("{{LastName}}", "Last Name", 2)]
         public string LastName { get; set; }
 
         [JsonIgnore]

@@ -87,7 +87,7 @@ namespace Garmerio.Services
 		public string StatisticsUrl() => Url("statistics");
 		public string AssignItemsUrl() => Url("assign");
 		public string MarkAllReadUrl() => Url("notifications", "read");
-		public string LearningJourneyUrl(string type = "current") => Url("journey", type);
+		public string LearningJourneyUrl(string type = "current") => Query(Url("journey"), ("type", type));
 
 		public string ReportUrl(Type reportType) => Url("report", reportType.Name);
 		public string ReportTimesUrl() => Url("report", "times");

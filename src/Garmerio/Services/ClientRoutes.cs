@@ -16,6 +16,7 @@ namespace Garmerio.Shared.Services
 		public string ChangeEmailUrl() => "/profile/email";
 		public string SubmitPasswordResetUrl() => "/password/reset";
 		public string NotificationsUrl() => "/notifications";
+		public string NotificationUrl(Guid? id) => "/notifications/" + id;
 		public string CourseListUrl(string filter = null, string search = null) => WithQuery("/courses", filter, search);
 		public string ArticlesUrl(string filter = null, string search = null) => WithQuery("/articles", filter, search);
 		public string CoursePageUrl(Guid? id) => "/course/" + id;

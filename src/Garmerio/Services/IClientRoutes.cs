@@ -14,6 +14,7 @@ namespace Garmerio.Shared.Services
 		string ChangeEmailUrl();
 		string SubmitPasswordResetUrl();
 		string NotificationsUrl();
+		string NotificationUrl(Guid? id);
 		string CourseListUrl(string filter = null, string search = null);
 		string ArticlesUrl(string filter = null, string search = null);
 		string CoursePageUrl(Guid? id);

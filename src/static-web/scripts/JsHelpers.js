@@ -1,4 +1,4 @@
-// JsHelpers: focus, clipboard, closing the tree and menu layouts, and dragging units onto drop
+// JsHelpers: focus, clipboard, opening a tab, closing the tree and menu layouts, and dragging units onto drop
 // targets (through interact.js where the host page loads it), for the library's C# and markup.
 window.JsHelpers = (function () {
     "use strict";
@@ -19,6 +19,10 @@ window.JsHelpers = (function () {
         setBlurById: function (id) {
             var el = byId(id);
             if (el) el.blur();
+        },
+        // Opens the address in a new tab (a linked course on another site).
+        openTab: function (url) {
+            if (url) window.open(url, "_blank", "noopener");
         },
         copyText: function (text) {
             text = text == null ? "" : String(text);
