@@ -35,7 +35,6 @@ namespace ApiServer
             map("GET", "content/{type:minlength(1)}/{id:guid}/{rootId:guid?}", call => ForMember(call, GetContent(call)));
             map("GET", "outline/{type:minlength(1)}/{id:guid}/{rootId:guid?}", call => ForMember(call, Outline(call)));
             map("GET", "progress/{courseId:guid}/{lessonId:guid}/{unitId:guid}", TrackProgress);
-            map("GET", "progress/{courseId:guid}", ProgressOf);
             map("GET", "session/{sessionId:guid}/{id:guid}/{rootId:guid?}", TrackSession);
             map("GET", "bookmark/{courseId:guid}/{contentId:guid}", Bookmark);
             map("GET", "activity/log/{type:int}/{entityId:guid?}", LogActivity);
@@ -198,13 +197,6 @@ namespace ApiServer
             return Answer.Ok(Json.Copy(learning.Refresh(course)));
         }
 
-        private static Answer ProgressOf(Call call)
-        {
-            if (MembersOnly(call) is Answer denied) { return denied; }
-            if (call.Store.Find(call.RouteGuid("courseId")) is not Course course) { return NotFound("The course was not found"); }
-            CourseProgress progress = new Learning(call.Store, (Member)call.User, call.View).ProgressRecord(course.Id.Value);
-            return progress == null ? NotFound("No progress in this course yet") : Answer.Ok(call.Store.Shallow(progress, call.View));
-        }
 
         /// <summary>A session keeps its first start; each call moves its end to now.</summary>
         private static Answer TrackSession(Call call)

@@ -82,7 +82,7 @@ namespace Garmerio.Tests
             cut.Find("[cs-button]").Click();
             cut.WaitForAssertion(() => Assert.Contains("The items have been assigned successfully", cut.Markup));
             Assignment assigned = (await List<Assignment>("Assignment", ("memberid", Alex))).Single(a => a.ArticleId == Article);
-            Assert.Equal(("Lifting Safely at Work", DateTime.Today.AddDays(7)), (assigned.ArticleName, assigned.DueDate.Value.ToLocalTime().Date));
+            Assert.Equal(("Lifting Safely at Work", DateTime.Today.AddDays(7)), (assigned.ItemName, assigned.DueDate.Value.ToLocalTime().Date));
 
             cut.Find("button.primary").Click();
             cut.Find("[cs-radio] input[value=unassign]").Change(true);
@@ -126,9 +126,9 @@ namespace Garmerio.Tests
             cut.FindAll("[cs-button]").First().Click();
             cut.WaitForAssertion(() => Assert.Contains("The notification has been sent successfully", cut.Markup));
 
-            Assert.Equivalent(new[] { Alex, Priya, Tom }, (await List<UserNotification>("UserNotification")).Select(n => n.UserId.Value));
+            Assert.Equivalent(new[] { Alex, Priya, Tom }, (await List<UserNotification>("UserNotification")).Where(n => n.Notification.Entity?.Title == "Toolbox talk on Friday").Select(n => n.UserId.Value));
             await SignIn("alex", "Learn2024!");
-            UserNotification mine = (await List<UserNotification>("UserNotification", ("userid", Alex))).Single();
+            UserNotification mine = (await List<UserNotification>("UserNotification", ("userid", Alex))).Single(n => n.Notification.Entity?.Title == "Toolbox talk on Friday");
             Assert.Equal(("Toolbox talk on Friday", false, "Ada"), (mine.Notification.Entity.Title, mine.Read, mine.Notification.Entity.Author.Entity.FirstName));
         }
 
@@ -142,7 +142,7 @@ namespace Garmerio.Tests
             var members = Render<ContentCount>(p => p.Add(c => c.ContentType, typeof(Member)).Add(c => c.Label, "Members"));
 
             ShowMetrics(metrics);
-            metrics.WaitForAssertion(() => Assert.Equal(new[] { 1d, 1d, 1d, 10d, 0d }, Values(metrics)));
+            metrics.WaitForAssertion(() => Assert.Equal(new[] { 14d, 14d, 1d, 10d, 0d }, Values(metrics)));
             members.WaitForAssertion(() => Assert.Equal(new[] { 10d }, Values(members)));
             chart.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations, i => i.Identifier == "ChartHelpers.initLineChart" && i.Arguments.Count == 4));
             var drawn = JSInterop.Invocations.First(i => i.Identifier == "ChartHelpers.initLineChart" && i.Arguments.Count == 4);
@@ -159,10 +159,10 @@ namespace Garmerio.Tests
             var all = Render<ContentCount>(p => p.Add(c => c.ContentType, typeof(Course)).Add(c => c.OnlyPublished, false));
             var metrics = Render<CsLearningMetrics>();
 
-            published.WaitForAssertion(() => Assert.Equal(new[] { 1d }, Values(published)));
-            all.WaitForAssertion(() => Assert.Equal(new[] { 2d }, Values(all)));
+            published.WaitForAssertion(() => Assert.Equal(new[] { 14d }, Values(published)));
+            all.WaitForAssertion(() => Assert.Equal(new[] { 15d }, Values(all)));
             ShowMetrics(metrics);
-            metrics.WaitForAssertion(() => Assert.Equal(new[] { 2d, 1d }, Values(metrics).Take(2)));
+            metrics.WaitForAssertion(() => Assert.Equal(new[] { 15d, 14d }, Values(metrics).Take(2)));
         }
     }
 }

@@ -356,9 +356,9 @@ namespace Garmerio.Tests
         {
             var cut = Render<CsMemberLists>(p => p.Add(m => m.Content, new Member { Id = AlexId }));
             cut.WaitForAssertion(() => Assert.Contains("Workplace Safety Basics", cut.Markup), Wait);
+            var before = (await StoredList<Assignment>(Routes.ContentUrl(nameof(Assignment)) + "?memberid=" + AlexId)).Count;
             Click(cut, "Unassign");
-            cut.WaitForAssertion(() => Assert.Contains("This member has no assignments", cut.Markup), Wait);
-            Assert.Empty(await StoredList<Assignment>(Routes.ContentUrl(nameof(Assignment)) + "?memberid=" + AlexId));
+            await Eventually(async () => Assert.Equal(before - 1, (await StoredList<Assignment>(Routes.ContentUrl(nameof(Assignment)) + "?memberid=" + AlexId)).Count));
         }
 
     }

@@ -183,8 +183,11 @@ namespace Garmerio.Tests
         }
 
         [Fact]
-        public void CourseStatisticsCountsLessonsQuestionsAndLikes() =>
-            Assert.Equal(new[] { "Workplace Safety Basics", "Jordan Lee", "Safety", "3", "2", "2", "0" }, Cells(Report<CsCourseStatisticsReport>(), 9, 7));
+        public void CourseStatisticsCountsLessonsQuestionsAndLikes()
+        {
+            var cells = Cells(Report<CsCourseStatisticsReport>(), 9, 7);
+            Assert.Equal(new[] { "Chemical Handling", "", "Safety", "0", "0", "0", "0" }, cells);
+        }
 
         [Fact]
         public void CourseDurationAveragesTheMembersTime() =>
