@@ -9,6 +9,7 @@ using Garmerio.API.Models.Response;
 using Garmerio.API.Models.User;
 using Garmerio.Core.Models;
 using Garmerio.Core.Models.Attributes;
+using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.AspNetCore.WebUtilities;
 using Admin = Garmerio.API.Models.User.User;
 
@@ -71,7 +72,8 @@ namespace ApiServer
             WebApplication app = builder.Build();
 
             string dataFile = app.Configuration["DataFile"];
-            Store store = Store.Load(string.IsNullOrWhiteSpace(dataFile) ? Path.Combine(AppContext.BaseDirectory, "data.json") : Path.GetFullPath(dataFile));
+            string dataPath = string.IsNullOrWhiteSpace(dataFile) ? Path.Combine(AppContext.BaseDirectory, "data.json") : Path.GetFullPath(dataFile);
+            Store store = Store.Load(dataPath);
 
             void Map(string method, string pattern, Func<Call, Answer> handler) =>
                 app.MapMethods("/api/" + pattern, new[] { method }, (RequestDelegate)(http => Run(http, store, handler)));
@@ -105,6 +107,20 @@ namespace ApiServer
             MapAdministration(Map);
             MapReports(Map);
             MapJourney(Map);
+
+            // Files: uploads by their media id; the data files' media from the folder media/ beside them.
+            string mediaFolder = Path.Combine(Path.GetDirectoryName(dataPath), "media");
+            app.MapGet("/media/{id:guid}/{name}", (HttpContext http, Guid id) =>
+            {
+                (string Name, byte[] Bytes)? file;
+                lock (store.Sync) { file = store.MediaFile(id); }
+                return file == null ? Results.NotFound() : SendFile(http, file.Value.Name, file.Value.Bytes);
+            });
+            app.MapGet("/media/{name}", (HttpContext http, string name) =>
+            {
+                string path = Path.Combine(mediaFolder, Path.GetFileName(name));
+                return File.Exists(path) ? SendFile(http, path, File.ReadAllBytes(path)) : Results.NotFound();
+            });
             return app;
         }
 
@@ -129,6 +145,9 @@ namespace ApiServer
             }
             // No password ever leaves the server.
             Json.Walk(answer.Result is AuthResult<UserBase> auth ? auth.User : answer.Result, e => { if (e is UserBase u) { u.Password = null; u.NewPassword = null; } });
+            // Media addresses are this server's, so the apps' pages load them from here.
+            string origin = http.Request.Scheme + "://" + http.Request.Host;
+            Json.Walk(answer.Result, e => { if (e is Media media && media.Url != null && media.Url.StartsWith('/')) { media.SetUrl(origin + media.Url); } });
             var response = new APIResponse
             {
                 Status = new Status { Code = answer.Code, Message = answer.Message ?? ReasonPhrases.GetReasonPhrase(answer.Code) },
@@ -138,6 +157,14 @@ namespace ApiServer
             http.Response.StatusCode = answer.Code;
             http.Response.ContentType = "application/json; charset=utf-8";
             await http.Response.WriteAsync(Json.Write(response, typeof(APIResponse)));
+        }
+
+        /// <summary>A file's bytes; a download unless asked to open (?open=true). Every size (?size=) is the file as uploaded.</summary>
+        private static IResult SendFile(HttpContext http, string name, byte[] bytes)
+        {
+            if (!new FileExtensionContentTypeProvider().TryGetContentType(name, out string type)) { type = "application/octet-stream"; }
+            bool open = http.Request.Query["open"] == "true" || type.StartsWith("image/");
+            return Results.File(bytes, type, open ? null : Path.GetFileName(name));
         }
 
         private static Answer NotFound(string what = "The item was not found") => Answer.Fail(404, what);

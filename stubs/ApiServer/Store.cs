@@ -47,6 +47,7 @@ namespace ApiServer
         private readonly Dictionary<Guid, List<DataEntity>> history = new Dictionary<Guid, List<DataEntity>>();
         private readonly Dictionary<Guid, (Guid User, DateTime Expiration)> tokens = new Dictionary<Guid, (Guid, DateTime)>();
         private Dictionary<string, Dictionary<string, string>> codes = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<Guid, (string Name, byte[] Bytes)> files = new Dictionary<Guid, (string, byte[])>();
 
         private static readonly Dictionary<string, Type> types = typeof(DataEntity).Assembly.GetTypes()
             .Where(t => typeof(DataEntity).IsAssignableFrom(t) && !t.IsGenericTypeDefinition)
@@ -302,6 +303,7 @@ namespace ApiServer
             }
 
             Json.Walk(entity, e => { if (e != entity && !e.Id.HasValue) { e.Id = Guid.NewGuid(); } });
+            Json.Walk(entity, e => { if (e is Media media && media.FileData != null) { KeepFile(media); } });
             StripChildren(entity);
             if (entity is CourseContent page)
             {
@@ -318,6 +320,19 @@ namespace ApiServer
             if (entity is EditableContent saved) { SetUrls(saved); }
             return (200, null, entity);
         }
+
+        /// <summary>Keeps an uploaded file's bytes, served at the address the media gets in their place (see MediaFile).</summary>
+        private void KeepFile(Media media)
+        {
+            string name = string.IsNullOrWhiteSpace(media.Filename) ? "file" : Path.GetFileName(media.Filename);
+            files[media.Id.Value] = (name, media.FileData);
+            media.FileSize = media.FileData.Length;
+            media.SetUrl("/media/" + media.Id + "/" + Uri.EscapeDataString(name));
+            media.FileData = null;
+        }
+
+        /// <summary>An uploaded file by its media id.</summary>
+        public (string Name, byte[] Bytes)? MediaFile(Guid id) => files.TryGetValue(id, out var file) ? file : null;
 
         /// <summary>Sort mode: only the SortOrder of the posted entity's child records is saved.</summary>
         public DataEntity SaveSortOrders(DataEntity posted)

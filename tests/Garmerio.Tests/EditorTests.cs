@@ -235,6 +235,21 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task AddsAQuestionAtAnAddressTypedDirectly()
+        {
+            // The layout's tree, started on another page, hasn't loaded the lesson: the save has no branch of it to refresh.
+            var tree = Render<CsTree>(p => p.Add(t => t.EditingMode, true).Add(t => t.Unpublished, true).Add(t => t.ShowMenuItems, true));
+            Services.GetRequiredService<NavigationManager>().NavigateTo($"/add/Questions/MultipleChoiceQuestion/{QuizLessonId}/{QuizLessonId}?ret=/list/{QuizLessonId}/{QuizLessonId}/Lesson/Questions");
+            var cut = Render<CsContentEditRender>(p => p.Add(e => e.CsTree, tree.Instance));
+            WaitForForms(cut);
+            JSInterop.Setup<string>("CsRichTextEditor.getInnerHtml", _ => true).SetResult("<p>Where is the spill kit kept?</p>");
+            await cut.InvokeAsync(() => cut.FindComponent<CsRichTextEditor>().Instance.SetValue("<p>Where is the spill kit kept?</p>"));
+            await cut.FindAll("[cs-button]").Last(e => e.TextContent.Trim() == "Save Progress").ClickAsync(new Microsoft.AspNetCore.Components.Web.MouseEventArgs());
+            cut.WaitForAssertion(() => Assert.EndsWith($"/list/{QuizLessonId}/{QuizLessonId}/Lesson/Questions", Services.GetRequiredService<NavigationManager>().Uri), Wait);
+            Assert.Contains(await StoredList<MultipleChoiceQuestion>(Routes.ContentUrl(nameof(Question))), q => q.ParentId == QuizLessonId && q.QuestionText == "<p>Where is the spill kit kept?</p>");
+        }
+
+        [Fact]
         public async Task DeletesALesson()
         {
             var cut = Editor($"/delete/{CourseId}/{CourseId}/{HazardsId}");
@@ -338,7 +353,10 @@ namespace Garmerio.Tests
             cut.WaitForAssertion(() => Assert.Matches("/edit/[0-9a-f-]{36}$", Services.GetRequiredService<NavigationManager>().Uri), Wait);
             var article = await Stored<Article>(Guid.Parse(Services.GetRequiredService<NavigationManager>().Uri.Split('/').Last()));
             Assert.Equal(("Spill Kit Guide", "Safety"), (article.Name, article.Category.Single()));
-            Assert.Equal("guide.pdf", article.Units.OfType<FileAttachmentUnit>().Single().File.Entity.Filename);
+            var file = article.Units.OfType<FileAttachmentUnit>().Single().File.Entity;
+            Assert.Equal("guide.pdf", file.Filename);
+            // The stand-in keeps the upload's bytes and serves them at the address it gave the file.
+            Assert.Equal(file.FileSize, (await Api.GetTestClient().GetByteArrayAsync(file.Url)).Length);
         }
 
         [Fact]

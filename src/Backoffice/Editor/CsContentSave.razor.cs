@@ -264,16 +264,21 @@ namespace Garmerio.Components.Backoffice.Editor
                                         // The parent is looked up from the tree root by the
                                         // ParentId restored above, so that value must be set here.
                                         TreeItem parent = await CsTree.GetItemByIdAsync(CsTree.RootContent, (System.Guid)postSavedContent.ParentId);
-                                        // Marking the parent unloaded makes LoadChildren fetch
-                                        // again. HasChildren is set because the new item may be
-                                        // the parent's first child.
-                                        parent.DataLoaded = false;
-                                        parent.HasChildren = true;
-                                        await parent.LoadChildren();
-                                        // The second argument says whether this parent is the
-                                        // tree's root item.
-                                        parent.LoadMenuItems(parent, parent.Id.ToString() == CsTree.RootContentId);
-                                        StateService.UpdateTreeState();
+                                        // A parent the tree hasn't loaded (an address typed
+                                        // directly) has no branch to refresh.
+                                        if (parent != null)
+                                        {
+                                            // Marking the parent unloaded makes LoadChildren fetch
+                                            // again. HasChildren is set because the new item may be
+                                            // the parent's first child.
+                                            parent.DataLoaded = false;
+                                            parent.HasChildren = true;
+                                            await parent.LoadChildren();
+                                            // The second argument says whether this parent is the
+                                            // tree's root item.
+                                            parent.LoadMenuItems(parent, parent.Id.ToString() == CsTree.RootContentId);
+                                            StateService.UpdateTreeState();
+                                        }
 
                                         if (navigate)
                                             NavigationManager.NavigateTo(ClientRoutes.GetEditUrl(preSavedContent, RootContentId) + queryParams, false);
