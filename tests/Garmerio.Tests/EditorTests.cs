@@ -216,6 +216,14 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public void OpensContentNeverPublished()
+        {
+            var cut = Editor("/edit/a0000000-0000-0000-0000-000000000003");
+            cut.WaitForAssertion(() => Assert.Contains("not yet published", cut.Find("[cs-content-publish-status]").TextContent), Wait);
+            Assert.Contains("Ladder Checks", cut.Markup);
+        }
+
+        [Fact]
         public async Task PublishesAndUnpublishes()
         {
             var cut = Editor($"/edit/{ArticleId}");

@@ -206,7 +206,7 @@ namespace Garmerio.Components.Backoffice.Editor
                         // never become its own parent.
                         if (Strings.HasValue(ParentId) && GetGuid(ParentId) != Content.Id)
                         {
-                            var parentEntity = (await StateService.Get<DataEntity>(ParentId)).ContentItem;
+                            var parentEntity = (await StateService.Get<DataEntity>(ParentId, unpublished: true)).ContentItem;
                             if (parentEntity != null)
                             {
                                
@@ -296,7 +296,7 @@ namespace Garmerio.Components.Backoffice.Editor
                 StopWatch timer = new StopWatch();
                 timer.Start();
                 // A route without a contentId edits the root content itself.
-                var contentResult = await StateService.Get<DataEntity>(ContentId ?? RootContentId);
+                var contentResult = await StateService.Get<DataEntity>(ContentId ?? RootContentId, unpublished: true);
                 Content = contentResult.ContentItem;
                 var ret = ClientRouteService.GetQueryParam(ClientRouteService.FullCurrentRoute, "ret");
                 if (Content != null)
@@ -308,7 +308,7 @@ namespace Garmerio.Components.Backoffice.Editor
                     if (Strings.HasValue(ParentId) && Content is EditableContent content && GetGuid(ParentId) != Content.Id)
                     {
 
-                        var parentEntity = (await StateService.Get<DataEntity>(ParentId)).ContentItem;
+                        var parentEntity = (await StateService.Get<DataEntity>(ParentId, unpublished: true)).ContentItem;
                         if (parentEntity != null)
                         {
 
@@ -421,7 +421,7 @@ namespace Garmerio.Components.Backoffice.Editor
                 timer.Start();
                 // The extra argument is 1 only for sort routes, where the children are needed to
                 // reorder them; every other route passes 0.
-                var contentResult = await StateService.Get<DataEntity>(ContentId ?? RootContentId, url.StartsWith("/sort/") ? 1 : 0);
+                var contentResult = await StateService.Get<DataEntity>(ContentId ?? RootContentId, url.StartsWith("/sort/") ? 1 : 0, true);
                 Content = contentResult.ContentItem;
                 if (Content != null)
                 {

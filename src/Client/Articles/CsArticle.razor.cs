@@ -6,7 +6,6 @@ using Microsoft.Extensions.Caching.Memory;
 using Microsoft.JSInterop;
 
 using Garmerio.Services;
-using Garmerio.Settings;
 using Garmerio.API.Models.Content;
 
 namespace Garmerio.Components.Client.Articles
