@@ -183,10 +183,12 @@ namespace Garmerio.Tests
         }
 
         [Fact]
-        public void CourseStatisticsCountsLessonsQuestionsAndLikes()
+        public async Task CourseStatisticsCountsLessonsQuestionsAndLikes()
         {
-            var cells = Cells(Report<CsCourseStatisticsReport>(), 9, 7);
-            Assert.Equal(new[] { "Chemical Handling", "", "Safety", "0", "0", "0", "0" }, cells);
+            var cut = Report<CsCourseStatisticsReport>();
+            await Click(cut, ".pages a", "2");
+            var cells = Cells(cut, 0, 1000);
+            Assert.Equal(new[] { "Workplace Safety Basics", "Jordan Lee", "Safety", "3", "2", "2" }, cells.Skip(Array.IndexOf(cells, "Workplace Safety Basics")).Take(6));
         }
 
         [Fact]
