@@ -1,7 +1,10 @@
 using System;
+using System.IO;
 using System.Net.Http;
 using Blazor.FileReader;
 using Garmerio.Shared.Services;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Garmerio.Services
@@ -27,6 +30,40 @@ namespace Garmerio.Services
 			services.AddScoped<IStateService, StateService>();
 			services.AddFileReaderService();
 			return services;
+		}
+
+		/// <summary>
+		/// The builder of a Blazor Server program that hosts the library's screens, with its services.
+		/// </summary>
+		public static WebApplicationBuilder CreateHostBuilder(string[] args)
+		{
+			// StateService.CreateAssetCache writes wwwroot/_asset-cache at run time; the web root has
+			// to exist when the host starts, or the static-file provider serves nothing from it.
+			Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), "wwwroot"));
+
+			var builder = WebApplication.CreateBuilder(args);
+
+			// The library's and the framework's static web assets (_content/...,
+			// _framework/blazor.server.js) are served from the build output in every environment,
+			// not only in Development.
+			builder.WebHost.UseStaticWebAssets();
+
+			builder.Services.AddRazorPages();
+			builder.Services.AddServerSideBlazor();
+			builder.Services.AddGarmerio();
+			return builder;
+		}
+
+		/// <summary>Static files, the Blazor hub, and the _Host page for every address no other route takes.</summary>
+		public static WebApplication MapGarmerioHost(this WebApplication app)
+		{
+			app.UseStaticFiles();
+			app.UseRouting();
+
+			app.MapStaticAssets();
+			app.MapBlazorHub();
+			app.MapFallbackToPage("/_Host");
+			return app;
 		}
 	}
 }
