@@ -8,6 +8,11 @@ window.JsHelpers = (function () {
         return id ? document.getElementById(String(id)) : null;
     }
 
+    function closeLayout(id) {
+        var el = byId(id);
+        if (el) el.classList.remove("open");
+    }
+
     return {
         setFocusById: function (id) {
             var el = byId(id);
@@ -41,14 +46,8 @@ window.JsHelpers = (function () {
             try { document.execCommand("copy"); } finally { document.body.removeChild(area); }
         },
         // A tree or menu layout is open while it carries the "open" class.
-        closeTree: function (id) {
-            var el = byId(id);
-            if (el) el.classList.remove("open");
-        },
-        closeMenu: function (id) {
-            var el = byId(id);
-            if (el) el.classList.remove("open");
-        },
+        closeTree: closeLayout,
+        closeMenu: closeLayout,
         // Hidden elements carry the "hide" class.
         hideObject: function (id) {
             var el = byId(id);
