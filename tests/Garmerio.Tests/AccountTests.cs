@@ -18,7 +18,6 @@ namespace Garmerio.Tests
     {
         public AccountTests() { Mailbox.Open(); }
 
-        private IAPIRouteService Routes => Services.GetRequiredService<IAPIRouteService>();
         private string Uri => Services.GetRequiredService<NavigationManager>().Uri;
 
         private static async Task Type(IRenderedComponent<IComponent> cut, params string[] values)
@@ -35,12 +34,6 @@ namespace Garmerio.Tests
         {
             var box = cut.FindComponents<CsTextbox>().Single(b => b.Instance.Label == label).Instance;
             await cut.InvokeAsync(() => box.SetValue(value));
-        }
-
-        private async Task SignIn(string username, string password)
-        {
-            var auth = (AuthResult<UserBase>)(await Data.GetAsync(Routes.AuthenticateUrl(), new Dictionary<string, object> { { "username", username }, { "password", password } })).Result;
-            await State.SetSignedIn(auth.User, auth.AccessToken);
         }
 
         [Fact]

@@ -33,20 +33,6 @@ namespace Garmerio.Tests
         private static readonly Guid Course = Guid.Parse("c0000000-0000-0000-0000-000000000001");
         private static readonly Guid Article = Guid.Parse("a0000000-0000-0000-0000-000000000001");
 
-        private IAPIRouteService Routes => Services.GetRequiredService<IAPIRouteService>();
-
-        private async Task SignIn(string username, string password)
-        {
-            var auth = (AuthResult<UserBase>)(await Data.GetAsync(Routes.AuthenticateUrl(), new Dictionary<string, object> { { "username", username }, { "password", password } })).Result;
-            await State.SetSignedIn(auth.User, auth.AccessToken);
-        }
-
-        private async Task SignInAsAdministrator()
-        {
-            await Data.PostAsync(Routes.CreateSuperUserUrl(), new Garmerio.API.Models.User.User { Username = "adaadmin", Email = "ada@example.com", FirstName = "Ada", LastName = "Admin", Password = "Secret12!" });
-            await SignIn("adaadmin", "Secret12!");
-        }
-
         private async Task<List<T>> List<T>(string type, params (string Key, object Value)[] filters)
         {
             var response = await Data.GetAsync(Routes.ContentUrl(type), filters.ToDictionary(f => f.Key, f => f.Value));

@@ -15,15 +15,11 @@ namespace Garmerio.Tests
     {
         private static readonly Guid CourseId = Guid.Parse("c0000000-0000-0000-0000-000000000001");
 
-        private IAPIRouteService Routes => Services.GetRequiredService<IAPIRouteService>();
-
         private async Task SignInAdministrator()
         {
             var user = new Garmerio.API.Models.User.User { Username = "admin", Email = "admin@example.com", FirstName = "Ada", LastName = "Admin", Password = "Secret12!", SuperAdmin = true };
             Assert.Equal(200, (await Data.PostAsync(Routes.CreateSuperUserUrl(), user)).Status.Code);
-            var auth = await Data.GetAsync(Routes.AuthenticateUrl(), new Dictionary<string, object> { { "username", "admin" }, { "password", "Secret12!" } });
-            var result = (AuthResult<UserBase>)auth.Result;
-            await State.SetSignedIn(result.User, result.AccessToken);
+            await SignIn("admin", "Secret12!");
         }
 
         [Fact]

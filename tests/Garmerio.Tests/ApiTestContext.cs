@@ -1,6 +1,9 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Bunit;
 using ApiServer;
+using Garmerio.API.Models.User;
+using Garmerio.Core.Models;
 using Garmerio.Services;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -33,6 +36,21 @@ namespace Garmerio.Tests
 
         protected IStateService State => Services.GetRequiredService<IStateService>();
         protected IDataService Data => Services.GetRequiredService<IDataService>();
+        protected IAPIRouteService Routes => Services.GetRequiredService<IAPIRouteService>();
+
+        /// <summary>Signs in through auth/authenticate and keeps the sign-in, as the sign-in screens do.</summary>
+        protected async Task SignIn(string username, string password)
+        {
+            var auth = (AuthResult<UserBase>)(await Data.GetAsync(Routes.AuthenticateUrl(), new Dictionary<string, object> { { "username", username }, { "password", password } })).Result;
+            await State.SetSignedIn(auth.User, auth.AccessToken);
+        }
+
+        /// <summary>Creates the super user, as setup does, and signs in as them.</summary>
+        protected async Task SignInAsAdministrator()
+        {
+            await Data.PostAsync(Routes.CreateSuperUserUrl(), new Garmerio.API.Models.User.User { Username = "adaadmin", Email = "ada@example.com", FirstName = "Ada", LastName = "Admin", Password = "Secret12!" });
+            await SignIn("adaadmin", "Secret12!");
+        }
 
         protected override void Dispose(bool disposing)
         {

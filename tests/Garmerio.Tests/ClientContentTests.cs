@@ -32,16 +32,10 @@ namespace Garmerio.Tests
         private static readonly Guid Article = Guid.Parse("a0000000-0000-0000-0000-000000000001");
         private static readonly Guid Draft = Guid.Parse("a0000000-0000-0000-0000-000000000003");
 
-        private IAPIRouteService Routes => Services.GetRequiredService<IAPIRouteService>();
-
         private async Task<AccessToken> Authenticate(string username, string password) =>
             ((AuthResult<UserBase>)(await Data.GetAsync(Routes.AuthenticateUrl(), new Dictionary<string, object> { { "username", username }, { "password", password } })).Result).AccessToken;
 
-        private async Task SignIn()
-        {
-            var auth = (AuthResult<UserBase>)(await Data.GetAsync(Routes.AuthenticateUrl(), new Dictionary<string, object> { { "username", "alex" }, { "password", "Learn2024!" } })).Result;
-            await State.SetSignedIn(auth.User, auth.AccessToken);
-        }
+        private Task SignIn() => SignIn("alex", "Learn2024!");
 
         /// <summary>An administrator's token, packaged as the BackOffice puts it in a preview link.</summary>
         private async Task<string> PreviewToken()

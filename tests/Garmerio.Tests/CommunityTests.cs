@@ -29,32 +29,19 @@ namespace Garmerio.Tests
         private static readonly Guid IntroduceReply = Guid.Parse("b0000000-0000-0000-0000-000000000102");
         private static readonly Guid ShiftSwap = Guid.Parse("c8000000-0000-0000-0000-000000000002");
 
-        private IAPIRouteService Routes => Services.GetRequiredService<IAPIRouteService>();
         private string Uri => Services.GetRequiredService<NavigationManager>().Uri;
-
-        private async Task SignIn(string username, string password)
-        {
-            var auth = (AuthResult<UserBase>)(await Data.GetAsync(Routes.AuthenticateUrl(), new Dictionary<string, object> { { "username", username }, { "password", password } })).Result;
-            await State.SetSignedIn(auth.User, auth.AccessToken);
-        }
-
-        private async Task Admin()
-        {
-            await Data.PostAsync(Routes.CreateSuperUserUrl(), new Garmerio.API.Models.User.User { Username = "adaadmin", Email = "ada@example.com", FirstName = "Ada", LastName = "Admin", Password = "Secret12!" });
-            await SignIn("adaadmin", "Secret12!");
-        }
 
         /// <summary>A third member, in no private discussion.</summary>
         private async Task Kim()
         {
-            await Admin();
+            await SignInAsAdministrator();
             await Data.PostAsync(Routes.ContentUrl("DataEntity"), new Member { Username = "kimlee", Email = "kim@example.com", FirstName = "Kim", LastName = "Lee", Password = "Kim2024!x" });
             await SignIn("kimlee", "Kim2024!x");
         }
 
         private async Task Moderation(bool requireApproval)
         {
-            await Admin();
+            await SignInAsAdministrator();
             await Data.PostAsync(Routes.ContentUrl("DataEntity"), new CommunityModerationSettings { Id = Guid.Parse("e0000000-0000-0000-0000-000000000003"), RequireApproval = requireApproval });
         }
 
@@ -162,7 +149,7 @@ namespace Garmerio.Tests
             await SignIn("alex", "Learn2024!");
             var keep = await Reply(Safety, "<p>Keep me</p>");
             var drop = await Reply(Safety, "<p>Drop me</p>");
-            await Admin();
+            await SignInAsAdministrator();
             var cut = Render<CsPendingPosts>();
             cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll("[cs-community-post]").Count));
             cut.FindAll("[cs-community-post]").Single(p => p.TextContent.Contains("Keep me")).QuerySelectorAll("a").First(a => a.TextContent.Contains("Approve")).Click();

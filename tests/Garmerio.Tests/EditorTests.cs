@@ -37,8 +37,6 @@ namespace Garmerio.Tests
         protected static readonly Guid AlexId = Guid.Parse("d0000000-0000-0000-0000-000000000001");
         protected static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
 
-        protected IAPIRouteService Routes => Services.GetRequiredService<IAPIRouteService>();
-
         protected EditorTestContext()
         {
             // The stand-in in process reads a posted body on its own thread; buffering it first keeps
@@ -46,11 +44,7 @@ namespace Garmerio.Tests
             // as in the browser.
             Services.AddScoped(_ => new System.Net.Http.HttpClient(new BufferFirst(Api.GetTestServer().CreateHandler())));
             Services.AddScoped<IFileReaderService>(_ => new OneFileReader("guide.pdf", new byte[] { 37, 80, 68, 70 }));
-            var user = new Garmerio.API.Models.User.User { Username = "admin", Email = "admin@example.com", FirstName = "Ada", LastName = "Admin", Password = "Secret12!", SuperAdmin = true };
-            Data.PostAsync(Routes.CreateSuperUserUrl(), user).GetAwaiter().GetResult();
-            var auth = Data.GetAsync(Routes.AuthenticateUrl(), new Dictionary<string, object> { { "username", "admin" }, { "password", "Secret12!" } }).GetAwaiter().GetResult();
-            var result = (AuthResult<UserBase>)auth.Result;
-            State.SetSignedIn(result.User, result.AccessToken).GetAwaiter().GetResult();
+            SignInAsAdministrator().GetAwaiter().GetResult();
         }
 
         /// <summary>The editor page at the address, with an editing tree as the layout gives it.</summary>

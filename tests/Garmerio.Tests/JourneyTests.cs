@@ -25,14 +25,9 @@ namespace Garmerio.Tests
         private const string LinkedCourse = "c7000000-0000-0000-0000-000000000002";
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
 
-        private IAPIRouteService Routes => Services.GetRequiredService<IAPIRouteService>();
         private string Uri => Services.GetRequiredService<NavigationManager>().Uri;
 
-        private async Task SignIn(string username = "alex", string password = "Learn2024!")
-        {
-            var auth = (AuthResult<UserBase>)(await Data.GetAsync(Routes.AuthenticateUrl(), new Dictionary<string, object> { { "username", username }, { "password", password } })).Result;
-            await State.SetSignedIn(auth.User, auth.AccessToken);
-        }
+        private Task SignIn() => SignIn("alex", "Learn2024!");
 
         private async Task<CourseProgress> Progress(string courseId) => (CourseProgress)(await Data.GetAsync(Routes.CourseProgress(Guid.Parse(courseId)))).Result;
 

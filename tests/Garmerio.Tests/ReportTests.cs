@@ -31,18 +31,9 @@ namespace Garmerio.Tests
         private static readonly List<Guid> Teams = new[] { 1, 2, 3, 4 }.Select(n => Guid.Parse("e1000000-0000-0000-0000-00000000000" + n)).ToList();
         private static readonly Guid Priya = Guid.Parse("e2000000-0000-0000-0000-000000000001");
 
-        private IAPIRouteService Routes => Services.GetRequiredService<IAPIRouteService>();
-
         public ReportTests()
         {
-            Data.PostAsync(Routes.CreateSuperUserUrl(), new Garmerio.API.Models.User.User { Username = "adaadmin", Email = "ada@example.com", FirstName = "Ada", LastName = "Admin", Password = "Secret12!" }).GetAwaiter().GetResult();
-            SignIn("adaadmin", "Secret12!").GetAwaiter().GetResult();
-        }
-
-        private async Task SignIn(string username, string password)
-        {
-            var auth = (AuthResult<UserBase>)(await Data.GetAsync(Routes.AuthenticateUrl(), new Dictionary<string, object> { { "username", username }, { "password", password } })).Result;
-            await State.SetSignedIn(auth.User, auth.AccessToken);
+            SignInAsAdministrator().GetAwaiter().GetResult();
         }
 
         /// <summary>
