@@ -306,11 +306,16 @@ namespace ApiServer
         private static Answer Search(Call call)
         {
             Type type = Store.FindType(call.Route("type"));
-            if (type == null) { return NotFound("Unknown type " + call.Route("type")); }
+            return type == null ? NotFound("Unknown type " + call.Route("type")) : SearchAmong(call, type, call.Store.All);
+        }
+
+        /// <summary>The records of the type scored by the weighted fields against the query: best first unless sorted, paged, each filled in.</summary>
+        private static Answer SearchAmong(Call call, Type type, IEnumerable<DataEntity> records)
+        {
             View view = call.View;
             var fields = Lists.ParseFields(call.Q("fields") ?? type.GetCustomAttribute<Garmerio.API.Models.Attributes.ListGrid>()?.SearchFields ?? "Name:1");
             string query = call.Q("query") ?? string.Empty;
-            var shown = call.Store.All.Where(type.IsInstanceOfType).Select(r => call.Store.Visible(r, view)).Where(s => s != null);
+            var shown = records.Where(type.IsInstanceOfType).Select(r => call.Store.Visible(r, view)).Where(s => s != null);
             var hits = Lists.Filter(call, type, shown).Select(s => new SearchResult
             {
                 Id = s.Id, Name = s.Name, DateCreated = s.DateCreated, LastUpdated = s.LastUpdated, SortOrder = s.SortOrder,

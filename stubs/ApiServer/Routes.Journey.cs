@@ -142,24 +142,8 @@ namespace ApiServer
         }
 
         /// <summary>Courses scored against the query as in Search, within the "courses" filter.</summary>
-        private static Answer SearchCourses(Call call)
-        {
-            View view = call.View;
-            var fields = Lists.ParseFields(call.Q("fields") ?? typeof(Course).GetCustomAttribute<Garmerio.API.Models.Attributes.ListGrid>()?.SearchFields ?? "Name:1");
-            string query = call.Q("query") ?? string.Empty;
-            var shown = CourseFilter(call, call.Store.All).Select(r => call.Store.Visible(r, view)).Where(s => s != null);
-            var hits = Lists.Filter(call, typeof(Course), shown).Select(s => new SearchResult
-            {
-                Id = s.Id, Name = s.Name, DateCreated = s.DateCreated, LastUpdated = s.LastUpdated, SortOrder = s.SortOrder,
-                Entity = s, Score = Lists.Score(s, fields, query)
-            }).Where(h => h.Score > 0 || query.Trim().Length == 0);
-            var ordered = string.IsNullOrWhiteSpace(call.Q("sort"))
-                ? hits.OrderByDescending(h => h.Score).ThenBy(h => h.Name).ToList()
-                : Lists.Sort(call, hits, h => h.Entity);
-            var (page, paging) = Lists.Slice(call, ordered);
-            foreach (SearchResult hit in page) { hit.Entity = call.Store.Compose(call.Store.Find(hit.Id), view, view.Depth); }
-            return Learner(call, Answer.Ok(new EntityList<SearchResult>(page), paging));
-        }
+        private static Answer SearchCourses(Call call) =>
+            Learner(call, SearchAmong(call, typeof(Course), CourseFilter(call, call.Store.All)));
 
         /// <summary>The "filter" on articles for the signed-in member: my (assigned), assignedinprogress (assigned, viewed, not signed), completed (signed).</summary>
         private static IEnumerable<DataEntity> ArticleFilter(Call call, IEnumerable<DataEntity> records)
