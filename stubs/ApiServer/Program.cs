@@ -143,11 +143,13 @@ namespace ApiServer
                 Console.Error.WriteLine(ex);
                 answer = Answer.Fail(500, ex.Message);
             }
-            // No password ever leaves the server.
-            Json.Walk(answer.Result is AuthResult<UserBase> auth ? auth.User : answer.Result, e => { if (e is UserBase u) { u.Password = null; u.NewPassword = null; } });
-            // Media addresses are this server's, so the apps' pages load them from here.
+            // No password ever leaves the server; media addresses are this server's, so the apps' pages load them from here.
             string origin = http.Request.Scheme + "://" + http.Request.Host;
-            Json.Walk(answer.Result, e => { if (e is Media media && media.Url != null && media.Url.StartsWith('/')) { media.SetUrl(origin + media.Url); } });
+            Json.Walk(answer.Result is AuthResult<UserBase> auth ? auth.User : answer.Result, e =>
+            {
+                if (e is UserBase u) { u.Password = null; u.NewPassword = null; }
+                if (e is Media media && media.Url != null && media.Url.StartsWith('/')) { media.SetUrl(origin + media.Url); }
+            });
             var response = new APIResponse
             {
                 Status = new Status { Code = answer.Code, Message = answer.Message ?? ReasonPhrases.GetReasonPhrase(answer.Code) },
