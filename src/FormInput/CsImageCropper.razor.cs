@@ -395,9 +395,20 @@ namespace Garmerio.Components.FormInput
             }
         }
 
+        /// <summary>
+        /// Called by the owning form after a save: the stored image (DefaultImageUrl) becomes the
+        /// saved image, with nothing pending.
+        /// </summary>
         public async Task Revert()
         {
-            await Task.CompletedTask;
+            IsCropping = false;
+            PreviewMode = true;
+            IsNewImage = false;
+            ImageSourceBytes = null;
+            _imageSource = RevertedImageUrl = OriginalImageUrl = DefaultImageUrl ?? string.Empty;
+            _status = CropperStatus.None;
+            await JSRuntime.InvokeVoidAsync("CsImageCropper.setImageSrc", CsImageCropperDictId, ImageSource);
+            StateHasChanged();
         }
 
         private async Task RefreshFileList()

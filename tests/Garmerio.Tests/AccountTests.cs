@@ -116,6 +116,27 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task ASavedAvatarIsNotUploadedAgain()
+        {
+            Services.AddScoped<Tewr.Blazor.FileReader.IFileReaderService>(_ => new EditorTestContext.OneFileReader("me.png", new byte[] { 137, 80, 78, 71 }));
+            await SignIn("alex", "Learn2024!");
+            var cut = Render<CsProfile>();
+            cut.WaitForElement("#signup-button");
+            var avatar = cut.FindComponent<CsImageCropper>().Instance;
+            await cut.InvokeAsync(() => avatar.OnInputChange(null));
+            await cut.InvokeAsync(() => avatar.SaveCropInfo(new Garmerio.Models.SfImageCrop { NaturalCropMaskWidth = 4, NaturalCropMaskHeight = 4 }));
+            cut.Find("#signup-button").Click();
+            cut.WaitForAssertion(() => Assert.NotNull(State.CurrentUser.Avatar.Entity?.Url));
+            string stored = State.CurrentUser.Avatar.Entity.Url;
+
+            await Fill(cut, "Location", "Leeds");
+            cut.Find("#signup-button").Click();
+            UserBase saved;
+            for (int i = 0; (saved = (UserBase)(await Data.GetAsync(Routes.ValidateTokenUrl())).Result).Location != "Leeds" && i < 100; i++) await Task.Delay(100);
+            Assert.Equal(stored, saved.Avatar.Entity.Url);
+        }
+
+        [Fact]
         public async Task EmailChangeIsConfirmedWithTheMailedCode()
         {
             await SignIn("alex", "Learn2024!");

@@ -112,7 +112,7 @@ namespace Garmerio.Tests
         }
 
         /// <summary>A file chooser that always holds one file.</summary>
-        private class OneFileReader : IFileReaderService, IFileReaderRef, IFileReference, IFileInfo
+        internal class OneFileReader : IFileReaderService, IFileReaderRef, IFileReference, IFileInfo
         {
             private readonly byte[] Bytes;
             public OneFileReader(string name, byte[] bytes) { Name = name; Bytes = bytes; }

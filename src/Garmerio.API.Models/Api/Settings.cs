@@ -100,7 +100,7 @@ namespace Garmerio.API.Models.Settings
         [CheckboxField("Send notifications by email", 1)]
         public bool UseEmail { get; set; }
 
-        [CheckboxField("Members choose email notifications", 2, Description = "When off, members cannot turn email notifications off")]
+        [CheckboxField("Email every member", 2, Description = "When off, members choose in their profile whether they get email notifications")]
         public bool EmailNotifications { get; set; } = true;
 
         [TextField("Sender address", 3, InputType = "email")]
