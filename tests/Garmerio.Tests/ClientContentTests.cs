@@ -192,6 +192,16 @@ namespace Garmerio.Tests
             Assert.Equal(unitType, block.GetProperty("Content").PropertyType);
         }
 
+        /// <summary>The art and host files the components name under /_asset-cache/, and every block's preview image, are in the static-web/ that it is filled from.</summary>
+        [Fact]
+        public void NamedAssetFilesAreShipped()
+        {
+            var named = new[] { "/_asset-cache/images/article-placeholder.png", "/_asset-cache/images/certificate-background.jpg", "/_asset-cache/images/learning-journey-squiggle.svg",
+                "/_asset-cache/images/garmerio-mission-control-logo-white.svg", "/_asset-cache/images/BST-Tree-Mark.svg", "/_asset-cache/scripts/ScrollMenuHandler.js" }
+                .Concat(typeof(UnitBase).Assembly.GetTypes().Select(t => t.GetCustomAttribute<ContentUnit>()?.PreviewImageUrl).Where(url => url != null));
+            Assert.All(named, url => Assert.True(System.IO.File.Exists(AppContext.BaseDirectory + "static-web" + url.Substring("/_asset-cache".Length)), url));
+        }
+
         [Fact]
         public async Task PagesOpenInOrderAndEachBlockCountsOnce()
         {

@@ -20,10 +20,10 @@ namespace Garmerio.API.Models.Attributes
         public string Category { get; set; }
         public string IconClass { get; set; }
         public string IconColor { get; set; }
-        /// <summary>The picker's preview image; by default /_asset-cache/images/blocks/{block-name}.png.</summary>
+        /// <summary>The picker's preview image; by default /_asset-cache/images/blocks/block.png, one blank placeholder for every block.</summary>
         public string PreviewImageUrl
         {
-            get { return previewImageUrl ?? "/_asset-cache/images/blocks/" + (BlockName ?? "block").ToLowerInvariant().Replace(' ', '-') + ".png"; }
+            get { return previewImageUrl ?? "/_asset-cache/images/blocks/block.png"; }
             set { previewImageUrl = value; }
         }
         private string previewImageUrl;
