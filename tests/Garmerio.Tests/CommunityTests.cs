@@ -78,6 +78,21 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task TheDashboardSearchListsThePublicPostsThatMatch()
+        {
+            await SignIn("alex", "Learn2024!");
+            var search = Render<Garmerio.Components.Garmerio_Components.Client.Community.CsCommunitySearch>();
+            var word = JSInterop.Setup<string>("CsTextbox.getValue", _ => true);
+            word.SetResult("first aid");
+            search.Find("input[type=search]").KeyDown(new KeyboardEventArgs { Key = "Enter" });
+            search.WaitForAssertion(() => Assert.Equal(2, search.FindAll("[cs-community-discussion-panel]").Count));
+            Assert.Contains("Where are the first aid kits?", search.Markup);
+            word.SetResult("swap");
+            search.Find("input[type=search]").KeyDown(new KeyboardEventArgs { Key = "Enter" });
+            search.WaitForAssertion(() => Assert.Contains("There is nothing to show.", search.Markup));
+        }
+
+        [Fact]
         public async Task TopicPageListsAndSearchesItsDiscussionsAndMine()
         {
             await SignIn("alex", "Learn2024!");
