@@ -481,13 +481,13 @@ namespace ApiServer
             yield return new CommunityUsageReport
             {
                 TopicCount = s.All<Topic>().Count(t => InPeriod(t.DateCreated, since)),
-                DiscussionCount = posts.Count(Starts), ReplyCount = posts.Count(p => !Starts(p)),
+                DiscussionCount = posts.Count(p => Starts(s, p)), ReplyCount = posts.Count(p => !Starts(s, p)),
                 LikedCount = interactions.Count(i => i.Liked), DislikedCount = interactions.Count(i => i.Disliked)
             };
         }
 
-        /// <summary>The first post of a discussion (a comment on content is no discussion).</summary>
-        private static bool Starts(Post post) => (post.TopContent == null || post.TopContent.Id == post.RootContent?.Id) && post.RootContent is not Article && post.RootContent is not Course;
+        /// <summary>The first post of a discussion: a post whose parent is a post is a reply (and a comment on content is no discussion).</summary>
+        private static bool Starts(ReportScope s, Post post) => s.Store.Find(post.ParentId) is not (Post or Article or Course);
 
         private static bool Hidden(Post post) => post.Deleted || post.AwaitingApproval || post.DislikeThresholdReached;
 
@@ -495,7 +495,7 @@ namespace ApiServer
         private static IEnumerable<object> DiscussionStatistics(ReportScope s)
         {
             DateTime? since = s.Since("12months");
-            return s.All<Post>().Where(p => Starts(p) && s.Counts(p.Member.Entity?.Id) && InPeriod(p.DateCreated, since)).OrderBy(p => p.Name).Select(post =>
+            return s.All<Post>().Where(p => Starts(s, p) && s.Counts(p.Member.Entity?.Id) && InPeriod(p.DateCreated, since)).OrderBy(p => p.Name).Select(post =>
             {
                 var replies = PostsUnder(s, post.Id.Value);
                 return new DiscussionStatisticsReport
@@ -518,7 +518,7 @@ namespace ApiServer
                 var interactions = posts.SelectMany(p => Interactions(s, p.Id, since)).ToList();
                 return new TopicStatisticsReport
                 {
-                    TopicName = topic.Title ?? topic.Name, NumDiscussions = posts.Count(Starts), NumPosts = posts.Count,
+                    TopicName = topic.Title ?? topic.Name, NumDiscussions = posts.Count(p => Starts(s, p)), NumPosts = posts.Count,
                     NumLikes = interactions.Count(i => i.Liked), NumDislikes = interactions.Count(i => i.Disliked),
                     DatePublished = PublishedOn(topic), LastUpdated = topic.LastUpdated ?? DateTime.MinValue
                 };

@@ -224,6 +224,14 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public void CommunityUsageCountsAReplyToAReplyAsAReply()
+        {
+            var cut = Report<CsCommunityUsageReport>(new List<Guid>());
+            Metric(cut, "Discussions", 3);
+            Metric(cut, "Replies", 4);
+        }
+
+        [Fact]
         public void SignInDetailShowsTheNewestFirstInPagesOfFifteen()
         {
             var cut = Report<CsMemberSignInDetailReport>();
