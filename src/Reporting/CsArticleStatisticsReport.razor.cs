@@ -35,7 +35,7 @@ namespace Garmerio.Components.Reporting
             await ReportBoard.LoadData();
         }
         public List<ListboxOption> Categories = new List<ListboxOption>()
-        { new ListboxOption("All Categories") };
+        { new ListboxOption("All Categories", null) };
         protected List<ListboxOption> PeriodValues = new List<ListboxOption>()
         {
             new ListboxOption("Last 12 Months", "12months"),

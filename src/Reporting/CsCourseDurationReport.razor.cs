@@ -15,7 +15,7 @@ namespace Garmerio.Components.Reporting
     {
         public List<ListboxOption> Categories = new()
         {
-            new ListboxOption("All Categories")
+            new ListboxOption("All Categories", null)
         };
 
         protected CsListbox Category { get; set; }

@@ -232,6 +232,17 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task AllCategoriesAfterACategoryShowsEveryCategoryAgain()
+        {
+            foreach (var cut in new IRenderedComponent<IComponent>[] { Report<CsCourseDurationReport>(), Report<CsArticleStatisticsReport>() })
+            {
+                await Choose(cut, 0, "Safety");
+                await Choose(cut, 0, cut.FindComponents<CsListbox>()[0].Instance.Options.Single(o => o.Label == "All Categories").Value);
+                Assert.DoesNotContain("There's nothing to show", cut.Markup);
+            }
+        }
+
+        [Fact]
         public void SignInDetailShowsTheNewestFirstInPagesOfFifteen()
         {
             var cut = Report<CsMemberSignInDetailReport>();
