@@ -380,7 +380,8 @@ namespace ApiServer
             {
                 ArticleName = article.Name, Author = Joined(article.Author), Category = Joined(article.Category),
                 NumLikes = Interactions(s, article.Id, since).Count(i => i.Liked), NumDislikes = Interactions(s, article.Id, since).Count(i => i.Disliked),
-                NumViews = s.All<Session>().Count(x => x.EntityId == article.Id && s.Counts(x.MemberId) && InPeriod(x.StartDate, since)),
+                NumViews = s.All<Session>().Count(x => x.EntityId == article.Id && s.Counts(x.MemberId) && InPeriod(x.StartDate, since))
+                    + s.All<ActivityLog>().Count(x => x.Type == 3 && x.EntityId == article.Id && s.Counts(x.UserId) && InPeriod(x.DateCreated, since)),
                 NumComments = PostsUnder(s, article.Id.Value).Count(p => InPeriod(p.DateCreated, since)),
                 DatePublished = PublishedOn(article), LastUpdated = article.LastUpdated ?? DateTime.MinValue
             });

@@ -232,6 +232,17 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task ArticleStatisticsCountsAnArticleReadInTheClient()
+        {
+            await Post("Member", NewMember("Nia", Warehouse));
+            await SignIn("nia", "Secret12!");
+            await Data.GetAsync(Routes.LogActivityUrl(3, Guid.Parse("a0000000-0000-0000-0000-000000000001")));
+            await SignIn("adaadmin", "Secret12!");
+            var cells = Cells(Report<CsArticleStatisticsReport>(new List<Guid> { Warehouse }), 0, 1000);
+            Assert.Equal("3", cells.Skip(Array.IndexOf(cells, "Lifting Safely at Work") + 5).First());
+        }
+
+        [Fact]
         public async Task AllCategoriesAfterACategoryShowsEveryCategoryAgain()
         {
             foreach (var cut in new IRenderedComponent<IComponent>[] { Report<CsCourseDurationReport>(), Report<CsArticleStatisticsReport>() })
