@@ -58,12 +58,24 @@ window.ChartHelpers = (function () {
         });
     }
 
+    // The chart's element may still be on its way into the page (the components call right after
+    // StateHasChanged), so the draw waits for it over the next frames, as drawLineChart does.
+    function whenThere(draw) {
+        return function (id) {
+            var args = arguments, tries = 20;
+            (function attempt() {
+                if (document.getElementById(String(id)) && window.Chart) draw.apply(null, args);
+                else if (tries-- > 0) window.requestAnimationFrame(attempt);
+            })();
+        };
+    }
+
     function remPixels() {
         return window.CoreHelpers ? CoreHelpers.remPixels() : 16;
     }
 
     return {
-        createGooglePieChart: function (id, data, colors) {
+        createGooglePieChart: whenThere(function (id, data, colors) {
             var canvas = canvasIn(id);
             if (!canvas) return;
             var rows = (data || []).slice(1);
@@ -85,8 +97,8 @@ window.ChartHelpers = (function () {
                     maintainAspectRatio: true
                 }
             });
-        },
-        createGoogleTrendLineChart: function (id, dataSet, colors, lineSizeRems, leftWidthRems, bottomWidthRems, leftAxisTitle, bottomAxisTitle) {
+        }),
+        createGoogleTrendLineChart: whenThere(function (id, dataSet, colors, lineSizeRems, leftWidthRems, bottomWidthRems, leftAxisTitle, bottomAxisTitle) {
             var canvas = canvasIn(id);
             if (!canvas) return;
             var header = (dataSet && dataSet[0]) || [], rows = (dataSet || []).slice(1), rem = remPixels();
@@ -121,7 +133,7 @@ window.ChartHelpers = (function () {
                     }
                 }
             });
-        },
+        }),
         disposeGoogleChart: function (id) {
             disposeChart(id);
         },
