@@ -129,6 +129,7 @@ namespace Garmerio.Tests
 
             ShowMetrics(metrics);
             metrics.WaitForAssertion(() => Assert.Equal(new[] { 14d, 14d, 1d, 10d, 0d }, Values(metrics)));
+            Assert.Contains("Learners", metrics.Markup);
             members.WaitForAssertion(() => Assert.Equal(new[] { 10d }, Values(members)));
             chart.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations, i => i.Identifier == "ChartHelpers.initLineChart" && i.Arguments.Count == 4));
             var drawn = JSInterop.Invocations.First(i => i.Identifier == "ChartHelpers.initLineChart" && i.Arguments.Count == 4);

@@ -183,7 +183,7 @@ namespace Garmerio.Components.Backoffice.Reporting
 		private void RenderPeopleMetrics(RenderTreeBuilder builder)
 		{
 			RenderMetric(builder, 0, "Back Office", (double)Statistics.NumUsers, "secondary");
-			RenderMetric(builder, 2, "Leaners", (double)Statistics.NumMembers, "secondary");
+			RenderMetric(builder, 2, "Learners", (double)Statistics.NumMembers, "secondary");
 			// This figure is always shown as zero.
 			RenderMetric(builder, 4, "Last 30 Days", 0d, "secondary");
 		}
