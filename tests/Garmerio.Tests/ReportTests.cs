@@ -224,6 +224,36 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public void CommunityUsageCountsAReplyToAReplyAsAReply()
+        {
+            var cut = Report<CsCommunityUsageReport>(new List<Guid>());
+            Metric(cut, "Discussions", 3);
+            Metric(cut, "Replies", 4);
+        }
+
+        [Fact]
+        public async Task ArticleStatisticsCountsAnArticleReadInTheClient()
+        {
+            await Post("Member", NewMember("Nia", Warehouse));
+            await SignIn("nia", "Secret12!");
+            await Data.GetAsync(Routes.LogActivityUrl(3, Guid.Parse("a0000000-0000-0000-0000-000000000001")));
+            await SignIn("adaadmin", "Secret12!");
+            var cells = Cells(Report<CsArticleStatisticsReport>(new List<Guid> { Warehouse }), 0, 1000);
+            Assert.Equal("3", cells.Skip(Array.IndexOf(cells, "Lifting Safely at Work") + 5).First());
+        }
+
+        [Fact]
+        public async Task AllCategoriesAfterACategoryShowsEveryCategoryAgain()
+        {
+            foreach (var cut in new IRenderedComponent<IComponent>[] { Report<CsCourseDurationReport>(), Report<CsArticleStatisticsReport>() })
+            {
+                await Choose(cut, 0, "Safety");
+                await Choose(cut, 0, cut.FindComponents<CsListbox>()[0].Instance.Options.Single(o => o.Label == "All Categories").Value);
+                Assert.DoesNotContain("There's nothing to show", cut.Markup);
+            }
+        }
+
+        [Fact]
         public void SignInDetailShowsTheNewestFirstInPagesOfFifteen()
         {
             var cut = Report<CsMemberSignInDetailReport>();
