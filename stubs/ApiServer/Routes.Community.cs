@@ -58,8 +58,8 @@ namespace ApiServer
         private static int PostsCounted(Call call, Guid id) => PostsSeen(call, id).Sum(p => 1 + PostsCounted(call, p.Id.Value));
 
         /// <summary>
-        /// On every post in the answer: where it sits, its likes and dislikes (each member's latest interaction), the caller's own
-        /// interaction, and whether the dislike threshold removed it; on all that holds posts, the posts the caller may
+        /// On every post in the answer: where it sits, the caller's own interaction, and whether the dislike threshold (over
+        /// the dislikes the store counts on reading) removed it; on all that holds posts, the posts the caller may
         /// see, counted, and no others.
         /// </summary>
         private static Answer FillPosts(Call call, Answer answer)
@@ -93,8 +93,6 @@ namespace ApiServer
                     post.RootContent = call.Store.Shallow(chain[^1], call.View) ?? post.RootContent;
                     post.TopContent = call.Store.Shallow(chain.OfType<Post>().LastOrDefault() ?? chain[^1], call.View) ?? post.TopContent;
                 }
-                post.Likes = interactions[post.Id.Value].Count(i => i.Liked);
-                post.Dislikes = interactions[post.Id.Value].Count(i => i.Disliked);
                 post.Interaction = call.User == null ? null : interactions[post.Id.Value].FirstOrDefault(i => i.MemberId == call.User.Id);
                 if (moderation.DislikeThreshold > 0 && post.Dislikes >= moderation.DislikeThreshold)
                 {

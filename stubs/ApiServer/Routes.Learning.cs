@@ -317,20 +317,13 @@ namespace ApiServer
             return signature == null ? NotFound("Not signed") : Answer.Ok(Json.Copy(signature));
         }
 
-        /// <summary>
-        /// The content's likes (or dislikes) counted again from each member's latest interaction with it, and kept on
-        /// the content; the answer is that count.
-        /// </summary>
+        /// <summary>The content's likes (or dislikes): each member's latest interaction with it, as every read counts them.</summary>
         private static Answer CountInteractions(Call call, bool likes)
         {
             if (call.User == null) { return Answer.Fail(401, "Sign in first"); }
             if (call.Store.Find(call.RouteGuid("contentId")) is not IInteractive) { return NotFound(); }
-            Guid id = call.RouteGuid("contentId").Value;
-            var latest = call.Store.All.OfType<ContentInteraction>().Where(i => i.ContentId == id)
-                .GroupBy(i => i.MemberId).Select(g => g.OrderByDescending(i => i.LastUpdated).First()).ToList();
-            int liked = latest.Count(i => i.Liked), disliked = latest.Count(i => i.Disliked);
-            call.Store.Amend(id, e => { ((IInteractive)e).Likes = liked; ((IInteractive)e).Dislikes = disliked; });
-            return Answer.Ok(likes ? liked : disliked);
+            var latest = call.Store.LatestInteractions(call.RouteGuid("contentId").Value);
+            return Answer.Ok(latest.Count(i => likes ? i.Liked : i.Disliked));
         }
     }
 }

@@ -193,10 +193,16 @@ namespace ApiServer
             return copy;
         }
 
-        /// <summary>Values computed from the store: unit and post counts, and a course page's root, previous and next pages.</summary>
+        /// <summary>Values computed from the store: unit, post and like counts, and a course page's root, previous and next pages.</summary>
         private void Derive(DataEntity copy, View view, bool full)
         {
             if (copy is Lesson lesson) { lesson.NumUnits = CountUnits(lesson.Units); }
+            if (copy is IInteractive interactive)
+            {
+                List<ContentInteraction> latest = LatestInteractions(copy.Id.Value);
+                interactive.Likes = latest.Count(i => i.Liked);
+                interactive.Dislikes = latest.Count(i => i.Disliked);
+            }
             if (copy is IDiscussable discussable)
             {
                 discussable.NumDirectPosts = ChildrenOf(copy.Id.Value, "Posts").Count(p => Visible(p, view) != null);
@@ -227,6 +233,11 @@ namespace ApiServer
             content.NextContent.Entity = next == null ? null : (CourseContent)Shallow(next, view);
             content.NextContentAccessible = next != null;
         }
+
+        /// <summary>Each member's latest like or dislike of the content.</summary>
+        public List<ContentInteraction> LatestInteractions(Guid contentId) =>
+            All.OfType<ContentInteraction>().Where(i => i.ContentId == contentId)
+                .GroupBy(i => i.MemberId).Select(g => g.OrderByDescending(i => i.LastUpdated).First()).ToList();
 
         private static int CountUnits(IEnumerable<UnitBase> units) => units?.Count(u => u != null && !u.IsSection && !u.IsSpacer) ?? 0;
 
@@ -632,15 +643,6 @@ namespace ApiServer
 
         /// <summary>The course content at the top of the tree the entity is in (the entity itself at the top), if any.</summary>
         public CourseContent CourseOf(DataEntity entity) => RootOf(entity, null);
-
-        /// <summary>Changes a value the server keeps beside a record's content (a count), in the record and every stored version.</summary>
-        public void Amend(Guid id, Action<DataEntity> change)
-        {
-            DataEntity record = Find(id);
-            if (record == null) { return; }
-            change(record);
-            foreach (DataEntity version in history[id]) { change(version); }
-        }
 
         /// <summary>When the store was loaded: the time of the stand-in's start.</summary>
         public DateTime Loaded { get; } = DateTime.UtcNow;

@@ -136,12 +136,13 @@ namespace Garmerio.Tests
         {
             await SignIn();
             Article shown = (await State.Get<Article>(Article.ToString())).ContentItem;
+            Assert.Equal((1, 1), (shown.Likes, shown.Dislikes));
             var cut = Render<CsLikeDislike>(p => p.Add(x => x.Content, shown));
             cut.FindAll("a").First(a => a.TextContent.Contains("Like")).Click();
             cut.WaitForAssertion(() => Assert.Contains("Remove like", cut.Markup), Wait);
             var article = await Read<Article>(Article);
             Assert.True(article.Interaction.Liked);
-            Assert.True(article.Likes >= 1);
+            Assert.Equal((2, 1), (article.Likes, article.Dislikes));
         }
 
         [Fact]
