@@ -149,9 +149,11 @@ namespace Garmerio.Tests
         public async Task AnArticleShowsItsTitleLinksTagsRelatedArticlesAndComments()
         {
             await SignIn();
+            await State.MapContentNames();
             var cut = Open("/articles/lifting-safely-at-work");
             cut.WaitForAssertion(() => Assert.Contains("Carrying Loads on Stairs", cut.Find("[cs-article-related-articles]").TextContent), Wait);
             Assert.Contains("Lifting Safely at Work", cut.Find("[cs-article-page-title]").TextContent);
+            Assert.Contains("Discuss This Article", cut.Markup);
             Assert.Contains("No article links", cut.Find("[cs-article-links]").TextContent);
             Assert.Contains("ergonomics", cut.Find("[cs-article-tags]").TextContent);
             cut.Find("[cs-community-reply] [cs-button]").Click();

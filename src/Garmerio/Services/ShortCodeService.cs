@@ -9,7 +9,7 @@ using Garmerio.Core.Models;
 namespace Garmerio.Shared.Services
 {
 	/// <summary>
-	/// Content names from the settings, "{{Type}}" codes in field labels, and the [ShortCode]
+	/// Content names from the settings, "{Type}" codes in field labels, and the [ShortCode]
 	/// properties of entities in texts such as notifications.
 	/// </summary>
 	public class ShortCodeService : IShortCodeService
@@ -30,12 +30,12 @@ namespace Garmerio.Shared.Services
 		}
 
 		/// <summary>
-		/// Replaces each "{{TypeName}}" with that type's content name.
+		/// Replaces each "{TypeName}" with that type's content name.
 		/// </summary>
 		public string ParseContentField(string value, Dictionary<Type, string> contentNames)
 		{
 			if (string.IsNullOrEmpty(value) || contentNames == null) return value;
-			foreach (var name in contentNames) value = value.Replace("{{" + name.Key.Name + "}}", name.Value);
+			foreach (var name in contentNames) value = value.Replace("{" + name.Key.Name + "}", name.Value);
 			return value;
 		}
 
