@@ -129,6 +129,15 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task ACourseWithoutInstructorComesWithEmptyListsAndAnUnknownOneIsNotFound()
+        {
+            await SignIn();
+            Assert.Empty((await State.Get<Course>("c7000000-0000-0000-0000-000000000011")).ContentItem.Instructor);
+            var unknown = Render<CsCourseDetail>(p => p.Add(x => x.CourseId, Guid.NewGuid().ToString()));
+            unknown.WaitForAssertion(() => Assert.Contains("Course was not found.", unknown.Markup), Wait);
+        }
+
+        [Fact]
         public async Task LinkedCourseOpensInATabAndIsMarkedComplete()
         {
             await SignIn();

@@ -169,7 +169,7 @@ namespace Garmerio.Components.Client.LearningContent {
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "cs-course-detail", true);
 
-            if (loading || CourseId == null || Content == null) {
+            if (loading || CourseId == null) {
                 builder.OpenComponent<CsLoading>(2);
                 builder.AddAttribute(3, "NoOuterMargin", true);
                 builder.AddAttribute(4, "WrapperId", loadingId.ToString());
@@ -184,7 +184,7 @@ namespace Garmerio.Components.Client.LearningContent {
                 builder.AddAttribute(9, "TabpColGap", "5%");
                 builder.AddAttribute(10, "ChildContent", (RenderFragment)(columns => {
                     AddGridItem(columns, 0, RenderMainColumn(courseName));
-                    AddGridItem(columns, 2, RenderSidebar(courseName));
+                    if (Content != null) AddGridItem(columns, 2, RenderSidebar(courseName));
                 }));
                 builder.CloseComponent();
             }
@@ -199,7 +199,7 @@ namespace Garmerio.Components.Client.LearningContent {
         }
 
         private RenderFragment RenderMainColumn(string courseName) => builder => {
-            if (failure.HasValue() && Content != null) {
+            if (failure.HasValue()) {
                 builder.OpenElement(0, "p");
                 builder.AddContent(1, (MarkupString)failure);
                 builder.CloseElement();

@@ -76,10 +76,10 @@ namespace Garmerio.API.Models.Content
         [ListColumn("Category", 2)]
         [TagField("Category", 4, MaxItems = 1)]
         [Sortable("Category", 2)]
-        public string[] Category { get; set; }
+        public string[] Category { get; set; } = new string[0];
 
         [TagField("Instructor", 5)]
-        public string[] Instructor { get; set; }
+        public string[] Instructor { get; set; } = new string[0];
 
         [NumericField("Length (minutes)", 6, IntegerOnly = true, MinValue = 0)]
         [IsContentSetting]
