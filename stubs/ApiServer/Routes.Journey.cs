@@ -19,6 +19,7 @@ namespace ApiServer
             map("GET", "content/Course/{id:guid}/{rootId:guid?}", call => Learner(call, ForMember(call, GetContent(call))));
             map("GET", "search/Course", SearchCourses);
             map("GET", "content/Article", call => Page(call, typeof(Article), ArticleFilter(call, call.Store.All)));
+            map("GET", "search/Article", call => SearchAmong(call, typeof(Article), ArticleFilter(call, call.Store.All)));
             map("POST", "content/CourseProgress", SaveProgress);
             map("GET", "progress/{courseId:guid}", GetProgress);
             map("GET", "bookmark/{courseId:guid}", GetBookmark);

@@ -96,6 +96,14 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task ArticlesAreSearchedWithinTheirFilter()
+        {
+            await SignIn();
+            var found = await State.Search<EntityList<Article>>("Article", "Name:1", "work stairs", queryParams: new Dictionary<string, string> { { "filter", "my" } });
+            Assert.Equal(new[] { "Lifting Safely at Work" }, found.ContentItem.Select(a => a.Name));
+        }
+
+        [Fact]
         public async Task CardsShowProgressAndCompletion()
         {
             await SignIn();
