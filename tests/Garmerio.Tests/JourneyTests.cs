@@ -207,6 +207,7 @@ namespace Garmerio.Tests
             assigned.WaitForAssertion(() => Assert.Equal(new[] { "Lifting Safely at Work", "Workplace Safety Basics", "Manual Handling (SCORM)", "First Aid Essentials" }, Titles(assigned)), Wait);
             var history = Render<CsLearningCarousel>(p => p.Add(x => x.Type, LearningJourneyType.History));
             history.WaitForAssertion(() => Assert.Equal(new[] { "Fire Safety" }, Titles(history)), Wait);
+            Assert.Equal("See All", history.Find(".see-all button").TextContent);
         }
 
         [Fact]

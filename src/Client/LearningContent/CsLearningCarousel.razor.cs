@@ -111,6 +111,7 @@ namespace Garmerio.Components.Client.LearningContent {
                 }
             }
 
+            this.ContentCount = this.Assignments.Count;
             // Loading is cleared even when a request fails, so the empty message is shown instead
             // of the spinner.
             this.Loading = false;
