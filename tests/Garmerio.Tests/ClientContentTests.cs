@@ -136,21 +136,24 @@ namespace Garmerio.Tests
         {
             await SignIn();
             Article shown = (await State.Get<Article>(Article.ToString())).ContentItem;
+            Assert.Equal((1, 1), (shown.Likes, shown.Dislikes));
             var cut = Render<CsLikeDislike>(p => p.Add(x => x.Content, shown));
             cut.FindAll("a").First(a => a.TextContent.Contains("Like")).Click();
             cut.WaitForAssertion(() => Assert.Contains("Remove like", cut.Markup), Wait);
             var article = await Read<Article>(Article);
             Assert.True(article.Interaction.Liked);
-            Assert.True(article.Likes >= 1);
+            Assert.Equal((2, 1), (article.Likes, article.Dislikes));
         }
 
         [Fact]
         public async Task AnArticleShowsItsTitleLinksTagsRelatedArticlesAndComments()
         {
             await SignIn();
+            await State.MapContentNames();
             var cut = Open("/articles/lifting-safely-at-work");
             cut.WaitForAssertion(() => Assert.Contains("Carrying Loads on Stairs", cut.Find("[cs-article-related-articles]").TextContent), Wait);
             Assert.Contains("Lifting Safely at Work", cut.Find("[cs-article-page-title]").TextContent);
+            Assert.Contains("Discuss This Article", cut.Markup);
             Assert.Contains("No article links", cut.Find("[cs-article-links]").TextContent);
             Assert.Contains("ergonomics", cut.Find("[cs-article-tags]").TextContent);
             cut.Find("[cs-community-reply] [cs-button]").Click();

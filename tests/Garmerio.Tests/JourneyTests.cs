@@ -96,6 +96,14 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task ArticlesAreSearchedWithinTheirFilter()
+        {
+            await SignIn();
+            var found = await State.Search<EntityList<Article>>("Article", "Name:1", "work stairs", queryParams: new Dictionary<string, string> { { "filter", "my" } });
+            Assert.Equal(new[] { "Lifting Safely at Work" }, found.ContentItem.Select(a => a.Name));
+        }
+
+        [Fact]
         public async Task CardsShowProgressAndCompletion()
         {
             await SignIn();
@@ -126,6 +134,15 @@ namespace Garmerio.Tests
             await Quiet(fresh);
             await fresh.InvokeAsync(() => fresh.Find("button").Click());
             Assert.EndsWith("/view/c7000000-0000-0000-0000-000000000004", Uri);
+        }
+
+        [Fact]
+        public async Task ACourseWithoutInstructorComesWithEmptyListsAndAnUnknownOneIsNotFound()
+        {
+            await SignIn();
+            Assert.Empty((await State.Get<Course>("c7000000-0000-0000-0000-000000000011")).ContentItem.Instructor);
+            var unknown = Render<CsCourseDetail>(p => p.Add(x => x.CourseId, Guid.NewGuid().ToString()));
+            unknown.WaitForAssertion(() => Assert.Contains("Course was not found.", unknown.Markup), Wait);
         }
 
         [Fact]
@@ -190,6 +207,7 @@ namespace Garmerio.Tests
             assigned.WaitForAssertion(() => Assert.Equal(new[] { "Lifting Safely at Work", "Workplace Safety Basics", "Manual Handling (SCORM)", "First Aid Essentials" }, Titles(assigned)), Wait);
             var history = Render<CsLearningCarousel>(p => p.Add(x => x.Type, LearningJourneyType.History));
             history.WaitForAssertion(() => Assert.Equal(new[] { "Fire Safety" }, Titles(history)), Wait);
+            Assert.Equal("See All", history.Find(".see-all button").TextContent);
         }
 
         [Fact]
