@@ -314,6 +314,8 @@ namespace ApiServer
                 page.CourseProgress = null;
                 if (page is CourseCompletionContent completion) { completion.Course = null; }
             }
+            // An article is dated when first saved, as its byline (and its preview) reads the date.
+            if (existing == null && entity is Article article) { article.DatePublished ??= now; }
             if (options.Publish) { MarkPublished(entity, now); }
             records[entity.Id.Value] = entity;
             AddVersion(entity);

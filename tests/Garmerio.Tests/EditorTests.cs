@@ -163,6 +163,7 @@ namespace Garmerio.Tests
             cut.WaitForAssertion(() => Assert.Matches("/edit/[0-9a-f-]{36}$", Services.GetRequiredService<NavigationManager>().Uri), Wait);
             var saved = await Stored<Article>(Guid.Parse(Services.GetRequiredService<NavigationManager>().Uri.Split('/').Last()));
             Assert.Equal(("Ladder Inspection", "articles/ladder-inspection", "Three points of contact.", "https://example.com/ladders", true), (saved.Name, saved.Slug, saved.Excerpt, saved.OriginalUrl, saved.CommentsEnabled));
+            Assert.NotNull(saved.DatePublished);
         }
 
         [Fact]
