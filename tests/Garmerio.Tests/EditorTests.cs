@@ -255,9 +255,11 @@ namespace Garmerio.Tests
         [Fact]
         public async Task DeletesALesson()
         {
-            var cut = Editor($"/delete/{CourseId}/{CourseId}/{HazardsId}");
+            // As the save bar's Delete sends it: back to the item's own editor, which then has nothing to show.
+            var cut = Editor($"/delete/{CourseId}/{CourseId}/{HazardsId}?ret=" + Uri.EscapeDataString($"/edit/{CourseId}/{CourseId}/{HazardsId}"));
             cut.WaitForAssertion(() => Click(cut, "Yes, delete this item"), Wait);
             await Eventually(async () => Assert.Null(await Stored<Lesson>(HazardsId)));
+            cut.WaitForAssertion(() => Assert.EndsWith("/dashboard", Services.GetRequiredService<NavigationManager>().Uri), Wait);
         }
 
         [Fact]

@@ -82,9 +82,13 @@ namespace Garmerio.Services
 
 		public Task<T> CacheGet<T>(string store, string key) => Task.FromResult(Store(store).TryGetValue(key, out var value) && value is T typed ? typed : default(T));
 
+		/// <summary>
+		/// Removes the entry with the key and, as StateService keys content by its request URL while
+		/// callers remove an item by its bare id, every entry whose URL names that id.
+		/// </summary>
 		public Task CacheRemove(string store, string key)
 		{
-			Store(store).Remove(key);
+			foreach (var entry in Store(store).Keys.Where(k => k == key || k.Contains("/" + key)).ToList()) Store(store).Remove(entry);
 			return Task.CompletedTask;
 		}
 
