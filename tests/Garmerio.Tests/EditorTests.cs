@@ -277,6 +277,7 @@ namespace Garmerio.Tests
             cut.WaitForAssertion(() => cut.FindAll("[cs-content-move] [cs-label] span.clickable").First(s => s.TextContent == "Welcome and Basics").Click(), Wait);
             Click(cut, "Move Content");
             await Eventually(async () => Assert.Equal(WelcomeId, (await Stored<Lesson>(HazardsId)).ParentId));
+            cut.WaitForAssertion(() => Assert.EndsWith($"/edit/{CourseId}/{WelcomeId}/{HazardsId}", Services.GetRequiredService<NavigationManager>().Uri), Wait);
         }
 
         [Fact]

@@ -94,6 +94,8 @@ namespace Garmerio.Components.Backoffice.Editor
                 await DataService.CachePurge("courseContent");
                 await CsTree.Reload();
                 
+                // The item's parent is now the chosen destination, and its edit address names it.
+                ((EditableContent)Content).ParentId = MoveCsTree.SelectedId;
                 NavigationManager.NavigateTo(ret ?? ClientRoutes.GetEditUrl(Content, RootContentId));
             }
             else
