@@ -48,15 +48,11 @@ namespace ApiServer
             EditableContent top;
             if (item.ItemType == typeof(Course))
             {
-                var completion = new CourseCompletionContent { Name = "Certificate of Completion" };
-                completion.Units.Add(new CourseCompleteUnit { Name = "Certificate of Completion", ShowFinalScore = true });
-                var course = new Course
+                top = new Course
                 {
                     Name = item.Name, Excerpt = item.Excerpt, Description = item.Description, Category = item.Category,
                     Instructor = item.Instructor, Thumbnail = item.Thumbnail, CardThumbnail = item.CardThumbnail
                 };
-                course.CompletionContent.Entity = completion;
-                top = course;
             }
             else if (item.ItemType == typeof(Article))
             {
@@ -72,8 +68,14 @@ namespace ApiServer
             {
                 var lesson = new Lesson { Name = item.Name };
                 lesson.Units.AddRange(units);
-                var saved = call.Store.Save(lesson, new SaveOptions { ParentId = record.Id, ParentProperty = "Children", Relationship = RelationshipType.Self }, call.User);
-                if (saved.Code != 200) { return Answer.Fail(saved.Code, saved.Message); }
+                var completion = new CourseCompletionContent { Name = "Certificate of Completion" };
+                completion.Units.Add(new CourseCompleteUnit { Name = "Certificate of Completion", ShowFinalScore = true });
+                // Each is its own record under the course, as the editor saves them.
+                foreach (var (child, property) in new (EditableContent, string)[] { (lesson, "Children"), (completion, "CompletionContent") })
+                {
+                    var saved = call.Store.Save(child, new SaveOptions { ParentId = record.Id, ParentProperty = property, Relationship = RelationshipType.Self }, call.User);
+                    if (saved.Code != 200) { return Answer.Fail(saved.Code, saved.Message); }
+                }
             }
             return Answer.Ok(new QuickItem { Id = record.Id, Name = item.Name, ItemType = item.ItemType, DateCreated = record.DateCreated, LastUpdated = record.LastUpdated });
         }

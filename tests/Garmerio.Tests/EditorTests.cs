@@ -366,6 +366,14 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task QuickCreatesACourseWithItsCertificatePage()
+        {
+            var quick = (QuickItem)(await Data.PostAsync(Routes.ContentUrl(nameof(QuickItem)), new QuickItem { Name = "Forklift Basics", ItemType = typeof(Course), File = { Entity = new ContentFile { Filename = "guide.pdf", FileData = new byte[] { 37 } } } })).Result;
+            var completion = (await Stored<Course>(quick.Id.Value)).CompletionContent.Entity;
+            Assert.Equal("Certificate of Completion", (await Stored<CourseCompletionContent>(completion.Id.Value))?.Name);
+        }
+
+        [Fact]
         public void CopiesAShortCode()
         {
             var cut = Render<CsInputLabel>(p => p.Add(l => l.Content, new Garmerio.API.Models.Notifications.Notification()).Add(l => l.FieldName, "Title").Add(l => l.Label, "Title"));
