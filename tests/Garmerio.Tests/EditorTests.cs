@@ -163,6 +163,7 @@ namespace Garmerio.Tests
             cut.WaitForAssertion(() => Assert.Matches("/edit/[0-9a-f-]{36}$", Services.GetRequiredService<NavigationManager>().Uri), Wait);
             var saved = await Stored<Article>(Guid.Parse(Services.GetRequiredService<NavigationManager>().Uri.Split('/').Last()));
             Assert.Equal(("Ladder Inspection", "articles/ladder-inspection", "Three points of contact.", "https://example.com/ladders", true), (saved.Name, saved.Slug, saved.Excerpt, saved.OriginalUrl, saved.CommentsEnabled));
+            Assert.NotNull(saved.DatePublished);
         }
 
         [Fact]
@@ -254,9 +255,11 @@ namespace Garmerio.Tests
         [Fact]
         public async Task DeletesALesson()
         {
-            var cut = Editor($"/delete/{CourseId}/{CourseId}/{HazardsId}");
+            // As the save bar's Delete sends it: back to the item's own editor, which then has nothing to show.
+            var cut = Editor($"/delete/{CourseId}/{CourseId}/{HazardsId}?ret=" + Uri.EscapeDataString($"/edit/{CourseId}/{CourseId}/{HazardsId}"));
             cut.WaitForAssertion(() => Click(cut, "Yes, delete this item"), Wait);
             await Eventually(async () => Assert.Null(await Stored<Lesson>(HazardsId)));
+            cut.WaitForAssertion(() => Assert.EndsWith("/dashboard", Services.GetRequiredService<NavigationManager>().Uri), Wait);
         }
 
         [Fact]
@@ -274,6 +277,7 @@ namespace Garmerio.Tests
             cut.WaitForAssertion(() => cut.FindAll("[cs-content-move] [cs-label] span.clickable").First(s => s.TextContent == "Welcome and Basics").Click(), Wait);
             Click(cut, "Move Content");
             await Eventually(async () => Assert.Equal(WelcomeId, (await Stored<Lesson>(HazardsId)).ParentId));
+            cut.WaitForAssertion(() => Assert.EndsWith($"/edit/{CourseId}/{WelcomeId}/{HazardsId}", Services.GetRequiredService<NavigationManager>().Uri), Wait);
         }
 
         [Fact]
@@ -359,6 +363,14 @@ namespace Garmerio.Tests
             Assert.Equal("guide.pdf", file.Filename);
             // The stand-in keeps the upload's bytes and serves them at the address it gave the file.
             Assert.Equal(file.FileSize, (await Api.GetTestClient().GetByteArrayAsync(file.Url)).Length);
+        }
+
+        [Fact]
+        public async Task QuickCreatesACourseWithItsCertificatePage()
+        {
+            var quick = (QuickItem)(await Data.PostAsync(Routes.ContentUrl(nameof(QuickItem)), new QuickItem { Name = "Forklift Basics", ItemType = typeof(Course), File = { Entity = new ContentFile { Filename = "guide.pdf", FileData = new byte[] { 37 } } } })).Result;
+            var completion = (await Stored<Course>(quick.Id.Value)).CompletionContent.Entity;
+            Assert.Equal("Certificate of Completion", (await Stored<CourseCompletionContent>(completion.Id.Value))?.Name);
         }
 
         [Fact]
