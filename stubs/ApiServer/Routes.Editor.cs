@@ -70,10 +70,11 @@ namespace ApiServer
                 lesson.Units.AddRange(units);
                 var completion = new CourseCompletionContent { Name = "Certificate of Completion" };
                 completion.Units.Add(new CourseCompleteUnit { Name = "Certificate of Completion", ShowFinalScore = true });
-                // Each is its own record under the course, as the editor saves them.
+                // Each is its own record under the course, as the editor saves them (the completion content published, as
+                // CsContentSave posts a new course's).
                 foreach (var (child, property) in new (EditableContent, string)[] { (lesson, "Children"), (completion, "CompletionContent") })
                 {
-                    var saved = call.Store.Save(child, new SaveOptions { ParentId = record.Id, ParentProperty = property, Relationship = RelationshipType.Self }, call.User);
+                    var saved = call.Store.Save(child, new SaveOptions { ParentId = record.Id, ParentProperty = property, Relationship = RelationshipType.Self, Publish = child == completion }, call.User);
                     if (saved.Code != 200) { return Answer.Fail(saved.Code, saved.Message); }
                 }
             }

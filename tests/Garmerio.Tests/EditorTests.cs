@@ -369,8 +369,10 @@ namespace Garmerio.Tests
         public async Task QuickCreatesACourseWithItsCertificatePage()
         {
             var quick = (QuickItem)(await Data.PostAsync(Routes.ContentUrl(nameof(QuickItem)), new QuickItem { Name = "Forklift Basics", ItemType = typeof(Course), File = { Entity = new ContentFile { Filename = "guide.pdf", FileData = new byte[] { 37 } } } })).Result;
-            var completion = (await Stored<Course>(quick.Id.Value)).CompletionContent.Entity;
-            Assert.Equal("Certificate of Completion", (await Stored<CourseCompletionContent>(completion.Id.Value))?.Name);
+            var tree = Render<CsTree>(p => p.Add(t => t.EditingMode, true).Add(t => t.Unpublished, true).Add(t => t.ShowMenuItems, true));
+            Services.GetRequiredService<NavigationManager>().NavigateTo($"/edit/{quick.Id}");
+            Render<CsContentEditRender>(p => p.Add(e => e.CsTree, tree.Instance));
+            tree.WaitForAssertion(() => Assert.Contains("Course Completion Content", tree.Markup), Wait);
         }
 
         [Fact]
