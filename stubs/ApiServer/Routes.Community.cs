@@ -66,8 +66,6 @@ namespace ApiServer
         {
             if (answer.Code != 200) { return answer; }
             var moderation = CommunitySetting<CommunityModerationSettings>(call.Store);
-            var interactions = call.Store.All.OfType<ContentInteraction>().GroupBy(i => (i.ContentId, i.MemberId))
-                .Select(g => g.OrderByDescending(i => i.LastUpdated).First()).ToLookup(i => i.ContentId);
             var answered = new List<DataEntity>();
             Json.Walk(answer.Result, answered.Add);
             foreach (DataEntity entity in answered)
@@ -93,7 +91,7 @@ namespace ApiServer
                     post.RootContent = call.Store.Shallow(chain[^1], call.View) ?? post.RootContent;
                     post.TopContent = call.Store.Shallow(chain.OfType<Post>().LastOrDefault() ?? chain[^1], call.View) ?? post.TopContent;
                 }
-                post.Interaction = call.User == null ? null : interactions[post.Id.Value].FirstOrDefault(i => i.MemberId == call.User.Id);
+                post.Interaction = call.User == null ? null : call.Store.LatestInteractions(post.Id.Value).FirstOrDefault(i => i.MemberId == call.User.Id);
                 if (moderation.DislikeThreshold > 0 && post.Dislikes >= moderation.DislikeThreshold)
                 {
                     post.Deleted = true;

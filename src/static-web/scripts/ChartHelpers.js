@@ -24,14 +24,21 @@ window.ChartHelpers = (function () {
         }
     }
 
-    // A line chart on the canvas with this id; the canvas may still be on its way into the page,
-    // so it is looked for again on the next frames.
-    function drawLineChart(canvasId, labels, data, yAxisLabel, tries) {
+    // The chart's element may still be on its way into the page (the components call right after
+    // StateHasChanged), so the draw waits for it over the next frames.
+    function whenThere(draw) {
+        return function (id) {
+            var args = arguments, tries = 20;
+            (function attempt() {
+                if (document.getElementById(String(id)) && window.Chart) draw.apply(null, args);
+                else if (tries-- > 0) window.requestAnimationFrame(attempt);
+            })();
+        };
+    }
+
+    // A line chart on the canvas with this id, once the canvas is in the page (see whenThere).
+    var drawLineChart = whenThere(function (canvasId, labels, data, yAxisLabel) {
         var canvas = document.getElementById(String(canvasId));
-        if (!canvas || !window.Chart) {
-            if (tries > 0) window.requestAnimationFrame(function () { drawLineChart(canvasId, labels, data, yAxisLabel, tries - 1); });
-            return;
-        }
         disposeChart(canvasId);
         charts[canvasId] = new Chart(canvas.getContext("2d"), {
             type: "line",
@@ -56,19 +63,7 @@ window.ChartHelpers = (function () {
                 }
             }
         });
-    }
-
-    // The chart's element may still be on its way into the page (the components call right after
-    // StateHasChanged), so the draw waits for it over the next frames, as drawLineChart does.
-    function whenThere(draw) {
-        return function (id) {
-            var args = arguments, tries = 20;
-            (function attempt() {
-                if (document.getElementById(String(id)) && window.Chart) draw.apply(null, args);
-                else if (tries-- > 0) window.requestAnimationFrame(attempt);
-            })();
-        };
-    }
+    });
 
     function remPixels() {
         return window.CoreHelpers ? CoreHelpers.remPixels() : 16;
@@ -138,12 +133,12 @@ window.ChartHelpers = (function () {
             disposeChart(id);
         },
         initLineChart: function (canvasId, labels, data, yAxisLabel) {
-            drawLineChart(canvasId, labels, data, yAxisLabel, 20);
+            drawLineChart(canvasId, labels, data, yAxisLabel);
         },
         renderChart: function (canvasId, labels, data, yAxisLabel) {
             var chart = charts[canvasId];
             if (!chart || chart.canvas !== document.getElementById(String(canvasId))) {
-                drawLineChart(canvasId, labels, data, yAxisLabel, 20);
+                drawLineChart(canvasId, labels, data, yAxisLabel);
                 return;
             }
             chart.data.labels = labels || [];
