@@ -333,7 +333,9 @@ namespace Garmerio.Tests
             var cut = Render<CsSettingsSection>(p => p.Add(s => s.Section, "Community"));
             WaitForForms(cut);
             var approval = cut.FindComponents<CsCheckbox>().First(c => c.Instance.Label == "Approve posts before they show");
-            Act(() => cut.Find("#Moderation [cs-checkbox] svg").Click());
+            // Found and clicked on the renderer's thread: the form may still be drawing, and a click found before a
+            // re-render fails later, outside Act.
+            await cut.InvokeAsync(() => cut.Find("#Moderation [cs-checkbox] svg").Click());
             cut.WaitForAssertion(() => Assert.True(approval.Instance.Value), Wait);
             Act(() => cut.FindAll("#Moderation [cs-button]").First(b => b.TextContent.Trim() == "Save Settings").Click());
             await Eventually(async () =>
