@@ -179,12 +179,13 @@ namespace Garmerio.Components.Authentication
                     {
                         if (_apiResult.Status.Code == 200)
                         {
-                            // any images to reset?
-                            await PostprocessImages();
-
-                            // The server's copy is stored, not ChangedUser, so values it sets
+                            // The server's copy is stored, not the local clone, so values it sets
                             // (such as the stored avatar URL) reach the cache and the header.
                             UserBase _user = (UserBase)_apiResult.Result;
+
+                            // any images to reset?
+                            ChangedUser = _user;
+                            await PostprocessImages();
 
                             // remove any old user from cache
                             await DataService.CacheRemove("authContent", "user");
