@@ -117,11 +117,11 @@ namespace Garmerio.Components.Authentication
             {
                 // The message stays 3000 ms and fades out. After another 1000 ms it is replaced
                 // with an empty result.
-                Temporal.PauseExecution(3000);
+                await Task.Delay(3000);
 
                 await this.StateService.FadeOutResult(resultId);
 
-                Temporal.PauseExecution(1000);
+                await Task.Delay(1000);
 
                 this.errorMessage = this.StateService.CreateResult(IStateService.ResultType.None, "", "");
                 this.StateHasChanged();
