@@ -393,7 +393,7 @@ namespace Garmerio.Components.Authentication
                                     null,
                                     async (int pct) => 
                                     {
-                                        saveButtonText = "<i class=\"far fa-sync fa-spin\"></i> Saving" + (pct == 0 ? string.Empty : " " + pct.ToString() + "%");
+                                        changePasswordButtonText = "<i class=\"far fa-sync fa-spin\"></i> Changing" + (pct == 0 ? string.Empty : " " + pct.ToString() + "%");
 
                                         StateHasChanged();
 
@@ -411,7 +411,7 @@ namespace Garmerio.Components.Authentication
                                     null,
                                     async (int pct) => 
                                     {
-                                        saveButtonText = "<i class=\"far fa-sync fa-spin\"></i> Saving" + (pct == 0 ? string.Empty : " " + pct.ToString() + "%");
+                                        changePasswordButtonText = "<i class=\"far fa-sync fa-spin\"></i> Changing" + (pct == 0 ? string.Empty : " " + pct.ToString() + "%");
 
                                         StateHasChanged();
 
