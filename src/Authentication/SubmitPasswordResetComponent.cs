@@ -87,16 +87,17 @@ namespace Garmerio.Components.Authentication
                     // If null then responce was bad
                     if (response != null)
                     {
-                        StateService.NewEmail = "";
                         if (response.Status.Code == 200)
                         {
+                            StateService.NewEmail = "";
                             submitButtonText = buttonText;
                             errorMessage = StateService.CreateResult(IStateService.ResultType.Success, "Your password has been changed! Redirecting...", resultId);
                             StateHasChanged();
-                            Fynydd.Halide.Temporal.PauseExecution(3000);
+                            await Task.Delay(3000);
                             await StateService.FadeOutResult(resultId);
-                            Fynydd.Halide.Temporal.PauseExecution(1000);
+                            await Task.Delay(1000);
                             NavigationManager.NavigateTo(ClientRouteService.HomeUrl());
+                            return;
                         }
                         else
                         {
@@ -120,9 +121,9 @@ namespace Garmerio.Components.Authentication
 
             if (errorMessage.Contains("result hide") == false)
             {
-                Fynydd.Halide.Temporal.PauseExecution(3000);
+                await Task.Delay(3000);
                 await StateService.FadeOutResult(resultId);
-                Fynydd.Halide.Temporal.PauseExecution(1000);
+                await Task.Delay(1000);
                 errorMessage = StateService.CreateResult(IStateService.ResultType.None, "", "");
                 StateHasChanged();
             }
