@@ -176,6 +176,8 @@ namespace Garmerio.Components.Backoffice
 
             Unassigned = false;
 
+            AssignOrUnassign = null;
+
             StateHasChanged();
 
             // The method does no asynchronous work. This only returns a completed task.
