@@ -152,6 +152,15 @@ namespace Garmerio.Components.Backoffice.Editor
                     // may already have succeeded when this message is shown.
                     this.errorMessage = $"Could not delete the content; {ex.Message}";
                 }
+
+                if (!this.ItemDeleted)
+                {
+                    this.Deleting = false;
+                    await this.StateService.SetButtonState(this.DeleteButton, new Action(() =>
+                    {
+                        this.StateHasChanged();
+                    }));
+                }
             }
 
             await Task.FromResult(0);
