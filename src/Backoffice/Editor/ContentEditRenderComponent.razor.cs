@@ -18,7 +18,7 @@ using Microsoft.JSInterop;
 
 namespace Garmerio.Components.Backoffice.Editor
 {
-    public class ContentEditRenderComponent : ComponentBase
+    public class ContentEditRenderComponent : ComponentBase, IDisposable
     {
         /// <summary>
         /// The element ids are generated per instance so that two instances on one page do not
