@@ -51,6 +51,7 @@ public class ContentMoveComponent : ComponentBase
 		else if (!Saving)
 		{
 			APIResponse response = new();
+			Guid destinationId = MoveTreeComponent.SelectedId.Value;
 			Saving = true;
 			// The status starts with code 0 so that it can never read as the 200 success code
 			// before the server response replaces it.
@@ -89,7 +90,7 @@ public class ContentMoveComponent : ComponentBase
 				await TreeComponent.Reload();
 
 				// Guid.Parse throws if RootContentId is not a valid GUID.
-				NavigationManager.NavigateTo(ClientRouteService.EditUrl(Guid.Parse(RootContentId), Content.ParentId, Content.Id));
+				NavigationManager.NavigateTo(ClientRouteService.EditUrl(Guid.Parse(RootContentId), destinationId, Content.Id));
 			}
 			else
 			{
