@@ -488,8 +488,8 @@ namespace Garmerio.Components.Backoffice.Editor {
                     builder.OpenComponent<SfColorPickerComponent>(95);
                     builder.AddAttribute(96, "TabpHorizontalLabelColumnWidthPct", field.TabpHorizontalLabelWidthPct);
                     builder.AddAttribute(97, "TablHorizontalLabelColumnWidthPct", field.TablHorizontalLabelWidthPct);
-                    // ToString() throws when the stored colour value is null.
-                    builder.AddAttribute(98, "Value", property.Control != null ? ((SfColorPickerComponent)property.Control).Value : property.Value(Content).ToString());
+                    // A null stored colour value is passed on as null.
+                    builder.AddAttribute(98, "Value", property.Control != null ? ((SfColorPickerComponent)property.Control).Value : property.Value(Content)?.ToString());
                     builder.AddAttribute(99, "Options", options);
                     builder.AddAttribute(100, "ShowNone", field.ShowNone);
                     builder.AddAttribute(101, "Label", field.Label);
