@@ -365,7 +365,7 @@ namespace Garmerio.Components.Backoffice.Editor
 
                     response = await DataService.PostAsync(
                         APIRouteService.ContentUrl(nameof(EditableContent), null),
-                        originalContent, publish: publish, parent: Content.ParentId, parentProperty: ParentProperty, progressFunc: async (pct) =>
+                        originalContent, publish: publish, parent: originalContent.ParentId, parentProperty: ParentProperty, progressFunc: async (pct) =>
                         {
                             await StateService.SetButtonState(
                                 publish ? PublishButton : SaveButton,
