@@ -44,10 +44,10 @@ namespace Garmerio.Components.Backoffice.Editor
     
     	public async Task OnDragStart(CourseContent item)
         {
-            // Only the first drag start is recorded until a drop clears it. A drag that ends
-            // without a drop leaves dragUnit set, so later drags keep moving that first item.
-            if (dragUnit == null) {
-                dragUnit = item;
+            // Each drag start records the item being dragged, replacing any item left over from
+            // a drag that ended without a drop.
+            dragUnit = item;
+            if (dragUnit != null) {
                 
                 System.Console.WriteLine("DRAG START - " + dragUnit.Name);
             }
@@ -161,15 +161,16 @@ namespace Garmerio.Components.Backoffice.Editor
 		        }
 		        else {
 			        Console.WriteLine(string.Format("POST Error {0} - {1}", apiResponse.Status.Code, apiResponse.Status.Message));
+			        SavingError = true;
 		        }
 		        
 				// REGARDLESS OF STATUS Update button state
-				await StateService.SetButtonState(SaveButton, "Sort Order Saved", "done", () => { base.StateHasChanged(); });
+				await StateService.SetButtonState(SaveButton, SavingError ? "Sort Order Not Saved" : "Sort Order Saved", SavingError ? "error" : "done", () => { base.StateHasChanged(); });
 		        await Task.Delay(1000);
 				// After one second the button goes back to its default state.
 				await StateService.SetButtonState(SaveButton, () => { base.StateHasChanged(); });
 				
-				SavingError = false;
+				SavingError = apiResponse.Status.Code != 200;
 		        Saving = false;
 		        
 		        base.StateHasChanged();
