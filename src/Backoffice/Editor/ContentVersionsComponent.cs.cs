@@ -63,7 +63,7 @@ namespace Garmerio.Components.Backoffice.Editor
 
         protected async Task Save()
         {
-            if (VersionsList.Value == null)
+            if (VersionsList?.Value == null)
             {
                 errorMessage = "<sf-row sf-error><strong>Please choose a version.</strong></span></sf-row>";
                 return;
