@@ -200,9 +200,9 @@ namespace Garmerio.Components.Backoffice.Editor
         /// </summary>
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            // Precedence is (firstRender && renderLoading == 0) || renderLoading == 1, so state 1
-            // proceeds even on later, non-first renders.
-            if (firstRender && renderLoading == 0 || renderLoading == 1)
+            // States 0 and 1 proceed on any render, so the gate also advances after a parameter
+            // change rewinds it.
+            if (renderLoading == 0 || renderLoading == 1)
             {
                 if (renderLoading == 0)
                 {
@@ -229,7 +229,7 @@ namespace Garmerio.Components.Backoffice.Editor
         {
             Console.WriteLine("CourseContentDeleteComponent => SetParametersAsync()");
             // Any parameter change rewinds the gate to 0. BuildRenderTree then shows the loading
-            // indicator, but OnAfterRenderAsync only advances from state 0 on a first render.
+            // indicator until OnAfterRenderAsync advances the gate again.
             renderLoading = 0;
 
             await base.SetParametersAsync(parameters);
