@@ -122,7 +122,7 @@ namespace Garmerio.Components.Backoffice.Editor
                 }
                 else
                 {
-                    errorMessage = "<sf-row sf-error><strong>There was an error during save:</strong> " + result.Status.Message + " (" + result.Status.Code + ")</span></sf-row>";
+                    errorMessage = "<sf-row sf-error><strong>There was an error during save:</strong> " + System.Net.WebUtility.HtmlEncode(result.Status.Message) + " (" + result.Status.Code + ")</span></sf-row>";
                     SavingError = true;
 
                     await StateService.SetButtonState(SaveButton, "Content Not Moved", "error", () => {
@@ -159,7 +159,7 @@ namespace Garmerio.Components.Backoffice.Editor
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            if (firstRender && renderLoading == 0 || renderLoading == 1)
+            if (renderLoading == 0 || renderLoading == 1)
             {
                 if (renderLoading == 0)
                 {
@@ -288,8 +288,8 @@ namespace Garmerio.Components.Backoffice.Editor
                         gridBuilder.OpenComponent<SfGridItemComponent>(27);
                         gridBuilder.AddAttribute(28, "ChildContent", (RenderFragment)(itemBuilder =>
                         {
-                            // Cast to MarkupString, so the server's status message is inserted as
-                            // HTML without escaping.
+                            // Cast to MarkupString; the server's status message is HTML-encoded
+                            // before it is inserted.
                             itemBuilder.AddContent(29, (MarkupString)errorMessage);
                         }));
                         gridBuilder.CloseComponent();
