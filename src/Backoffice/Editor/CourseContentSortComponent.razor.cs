@@ -51,9 +51,9 @@ namespace Garmerio.Components.Backoffice.Editor {
         private CourseContent dragUnit { get; set; }
 
         public async Task OnDragStart(CourseContent item) {
-            // Keeps the first item if a second dragstart arrives before the drop has cleared
-            // dragUnit.
-            if (dragUnit == null) {
+            // Takes the item of each new drag start, so a drag that ended without a drop does not
+            // keep its item held.
+            if (dragUnit != item) {
                 dragUnit = item;
                 System.Console.WriteLine("DRAG START - " + item.Name);
             }
@@ -107,8 +107,7 @@ namespace Garmerio.Components.Backoffice.Editor {
                 }
 
 
-                // Cleared so the next OnDragStart can take a new item; OnDragStart only records
-                // when this is null.
+                // Cleared once the drop has used it.
                 dragUnit = null;
 
                 StateHasChanged();
@@ -152,13 +151,15 @@ namespace Garmerio.Components.Backoffice.Editor {
                     NavigationManager.NavigateTo(ClientRouteService.EditUrl(Guid.Parse(CourseId), CourseContent.ParentId, CourseContent is Course ? null : CourseContent.Id),false);
                 } else {
                     System.Console.WriteLine($"POST Error {response.Status.Code} - {response.Status.Message}");
+                    SavingError = true;
                 }
-                // Runs after a failed post as well, so the button still returns to its normal
-                // state.
-                await StateService.SetButtonState(SaveButton, "Sort Order Saved", "done", () => { StateHasChanged(); });
-                await Task.Delay(1000);
+                // The saved label shows only after a successful post; either way the button then
+                // returns to its normal state.
+                if (!SavingError) {
+                    await StateService.SetButtonState(SaveButton, "Sort Order Saved", "done", () => { StateHasChanged(); });
+                    await Task.Delay(1000);
+                }
                 await StateService.SetButtonState(SaveButton, () => { StateHasChanged(); });
-                SavingError = false;
                 Saving = false;
                 StateHasChanged();
             }
