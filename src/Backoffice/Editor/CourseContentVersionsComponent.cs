@@ -35,6 +35,7 @@ namespace Garmerio.Components.Backoffice.Editor
         private bool Saving { get; set; }
         private bool SavingError { get; set; }
         private int renderLoading = 0;
+        private Guid? versionsContentId;
  
         private List<DataEntity> courseContentVersions { get; set; }
 
@@ -150,13 +151,13 @@ namespace Garmerio.Components.Backoffice.Editor
         /// <summary>
         /// Loads the version list over two renders. The first render only sets renderLoading to 1
         /// and asks for another render. The second render sets it to 2 and fetches the versions.
-        /// Any value other than 1 after the first render stops further loading.
+        /// A value of 2 stops further loading until the next parameter set resets it.
         /// </summary>
         protected override async Task OnAfterRenderAsync(bool isFirstRender)
         {
-            // renderLoading is reset to 0 in SetParametersAsync, but the load step still runs only
-            // on a first render or when the value is already 1.
-            if (isFirstRender || this.renderLoading == 1)
+            // renderLoading is reset to 0 in SetParametersAsync, so the load steps run again on
+            // any render until the value reaches 2.
+            if (isFirstRender || this.renderLoading != 2)
             {
                 if (this.renderLoading == 0)
                 {
@@ -178,9 +179,9 @@ namespace Garmerio.Components.Backoffice.Editor
                     {
                         this.StateService.ContentLoading = false;
 
-                        // Versions already in the list are kept, so a new parameter set does not
-                        // fetch them again.
-                        if (!this.courseContentVersions.Any())
+                        // Versions already in the list are kept while they belong to the same
+                        // item, so a new parameter set for that item does not fetch them again.
+                        if (!this.courseContentVersions.Any() || this.versionsContentId != this.CourseContent?.Id)
                         {
                             this.errorMessage = "";
 
@@ -209,6 +210,7 @@ namespace Garmerio.Components.Backoffice.Editor
                                     // The list is cleared before the request, so a failed call
                                     // leaves it empty and not partly filled.
                                     this.courseContentVersions.Clear();
+                                    this.versionsContentId = this.CourseContent.Id;
 
                                     // API Call 
                                     apiResponse = await DataService.GetAsync(APIRouteService.VersionsUrl(this.CourseContent.Id), requestParameters);
