@@ -60,7 +60,7 @@ namespace Garmerio.Components.Backoffice.Editor {
         protected override async Task OnAfterRenderAsync(bool isFirstRender) {
             if (isFirstRender && Content != null) {
                 ContentUnit unitAttributes = (ContentUnit) Content.GetType().GetCustomAttribute(typeof(ContentUnit));
-                if (unitAttributes.DefaultScrollable) {
+                if (unitAttributes.DefaultScrollable && SharedProperties != null) {
                     SharedProperties.ScrollableEditor.SetValue(true);
                 }
 
