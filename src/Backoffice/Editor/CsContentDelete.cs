@@ -36,12 +36,12 @@ namespace Garmerio.Components.Backoffice.Editor
 
         private async Task DeleteContent()
         {
-            // Guards against a second click while a delete is in flight; Deleting is never reset
-            // here, so after a failure the panel stays in the deleting state until it is
-            // re-created.
+            // Guards against a second click while a delete is in flight; after a failure Deleting
+            // is reset and DeletingError is set, so the delete can be retried or cancelled.
             if (!Deleting)
             {
                 Deleting = true;
+                DeletingError = false;
                 // Placeholder status so the later check has a non-OK value to read if the request
                 // is never answered.
                 HttpResponseMessage response = new HttpResponseMessage();
@@ -130,11 +130,22 @@ namespace Garmerio.Components.Backoffice.Editor
                         // A non-OK response leaves the item shown and reports the status code, for
                         // example "Could not delete the content (NotFound)".
                         errorMessage = "Could not delete the content (" + response.StatusCode.ToString() + ")";
+                        DeletingError = true;
                     }
                 }
                 catch (Exception ex)
                 {
                     errorMessage = "Could not delete the content; " + ex.Message;
+                    DeletingError = true;
+                }
+
+                if (DeletingError)
+                {
+                    Deleting = false;
+                    await StateService.SetButtonState(DeleteButton
+                                    , new Action(() => {
+                                        StateHasChanged();
+                                    }));
                 }
             }
 
