@@ -1019,11 +1019,11 @@ namespace Garmerio.Components.Backoffice.Editor
                 return false;
             }
 
-            // A null ApplicableType means any content. A unit whose ApplicableType derives from
-            // the content's type matches; one naming a base class of it does not.
+            // A null ApplicableType means any content. A unit whose ApplicableType is the
+            // content's type or a base class of it matches; one naming a subclass of it does not.
             return contentUnit.ApplicableType == null ||
                 contentUnit.ApplicableType == Content.GetType() ||
-                contentUnit.ApplicableType.IsSubclassOf(Content.GetType());
+                Content.GetType().IsSubclassOf(contentUnit.ApplicableType);
         }
 
         private void RenderField(RenderTreeBuilder builder, FormProperty property)
@@ -1387,7 +1387,7 @@ namespace Garmerio.Components.Backoffice.Editor
                     builder.AddAttribute(244, "FieldName", property.Property.Name);
                     builder.AddAttribute(245, "TabpHorizontalLabelColumnWidthRem", field.TabpHorizontalLabelWidthRem);
                     builder.AddAttribute(246, "TablHorizontalLabelColumnWidthRem", field.TablHorizontalLabelWidthRem);
-                    builder.AddAttribute(247, "Value", property.Control is not null ? ((CsColorPicker)property.Control).Value : property.Value(Content).ToString());
+                    builder.AddAttribute(247, "Value", property.Control is not null ? ((CsColorPicker)property.Control).Value : property.Value(Content)?.ToString());
                     builder.AddAttribute(248, "Options", colors);
                     builder.AddAttribute(249, "ShowNone", field.ShowNone);
                     builder.AddAttribute(250, "Label", StateService.ParseContentField(field.Label));
@@ -1412,7 +1412,8 @@ namespace Garmerio.Components.Backoffice.Editor
                 }
 
                 var rawValue = property.Value(Content);
-                Media media = rawValue == null ? null : (Media)rawValue;
+                var mediaList = rawValue is List<DataEntity> entities ? entities.Cast<Media>().ToList() : null;
+                Media media = rawValue == null || mediaList is not null ? null : (Media)rawValue;
 
                 builder.AddContent(256, "                ");
                 builder.OpenComponent<CsUpload>(257);
@@ -1430,9 +1431,11 @@ namespace Garmerio.Components.Backoffice.Editor
                 // This is what ProcessFiles checks to tell whether a file already existed: null
                 // means none.
                 builder.AddAttribute(269, "InitialFiles",
-                    media is null
-                        ? null
-                        : new List<(string, long)> { (media.Filename, (long)media.FileSize) });
+                    mediaList is not null
+                        ? new List<(string, long)>(mediaList.Select(m => (m.Filename, (long)m.FileSize)))
+                        : media is null
+                            ? null
+                            : new List<(string, long)> { (media.Filename, (long)media.FileSize) });
                 builder.SetKey(property);
                 builder.AddComponentReferenceCapture(270, value => property.Control = (CsUpload)value);
                 builder.CloseComponent();
