@@ -461,7 +461,7 @@ namespace Garmerio.Components.Backoffice.Editor
                     if (saveFirst)
                     {
                         await Save(true, false);
-                        if (SavingError)
+                        if (errorMessage.HasValue())
                         {
                             return;
                         }
@@ -480,7 +480,7 @@ namespace Garmerio.Components.Backoffice.Editor
             if (saveFirst)
             {
                 await Save(true, false);
-                if (SavingError)
+                if (errorMessage.HasValue())
                 {
                     return;
                 }
