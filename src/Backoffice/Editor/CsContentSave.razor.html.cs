@@ -122,7 +122,8 @@ namespace Garmerio.Components.Backoffice.Editor
             __builder.AddAttribute(19, "ChildContent", (RenderFragment)((__builder2) => {
                 __builder2.AddMarkupContent(20, "\r\n");
 
-                // ret is the raw query value, used as the back target exactly as read.
+                // ret is the raw query value; the back link follows it only when it resolves
+                // within the app's base address.
                 if (ret != null)
                 {
                 __builder2.AddContent(21, "                    ");
@@ -133,7 +134,11 @@ namespace Garmerio.Components.Backoffice.Editor
                     __builder3.OpenElement(26, "a");
                     __builder3.AddAttribute(27, "role", "button");
                     __builder3.AddAttribute(28, "class", "back-to-list" + ((Saving || Publishing || Unpublishing) ? " disabled" : ""));
-                    __builder3.AddAttribute(29, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => NavigationManager.NavigateTo(ret)));
+                    __builder3.AddAttribute(29, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () =>
+                    {
+                        var target = NavigationManager.ToAbsoluteUri(ret);
+                        if (target.AbsoluteUri.StartsWith(NavigationManager.BaseUri, StringComparison.OrdinalIgnoreCase)) NavigationManager.NavigateTo(ret);
+                    }));
                     __builder3.AddMarkupContent(30, "<i class=\"fal fa-bars\"></i>");
                     __builder3.AddMarkupContent(31, "<span>BACK</span>");
                     __builder3.CloseElement();
