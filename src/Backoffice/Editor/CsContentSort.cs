@@ -61,9 +61,9 @@ namespace Garmerio.Components.Backoffice.Editor
 
         public async Task OnDragStart(CourseContent item)
         {
-            // Keeps the first dragged item until a drop clears it. A later drag start is ignored
-            // while one is still held.
-            if (dragUnit == null)
+            // Takes the item of each new drag start, so a drag that ended without a drop does not
+            // keep its item held.
+            if (dragUnit != item)
             {
                 dragUnit = item;
                 Console.WriteLine("DRAG START - " + item.Name);
@@ -163,7 +163,7 @@ namespace Garmerio.Components.Backoffice.Editor
                 );
 
                 // Only a 200 status refreshes the tree and navigates. Any other code is logged,
-                // and the button still ends in the "Sort Order Saved" state.
+                // sets SavingError and shows "Sort Order Not Saved" on the button.
                 if (postResponse.Status.Code == 200)
                 {
                     var course = Content as CourseContent;
@@ -190,11 +190,12 @@ namespace Garmerio.Components.Backoffice.Editor
                 else
                 {
                     Console.WriteLine($"POST Error {postResponse.Status.Code} - {postResponse.Status.Message}");
+                    SavingError = true;
                 }
 
-                // Shows "done" for one second, then resets the button and clears both flags so
+                // Shows the result for one second, then resets the button and clears both flags so
                 // Save can run again.
-                await StateService.SetButtonState(SaveButton, "Sort Order Saved", "done", () => StateHasChanged());
+                await StateService.SetButtonState(SaveButton, SavingError ? "Sort Order Not Saved" : "Sort Order Saved", SavingError ? "error" : "done", () => StateHasChanged());
                 await Task.Delay(1000);
                 await StateService.SetButtonState(SaveButton, () => StateHasChanged());
                 SavingError = false;
