@@ -177,9 +177,9 @@ namespace Garmerio.Components.Backoffice.Editor {
                             controls.OpenComponent<SfButtonComponent>(54);
                             controls.AddAttribute(55, "ButtonClass", "delete-button");
                             controls.AddAttribute(56, "Label", "DELETE NOW");
-                            // The button always starts disabled. Only DeleteCheck enables it,
-                            // through the captured reference.
-                            controls.AddAttribute(57, "Disabled", true);
+                            // The button starts disabled and on each render follows the state of
+                            // the confirmation checkbox read through the captured reference.
+                            controls.AddAttribute(57, "Disabled", !(DeleteEditor?.Value ?? false));
                             controls.AddAttribute(58, "OnClickEvent", EventCallback.Factory.Create<MouseEventArgs>(this, DeleteUnit));
                             controls.AddComponentReferenceCapture(59, value => DeleteButton = (SfButtonComponent)value);
                             controls.CloseComponent();
