@@ -58,9 +58,9 @@ namespace Garmerio.Components.Backoffice.Reporting
 		protected override async Task OnAfterRenderAsync(bool isFirstRender)
 		{
 			// renderLoading is a three-step state: 0 waits for statistics, 1 waits for the user
-			// check, 2 shows the metrics. The `||` lets state 1 run on a later render, and a
-			// non-200 response leaves it at 0, which is never retried after the first render.
-			if(isFirstRender && renderLoading == 0 || renderLoading == 1)
+			// check, 2 shows the metrics. States 0 and 1 run on any render, so a reset to 0 fetches
+			// again, and a non-200 response leaves it at 0, which is retried on a later render.
+			if(renderLoading == 0 || renderLoading == 1)
 			{
 				if(renderLoading == 0)
 				{
