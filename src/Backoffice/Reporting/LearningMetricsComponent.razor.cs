@@ -106,9 +106,12 @@ namespace Garmerio.Components.Backoffice.Reporting
             // parent passes parameters.
             JsId = Strings.GuidToId(Guid.NewGuid());
 
-            // Every parameter set resets the load state to 0, but a fetch only starts on a first
-            // render.
-            this.renderLoading = 0;
+            // The load state is reset to 0 only while no stats have loaded, so a later parameter
+            // set keeps the loaded panels.
+            if (Statistics == null)
+            {
+                this.renderLoading = 0;
+            }
             return base.SetParametersAsync(parameters);
         }
 
