@@ -89,6 +89,7 @@ namespace Garmerio.Components.Client.Articles
             {
                 // refresh related articles if changed content
                 LastContent = Content;
+                RelatedArticles = null;
                 
                 // do search of related articles, based on tags
                 if (Content.Tags is not null && Content.Tags.Length > 0)
