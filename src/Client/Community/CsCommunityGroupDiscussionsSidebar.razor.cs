@@ -123,14 +123,14 @@ namespace Garmerio.Components.Client.Community
             builder.OpenElement(6, "a");
             // CurrentUser.Id is read when the link is clicked, not when it is rendered.
             builder.AddAttribute(7, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this,
-                () => NavigationManager.NavigateTo(ClientRoutes.CommunityTopicPageUrl(StateService.CurrentUser.Id))));
+                () => { if (StateService.CurrentUser is not null) NavigationManager.NavigateTo(ClientRoutes.CommunityTopicPageUrl(StateService.CurrentUser.Id)); }));
             // The cast to MarkupString inserts Title as raw HTML instead of encoded text.
             builder.AddContent(8, (MarkupString)Title);
             builder.CloseElement();
             builder.AddMarkupContent(9, "\r\n        ");
             builder.OpenElement(10, "a");
             builder.AddAttribute(11, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this,
-                () => NavigationManager.NavigateTo(ClientRoutes.CommunityCreateDiscussionsUrl(StateService.CurrentUser.Id))));
+                () => { if (StateService.CurrentUser is not null) NavigationManager.NavigateTo(ClientRoutes.CommunityCreateDiscussionsUrl(StateService.CurrentUser.Id)); }));
             builder.AddMarkupContent(12, "<i class=\"fal fa-plus-circle\"></i>");
             builder.CloseElement();
             builder.AddMarkupContent(13, "\r\n    ");
