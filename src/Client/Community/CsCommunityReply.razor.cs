@@ -94,8 +94,11 @@ namespace Garmerio.Components.Client.Community
                     await StateService.CacheRemoveAll($"post/{Content.Id}/outline/?property=Posts");
                     await StateService.SetButtonState(ReplyButton, () => StateHasChanged());
                     SubmittingPost = false;
-                    ReplyText.SetValue("");
-                    SubmittedPost = true;
+                    if (response.Status.Code == 200)
+                    {
+                        ReplyText.SetValue("");
+                        SubmittedPost = true;
+                    }
                     StateHasChanged();
                     if (response.Status.Code == 200)
                     {
