@@ -67,6 +67,7 @@ namespace Garmerio.Components.Client.ContentBlocks
                 builder.AddAttribute(11, "ChildContent", (RenderFragment)(listBuilder =>
                 {
                     listBuilder.AddMarkupContent(12, "\r\n");
+                    slide = 0;
 
                     foreach (var flashcard in Content.Cards)
                     {
