@@ -44,7 +44,8 @@ namespace Garmerio.Components.Client.ContentBlocks
             builder.AddMarkupContent(3, "\r\n        ");
             builder.OpenComponent<CsCarousel>(4);
             builder.AddAttribute(5, "Id", JsId);
-            builder.AddAttribute(6, "TabpVisibleSlides", int.Parse(Content.VisibleSlideCount));
+            if (int.TryParse(Content.VisibleSlideCount, out var visibleSlideCount))
+                builder.AddAttribute(6, "TabpVisibleSlides", visibleSlideCount);
             builder.AddAttribute(7, "ChildContent", (RenderFragment)(slidesBuilder =>
             {
                 slidesBuilder.AddMarkupContent(8, "\r\n");
