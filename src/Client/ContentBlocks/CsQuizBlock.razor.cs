@@ -203,7 +203,8 @@ namespace Garmerio.Components.Client.ContentBlocks
                 if (response != null)
                 {
                     MultipleChoiceResponse mcResponse = (MultipleChoiceResponse)response;
-                    correct = mcQuestion.Answers.Where(a => a.IsCorrect).Any(a => mcResponse.AnswerId.Any(r => r == a.Id.Value));
+                    var correctIds = mcQuestion.Answers.Where(a => a.IsCorrect).Select(a => a.Id.Value);
+                    correct = correctIds.Intersect(mcResponse.AnswerId).Count() == correctIds.Count() && mcResponse.AnswerId.Length == correctIds.Count();
                 }
 
                 string label = (response == null ? "&#9744;" : correct ? "&#9745;" : "&#9746;") + " Question " + (i + 1) + " of " + Questions.Count;
