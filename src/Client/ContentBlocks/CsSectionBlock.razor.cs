@@ -131,14 +131,18 @@ namespace Garmerio.Components.Client.ContentBlocks
 
 
         /// <summary>
-        /// GetComponentName(unit) must resolve to a component type. That type must accept Content,
-        /// CsTree, OnComplete, CurrentPageId and SectionId, because Blazor rejects parameters a
-        /// component does not declare.
+        /// A unit whose GetComponentName(unit) resolves to no type renders nothing. A resolved type
+        /// must accept Content, CsTree, OnComplete, CurrentPageId and SectionId, because Blazor
+        /// rejects parameters a component does not declare.
         /// </summary>
         private RenderFragment BuildUnit(UnitBase unit, string sectionId, Guid currentPageId, bool PreviewMode)
         {
             return (RenderTreeBuilder b) => {
                 string component = GetComponentName(unit);
+                if (Type.GetType(component) == null)
+                {
+                    return;
+                }
                 b.OpenComponent(0, Type.GetType(component));
                 b.AddAttribute(1, "Content", unit);
                 b.AddAttribute(2, "CsTree", CsTree);
