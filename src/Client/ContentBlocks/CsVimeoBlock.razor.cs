@@ -48,7 +48,7 @@ namespace Garmerio.Components.Client.ContentBlocks {
         protected override async Task OnAfterRenderAsync(bool isFirstRender) {
             // Runs on the first render only, once the iframe exists in the DOM, so the player is
             // set up and a reference created just once.
-            if (isFirstRender) {
+            if (isFirstRender && Content is not null) {
                 await JS.InvokeVoidAsync(
                     "VimeoHelpers.initVideo",
                     GuidToId(Content.Id),
