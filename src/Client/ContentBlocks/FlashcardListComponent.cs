@@ -63,6 +63,8 @@ namespace Garmerio.Components.Client.ContentBlocks
                 builder.AddAttribute(3, "Id", Content.Id.GuidToId());
                 builder.AddAttribute(4, "ChildContent", (RenderFragment)(carouselBuilder =>
                 {
+                    slide = 0;
+
                     foreach (var flashcard in Content.Cards)
                     {
                         carouselBuilder.OpenComponent<CarouselItemComponent>(5);
