@@ -17,14 +17,13 @@ namespace Garmerio.Components.Client.ContentBlocks
 
         /// <summary>
         /// JsId is always replaced after parameters are applied, so any value passed in is
-        /// overwritten. Content and its Id must be set here, before the null check in
-        /// BuildRenderTree.
+        /// overwritten. When Content or its Id is missing, JsId becomes null.
         /// </summary>
         public override async Task SetParametersAsync(ParameterView parameters)
         {
             await base.SetParametersAsync(parameters);
 
-            JsId = Content.Id.Value.GuidToId();
+            JsId = Content?.Id != null ? Content.Id.Value.GuidToId() : null;
         }
 
         protected override async Task OnInitializedAsync()
