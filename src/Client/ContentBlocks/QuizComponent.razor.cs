@@ -61,6 +61,7 @@ namespace Garmerio.Components.Client.ContentBlocks
                 builder.AddAttribute(20, "CorrectIncorrectMode", true);
                 builder.AddAttribute(21, "ChildContent", (RenderFragment)(slidesBuilder =>
                 {
+                    slideNum = 0;
                     foreach (QuizQuestion question in Questions)
                         RenderQuestionSlide(slidesBuilder, question, slideNum++);
 
@@ -228,7 +229,7 @@ namespace Garmerio.Components.Client.ContentBlocks
             // 3 matches out of 4 reads "3 out of 4".
             int numCorrect = Quiz.Responses.Count(r =>
                 ((MultipleChoiceResponse)r).AnswerId.First() ==
-                ((MultipleChoiceQuestion)Quiz.Questions.First(q => q.Id == r.QuestionId)).Answers.First(a => a.IsCorrect).Id);
+                ((MultipleChoiceQuestion)Quiz.Questions.First(q => q.Id == r.QuestionId)).Answers.FirstOrDefault(a => a.IsCorrect)?.Id);
 
             builder.OpenComponent<CarouselItemComponent>(77);
             builder.AddAttribute(78, "Carousel", CarouselComponent);
