@@ -34,14 +34,15 @@ namespace Garmerio.Components.Client.ContentBlocks
 
         /// <summary>
         /// JsId is recomputed from Content on every parameter set, so any JsId passed in is
-        /// overwritten.
+        /// overwritten unless Content or its Id is null.
         /// </summary>
         public override async Task SetParametersAsync(ParameterView parameters)
         {
             await base.SetParametersAsync(parameters);
             
-            // Runs before the null check in BuildRenderTree, so a null Content or Id throws here.
-            JsId = Strings.GuidToId(Content.Id.Value);
+            // Runs before the null check in BuildRenderTree, so a null Content or Id is skipped here.
+            if (Content?.Id is not null)
+                JsId = Strings.GuidToId(Content.Id.Value);
         }
 
         protected override async Task OnInitializedAsync()
