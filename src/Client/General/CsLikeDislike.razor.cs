@@ -41,6 +41,8 @@ namespace Garmerio.Components.Client.General
             if (temp.Interaction is null) temp.Interaction = new ContentInteraction { MemberId = (Guid)((DataEntity)StateService.CurrentUser).Id, ContentId = (Guid)temp.Id };
             // A positive inc sets only the chosen flag; inc -1 clears both, e.g. Interact(false,
             // -1) leaves Liked and Disliked false.
+            var wasLiked = temp.Interaction.Liked;
+            var wasDisliked = temp.Interaction.Disliked;
             temp.Interaction.Liked = inc > 0 && like;
             temp.Interaction.Disliked = inc > 0 && !like;
             // Counts, cache and the host callback change only on a 200 response.
@@ -53,6 +55,11 @@ namespace Garmerio.Components.Client.General
                 await DataService.GetAsync(like ? APIRouteService.LikesUrl((Guid)temp.Id, inc > 0) : APIRouteService.DislikesUrl((Guid)temp.Id, inc > 0));
                 await StateService.CacheRemove(temp.Id.ToString());
                 await Interacted.InvokeAsync(temp);
+            }
+            else
+            {
+                temp.Interaction.Liked = wasLiked;
+                temp.Interaction.Disliked = wasDisliked;
             }
             // Content is restored whether or not the save worked, so the spinner always goes away.
             Content = temp;
