@@ -205,9 +205,6 @@ namespace Garmerio.Components.Client.LearningContent
                             }
                         }
 
-                        // The tree must know the root before it is refreshed and expanded to the
-                        // current page further down.
-                        await TreeComponent.SetRootContentId(courseContent.RootContent.Entity.Id.Value);
                         StateService.CurrentRootId = courseContent.RootContent.Entity.Id.ToString();
                     }
 
@@ -226,6 +223,12 @@ namespace Garmerio.Components.Client.LearningContent
 
                     if (TreeComponent != null)
                     {
+                        // The tree must know the root before it is refreshed and expanded to the
+                        // current page.
+                        if (courseContent.RootContent.Entity != null)
+                        {
+                            await TreeComponent.SetRootContentId(courseContent.RootContent.Entity.Id.Value);
+                        }
                         TreeComponent.Refresh();
                         await TreeComponent.ExpandToCurrentPage();
                     }
@@ -418,8 +421,8 @@ namespace Garmerio.Components.Client.LearningContent
             builder.CloseComponent();
 
             // Nothing but the loading wrapper, and possibly the not-found text, is rendered until
-            // a current item exists.
-            if (CurrentContent != null)
+            // a current item exists, or after a miss.
+            if (CurrentContent != null && !NotFound)
             {
                 builder.OpenElement(3, "main");
                 builder.AddAttribute(4, "id", contentId);
@@ -447,7 +450,7 @@ namespace Garmerio.Components.Client.LearningContent
                         builder.AddAttribute(14, "ContentUpdated", EventCallback.Factory.Create<EditableContent>(this, ContentUpdated));
                         // The root id is taken from the current item even when it is rendered into
                         // another slot.
-                        builder.AddAttribute(15, "RootId", courseContent != null ? courseContent.RootContent.Entity.Id.ToString() : null);
+                        builder.AddAttribute(15, "RootId", courseContent != null && courseContent.RootContent.Entity != null ? courseContent.RootContent.Entity.Id.ToString() : null);
                         builder.AddAttribute(16, "PreviewMode", DataService.PreviewMode);
                         builder.AddAttribute(17, "TreeComponent", TreeComponent);
                         // Keying by slot index keeps each slot's view instance, so moving the
@@ -472,8 +475,7 @@ namespace Garmerio.Components.Client.LearningContent
 
             if (NotFound)
             {
-                // Shown only when no current item exists. Once any item has been shown, it stays
-                // in place even after a later miss.
+                // Shown on a miss, also after an item has been shown.
                 builder.AddMarkupContent(22, "<main><div>\r\n            Nothing exists at this address\r\n        </div></main>");
             }
         }
