@@ -209,9 +209,9 @@ namespace Garmerio.Components.Client.LearningContent
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "class", "page-course");
 
-            // The spinner also covers a missing CourseId or a missing course, not only an active
-            // load.
-            if (loading || CourseId == null || Content == null)
+            // The spinner also covers a missing CourseId, or a missing course with no failure
+            // message, not only an active load.
+            if (loading || CourseId == null || (Content == null && !Strings.HasValue(failure)))
             {
                 builder.OpenComponent<LoadingComponent>(2);
                 builder.AddAttribute(3, "NoPadding", true);
@@ -230,7 +230,7 @@ namespace Garmerio.Components.Client.LearningContent
                     pageGrid.OpenComponent<SfGridItemComponent>(11);
                     pageGrid.AddAttribute(12, "ChildContent", (RenderFragment)(mainColumn =>
                     {
-                        if (Strings.HasValue(failure) && Content != null)
+                        if (Strings.HasValue(failure))
                         {
                             mainColumn.OpenElement(13, "p");
                             mainColumn.AddContent(14, (MarkupString)failure);
@@ -386,6 +386,10 @@ namespace Garmerio.Components.Client.LearningContent
                     pageGrid.OpenComponent<SfGridItemComponent>(76);
                     pageGrid.AddAttribute(77, "ChildContent", (RenderFragment)(sideColumn =>
                     {
+                        if (Strings.HasValue(failure))
+                        {
+                            return;
+                        }
                         sideColumn.OpenComponent<SfGridComponent>(78);
                         sideColumn.AddAttribute(79, "RowGap", "1.5rem");
                         sideColumn.AddAttribute(80, "ColGap", "1.5rem");
