@@ -282,7 +282,11 @@ public class CsContentRender : ComponentBase, IDisposable
                 }
             }
         }
-        catch { }
+        catch (Exception ex)
+        {
+            StateService.ContentLoading = false;
+            Console.Error.WriteLine(ex);
+        }
 
         await DataService.RevertPreviewMode();
     }
@@ -561,7 +565,7 @@ public class CsContentRender : ComponentBase, IDisposable
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        if (CurrentContent != null)
+        if (CurrentContent != null && !NotFound)
         {
             builder.OpenElement(0, "main");
             builder.AddAttribute(1, "id", contentId);
@@ -623,7 +627,7 @@ public class CsContentRender : ComponentBase, IDisposable
             return;
         }
 
-        // Reached only when no current content exists; otherwise the loader below is shown.
+        // Reached when no current content exists or nothing was found; otherwise the loader below is shown.
         if (NotFound)
         {
             builder.AddMarkupContent(26, "<main cs-content-render><div class=\"article\">Nothing exists at this address</div></main>");
