@@ -67,6 +67,10 @@ namespace Garmerio.Components.Client.LearningContent
                 // The resolved type must be a component that accepts Content, CsTree, OnComplete,
                 // CurrentPageId, SectionId and PreviewMode parameters.
                 Type blockType = Type.GetType(GetComponentName(unit));
+                if (blockType == null)
+                {
+                    return;
+                }
                 b.OpenComponent(0, blockType);
                 b.AddAttribute(1, "Content", unit);
                 b.AddAttribute(2, "CsTree", CsTree);
