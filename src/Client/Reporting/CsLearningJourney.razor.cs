@@ -85,10 +85,15 @@ namespace Garmerio.Components.Client.Reporting {
         }
         
         public override async Task SetParametersAsync(ParameterView parameters) {
+            var previousType = Type;
+            var previousPageSize = PageSize;
             await base.SetParametersAsync(parameters);
-            Start = 0;
-            HasMore = false;
-            LoadingMore = false;
+            if(!ParametersSet || Type != previousType || PageSize != previousPageSize) {
+                Assignments = null;
+                Start = 0;
+                HasMore = false;
+                LoadingMore = false;
+            }
             ParametersSet = true;
             if(Assignments == null && ParametersSet && Rendered) {
                 await LoadMore();
