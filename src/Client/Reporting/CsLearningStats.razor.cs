@@ -46,6 +46,7 @@ namespace Garmerio.Components.Client.Reporting {
         #region State
 
         int renderLoading;
+        bool parametersSet;
 
         protected int NumAssigned = 0;
         protected int NumInProgress = 0;
@@ -131,12 +132,15 @@ namespace Garmerio.Components.Client.Reporting {
         }
 
         /// <summary>
-        /// The generated id and the state reset are set before base.SetParametersAsync applies the
+        /// The generated id and the initial loading state are set before base.SetParametersAsync applies the
         /// incoming parameters. A JsId passed by the parent therefore overrides the generated one.
         /// </summary>
         public override async Task SetParametersAsync(ParameterView parameters) {
             JsId = Strings.GuidToId(Guid.NewGuid());
-            renderLoading = 0;
+            if (!parametersSet) {
+                renderLoading = 0;
+                parametersSet = true;
+            }
             await base.SetParametersAsync(parameters);
         }
 
