@@ -41,7 +41,7 @@ namespace Garmerio.Components.Client.Reporting
         protected override async Task OnAfterRenderAsync(bool isFirstRender)
         {
             // #ASYNC_RENDER_LOADING
-            if ((isFirstRender && renderLoading == 0) || renderLoading == 1)
+            if (renderLoading == 0 || renderLoading == 1)
             {
                 if (renderLoading == 0)
                 {
