@@ -167,10 +167,10 @@ namespace Garmerio.Components.FormInput
 									Value = color.Value.ToString();
 								})));
 								// "white" and "light" are matched case-insensitively and add the
-								// white class. TrimStart applies only to the selected part, so a
-								// selected "light" chip yields " white selected", while any other
+								// white class. TrimStart applies to the whole value, so a
+								// selected "light" chip yields "white selected", while any other
 								// selected chip yields "selected".
-								__builder5.AddAttribute(69, "class", (color.Value.ToString().ToLower() == "white" || color.Value.ToString().ToLower() == "light" ? " white" : "") + (Value != null && Value.ToString() == color.Value.ToString() ? " selected" : "").TrimStart());
+								__builder5.AddAttribute(69, "class", ((color.Value.ToString().ToLower() == "white" || color.Value.ToString().ToLower() == "light" ? " white" : "") + (Value != null && Value.ToString() == color.Value.ToString() ? " selected" : "")).TrimStart());
 								__builder5.OpenElement(70, "div");
 								__builder5.AddAttribute(71, "title", color.Key);
 								__builder5.AddAttribute(72, "class", "choice");
