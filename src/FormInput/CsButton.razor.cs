@@ -94,14 +94,17 @@ namespace Garmerio.Components.FormInput
                 ButtonClass = DefaultButtonClass;
             if (IconClass == "")
                 IconClass = DefaultIconClass;
+            WrapperAttributes.Clear();
+            if (Disabled)
+                WrapperAttributes.Add("disabled", true);
         }
 
         protected override async Task OnInitializedAsync()
         {
             await base.OnInitializedAsync();
 
-            // This runs once per component instance, so a later change to the Disabled parameter
-            // does not update WrapperAttributes on its own.
+            // This runs once per component instance; OnParametersSetAsync keeps WrapperAttributes
+            // in step with a later change to the Disabled parameter.
             if (Disabled)
                 SetDisabled();
             else
