@@ -47,6 +47,7 @@ namespace Garmerio.Components.FormInput
 
         private Guid controlId = Guid.NewGuid();
         private bool _value;
+        private bool _valueInitialized;
 
         [Parameter] public string Id { get; set; } = "";
         [Parameter] public bool DefaultValue { get; set; } = false;
@@ -60,7 +61,11 @@ namespace Garmerio.Components.FormInput
                 // Events fire only on a real change. Assigning the current value again leaves
                 // Dirty unset and raises nothing, so a parent that echoes ValueChanged back
                 // through binding does not cause a loop.
-                if(_value != value)
+                if(!_valueInitialized)
+                {
+                    _value = value;
+                }
+                else if(_value != value)
                 {
                     // Dirty is set before the value is stored and before listeners run, so
                     // handlers already see the field as changed.
@@ -102,6 +107,7 @@ namespace Garmerio.Components.FormInput
 
 	    protected override async Task OnInitializedAsync()
 	    {
+		    _valueInitialized = true;
 		    await base.OnInitializedAsync();
 		    if(DefaultValue)
 		    {
