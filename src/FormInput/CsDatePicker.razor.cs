@@ -91,7 +91,7 @@ namespace Garmerio.Components.FormInput {
                     CalendarDate = !ShowTimePicker ? Value.Value.Date : Value.Value.ToLocalTime().Date;
                 }
                 ProcessDate();
-                Validate();
+                Validate(false).GetAwaiter().GetResult();
             }
         }
         private string TimeValueText {
@@ -108,15 +108,15 @@ namespace Garmerio.Components.FormInput {
             set {
                 try {
                     if(Value.HasValue) {
-                        Value = DateTime.Parse(Value.Value.ToLocalTime().ToString("MM/dd/yyyy") + " " + value).ToUniversalTime();
+                        Value = DateTime.Parse(Value.Value.ToLocalTime().ToString("d") + " " + value).ToUniversalTime();
                     } else {
-                        Value = DateTime.Parse(DateTime.Now.ToString("MM/dd/yyyy") + " " + value).ToUniversalTime();
+                        Value = DateTime.Parse(DateTime.Now.ToString("d") + " " + value).ToUniversalTime();
                     }
                 } catch {
                     if(Value.HasValue) {
-                        Value = DateTime.Parse(Value.Value.ToLocalTime().ToString("MM/dd/yyyy") + " 12:00:00 AM").ToUniversalTime();
+                        Value = DateTime.Parse(Value.Value.ToLocalTime().ToString("d") + " 12:00:00 AM").ToUniversalTime();
                     } else {
-                        Value = DateTime.Parse(DateTime.Now.ToString("MM/dd/yyyy") + " 12:00:00 AM").ToUniversalTime();
+                        Value = DateTime.Parse(DateTime.Now.ToString("d") + " 12:00:00 AM").ToUniversalTime();
                     }
                 }
             }
@@ -237,7 +237,7 @@ namespace Garmerio.Components.FormInput {
             CheckValue();
             ValueText = FormatDateString(ShowTimePicker ? Value.Value.ToLocalTime() : Value.Value);
             if(ShowTimePicker) {
-                TimeValueText = FormatDateString(Value.Value.ToLocalTime());
+                TimeValueText = Value.Value.ToLocalTime().ToString("hh:mm:ss tt");
             }
             Dirty = true;
             // Rebuilds the grid without rendering; the StateHasChanged at the end renders once.
@@ -341,7 +341,7 @@ namespace Garmerio.Components.FormInput {
                 CheckValue();
                 ValueText = FormatDateString(ShowTimePicker ? Value.Value.ToLocalTime() : Value.Value);
                 if(ShowTimePicker) {
-                    TimeValueText = FormatDateString(Value.Value.ToLocalTime());
+                    TimeValueText = Value.Value.ToLocalTime().ToString("hh:mm:ss tt");
                 }
                 ProcessDate(false);
             } else if(Value.HasValue) {
@@ -420,7 +420,7 @@ namespace Garmerio.Components.FormInput {
                 builder.AddAttribute(61, "id", controlId.ToString() + "time");
                 builder.AddAttribute(62, "placeholder", TimePlaceholder);
                 builder.AddAttribute(63, "value", BindConverter.FormatValue(TimeValueText));
-                builder.AddAttribute(64, "onchange", EventCallback.Factory.CreateBinder(this, (string newValue) => TimeValueText = newValue, TimeValueText));
+                builder.AddAttribute(64, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, async (ChangeEventArgs e) => { TimeValueText = e.Value?.ToString(); await RunChangeEvents(); }));
                 builder.SetUpdatesAttributeName("value");
                 builder.CloseElement();
                 builder.AddMarkupContent(66, "<span class=\"calendar-widget\"><i class=\"fal fa-clock fa-fw\"></i></span>");
@@ -463,7 +463,7 @@ namespace Garmerio.Components.FormInput {
                         // and are converted to UTC.
                         DateTime timeDate = !ShowTimePicker
                             ? day.ToLocalTime().ToUniversalTime()
-                            : DateTime.Parse(day.ToString("MM/dd/yyyy") + (Value.HasValue ? Value.Value.ToLocalTime().ToString(" hh:mm:ss tt") : "")).ToUniversalTime();
+                            : new DateTime(day.Year, day.Month, day.Day).Add(Value.HasValue ? Value.Value.ToLocalTime().TimeOfDay : TimeSpan.Zero).ToUniversalTime();
                         builder.OpenElement(104, "td");
                         builder.AddAttribute(105, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await SetValue(timeDate, true)));
                         // Grid days fall at midnight, and DateTime equality ignores Kind, so
