@@ -282,13 +282,16 @@ namespace Garmerio.Components.FormInput
                         {
                             using (var response = await client.GetAsync(ImageSource))
                             {
-                                // The response Content-Type is used as the data URL's MIME type.
-                                var mimeType = response.Content.Headers.ContentType;
+                                if (response.IsSuccessStatusCode)
+                                {
+                                    // The response Content-Type is used as the data URL's MIME type.
+                                    var mimeType = response.Content.Headers.ContentType;
 
-                                ImageSourceBytes = await response.Content.ReadAsByteArrayAsync();
-                                _imageSource = $"data:{mimeType};base64,{Convert.ToBase64String(ImageSourceBytes)}";
-                                await JSRuntime.InvokeVoidAsync("CsImageCropper.setImageSrc", CsImageCropperDictId,
-                                    ImageSource);
+                                    ImageSourceBytes = await response.Content.ReadAsByteArrayAsync();
+                                    _imageSource = $"data:{mimeType};base64,{Convert.ToBase64String(ImageSourceBytes)}";
+                                    await JSRuntime.InvokeVoidAsync("CsImageCropper.setImageSrc", CsImageCropperDictId,
+                                        ImageSource);
+                                }
                             }
                         }
                     }
@@ -519,6 +522,7 @@ namespace Garmerio.Components.FormInput
             {
                 IsCropping = false;
                 PreviewMode = true;
+                StateHasChanged();
             }
         }
 
