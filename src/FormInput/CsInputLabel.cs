@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -79,12 +80,12 @@ namespace Garmerio.Components.FormInput
 
         /// <summary>
         /// A width of zero or less yields an empty string, which leaves that screen size's columns
-        /// unset. For example, 12.5 becomes "12.5rem auto". ToString uses the current culture, so a
-        /// comma-decimal culture would produce "12,5rem".
+        /// unset. For example, 12.5 becomes "12.5rem auto". ToString uses the invariant culture, so
+        /// the decimal separator is always a period.
         /// </summary>
         static string LabelColumns(double widthRem)
         {
-            return widthRem > 0 ? widthRem.ToString() + "rem auto" : "";
+            return widthRem > 0 ? widthRem.ToString(CultureInfo.InvariantCulture) + "rem auto" : "";
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
