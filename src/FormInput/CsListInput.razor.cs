@@ -53,6 +53,7 @@ namespace Garmerio.Components.FormInput
                         // object. With options {"Yes": 1, "No": 0}, input {0} stores an int parsed
                         // from "0".
                         var converter = TypeDescriptor.GetConverter(Radios.First().Value.GetType());
+                        var previous = _value;
                         _value = new object[]{};
                         // Filtering walks Radios, not the input. The result therefore follows
                         // option order, holds each option at most once and drops anything that
@@ -74,10 +75,11 @@ namespace Garmerio.Components.FormInput
                         {
                             _value = null;
                         }
-                        // While options exist, the events fire on every non-null assignment, even
-                        // when the selection is unchanged. They are started but not awaited,
+                        // While options exist, the events fire only when the filtered selection
+                        // differs from the previous one. They are started but not awaited,
                         // because a setter cannot await.
-                        if (RaiseEvents)
+                        var changed = previous == null ? _value != null : _value == null || !previous.SequenceEqual(_value);
+                        if (RaiseEvents && changed)
                         {
                             ValueChanged.InvokeAsync(_value);
                             ChangeEvent.InvokeAsync(_value);
