@@ -27,23 +27,27 @@ namespace Garmerio.Components.FormInput
             get => _value;
             set
             {
-                // Assigning the current value again does nothing, so no callbacks fire and no
-                // re-render is queued. Only a real flip reaches listeners.
-                if (_value != value)
-                {
-                    _value = value;
-                    // The callbacks run in a fixed order: ValueChanged for two-way binding, then
-                    // ChangeEvent with the bool, then OnChange with the component. Their tasks are
-                    // not awaited, so a listener may still be running when the next one starts or
-                    // when StateHasChanged is called.
-                    this.ValueChanged.InvokeAsync(_value);
-                    this.ChangeEvent.InvokeAsync(_value);
-                    this.OnChange.InvokeAsync(this);
-                    // A parent can also set this property as a parameter. If the parent pushes a
-                    // different value, the same callbacks fire back to it during the parameter
-                    // update.
-                    this.StateHasChanged();
-                }
+                // A parent can set this property as a parameter. That only stores the value, so
+                // no callbacks echo back to it during the parameter update.
+                _value = value;
+            }
+        }
+
+        private void ChangeValue(bool value)
+        {
+            // Assigning the current value again does nothing, so no callbacks fire and no
+            // re-render is queued. Only a real flip reaches listeners.
+            if (_value != value)
+            {
+                _value = value;
+                // The callbacks run in a fixed order: ValueChanged for two-way binding, then
+                // ChangeEvent with the bool, then OnChange with the component. Their tasks are
+                // not awaited, so a listener may still be running when the next one starts or
+                // when StateHasChanged is called.
+                this.ValueChanged.InvokeAsync(_value);
+                this.ChangeEvent.InvokeAsync(_value);
+                this.OnChange.InvokeAsync(this);
+                this.StateHasChanged();
             }
         }
 
@@ -54,7 +58,7 @@ namespace Garmerio.Components.FormInput
 
         public void SetValue(bool value)
         {
-            this.Value = value;
+            this.ChangeValue(value);
         }
 
         protected override async Task OnInitializedAsync()
@@ -66,7 +70,7 @@ namespace Garmerio.Components.FormInput
             // notified during initialization.
             if (this.DefaultValue)
             {
-                this.Value = true;
+                this.ChangeValue(true);
             }
         }
 
@@ -184,9 +188,9 @@ namespace Garmerio.Components.FormInput
                     if (this.Value)
                     {
                         // The checked graphic sets Value to false when clicked. It goes through
-                        // the property setter, so the same callbacks run as for any other change.
+                        // ChangeValue, so the same callbacks run as for any other change.
                         controlItem.OpenElement(47, "svg");
-                        controlItem.AddAttribute(48, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { this.Value = false; }));
+                        controlItem.AddAttribute(48, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { this.ChangeValue(false); }));
                         controlItem.AddAttribute(49, "width", "367px");
                         controlItem.AddAttribute(50, "height", "197px");
                         controlItem.AddAttribute(51, "viewBox", "0 0 367 197");
@@ -201,7 +205,7 @@ namespace Garmerio.Components.FormInput
                         // The unchecked graphic sets Value to true when clicked. It also adds a
                         // title that the checked graphic does not have.
                         controlItem.OpenElement(56, "svg");
-                        controlItem.AddAttribute(57, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { this.Value = true; }));
+                        controlItem.AddAttribute(57, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { this.ChangeValue(true); }));
                         controlItem.AddAttribute(58, "width", "367px");
                         controlItem.AddAttribute(59, "height", "197px");
                         controlItem.AddAttribute(60, "viewBox", "0 0 367 197");
@@ -231,9 +235,9 @@ namespace Garmerio.Components.FormInput
                     // back into a bool. SetUpdatesAttributeName lets the renderer know the browser
                     // has already changed "checked", so the two stay in step.
                     controlItem.AddAttribute(75, "checked", BindConverter.FormatValue(this.Value, null));
-                    // A change from the native input goes through the Value setter like a click
+                    // A change from the native input goes through ChangeValue like a click
                     // does, so one rule decides when events fire.
-                    controlItem.AddAttribute(76, "onchange", EventCallback.Factory.CreateBinder<bool>(this, newValue => { this.Value = newValue; }, this.Value, null));
+                    controlItem.AddAttribute(76, "onchange", EventCallback.Factory.CreateBinder<bool>(this, newValue => { this.ChangeValue(newValue); }, this.Value, null));
                     controlItem.SetUpdatesAttributeName("checked");
                     controlItem.CloseElement();
 
