@@ -386,14 +386,17 @@ namespace Garmerio.Components.FormInput
                         {
                             using (var response = await client.GetAsync(this.ImageSource))
                             {
-                                // If the response has no content-type header, GetValues throws, so
-                                // the fetch relies on the server sending one.
-                                string mimeType = response.Content.Headers.GetValues("content-type").FirstOrDefault();
-                                this.ImageSourceBytes = await response.Content.ReadAsByteArrayAsync();
+                                if (response.IsSuccessStatusCode)
+                                {
+                                    // If the response has no content-type header, GetValues throws, so
+                                    // the fetch relies on the server sending one.
+                                    string mimeType = response.Content.Headers.GetValues("content-type").FirstOrDefault();
+                                    this.ImageSourceBytes = await response.Content.ReadAsByteArrayAsync();
 
-                                this._imageSource = "data:" + mimeType + ";base64," + Convert.ToBase64String(this.ImageSourceBytes);
+                                    this._imageSource = "data:" + mimeType + ";base64," + Convert.ToBase64String(this.ImageSourceBytes);
 
-                                await JSRuntime.InvokeVoidAsync("SfImageCropper.setImageSrc", this.SfImageCropperDictId, this.ImageSource);
+                                    await JSRuntime.InvokeVoidAsync("SfImageCropper.setImageSrc", this.SfImageCropperDictId, this.ImageSource);
+                                }
                             }
                         }
                     }
@@ -655,13 +658,14 @@ namespace Garmerio.Components.FormInput
             {
                 this.IsCropping = true;
                 this.PreviewMode = false;
-                // Opening the mask comes from script, outside a Blazor event, so a re-render is
-                // requested explicitly. The close branch leaves rendering to the caller.
+                // Opening or closing the mask comes from script, outside a Blazor event, so each
+                // branch requests a re-render explicitly.
                 this.StateHasChanged();
             } else
             {
                 this.IsCropping = false;
                 this.PreviewMode = true;
+                this.StateHasChanged();
             }
         }
 
