@@ -117,7 +117,7 @@ namespace Garmerio.Components.FormInput
             get => _value;
             set
             {
-                if(value is string)
+                if(value is string && value.ToString() != string.Empty)
                 {
                     // A string counts as changed only when its text differs from the current
                     // value's text, so assigning the same text again raises no events.
