@@ -82,6 +82,15 @@ namespace Garmerio.Components.FormInput
                     break;
                 }
 
+                // A MaxFileSizeKb of zero or less means there is no size limit. A single oversized
+                // file rejects the whole selection.
+                if (MaxFileSizeKb > 0 && fileInfo.Size > MaxFileSizeKb * 1024L)
+                {
+                    FileList.Clear();
+                    SetErrorState("You can only upload files up to " + MaxFileSizeKb.ToString() + " KB each.");
+                    break;
+                }
+
                 FileList.Add(fileInfo);
             }
 
