@@ -13,7 +13,7 @@ namespace Garmerio.Services
             var thumbnailProp = entity.GetType().GetProperties().FirstOrDefault(p => p.GetCustomAttribute<SquareThumbnail>() != null);
             // A square thumbnail whose Entity is null falls back to a card thumbnail, even if one
             // exists.
-            if (thumbnailProp == null || thumbnailProp.PropertyType.GetProperty("Entity").GetValue(thumbnailProp.GetValue(entity)) == null)
+            if (thumbnailProp == null || thumbnailProp.GetValue(entity) == null || thumbnailProp.PropertyType.GetProperty("Entity").GetValue(thumbnailProp.GetValue(entity)) == null)
                thumbnailProp = entity.GetType().GetProperties().FirstOrDefault(p => p.GetCustomAttribute<CardThumbnail>() != null);
             // Image fields are tried only when neither attribute is found; an empty card thumbnail
             // does not fall back further.
