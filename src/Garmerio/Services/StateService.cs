@@ -210,14 +210,15 @@ namespace Garmerio.Services
 			//- First up, check whether or not we have a valid token
 			bool cachedCheck = false;
 			// Fast path: with an unexpired local token and user, a cached "EUA-" flag keyed by
-			// user id skips the server round trip. That path never checks requireAdministrator.
+			// user id skips the server round trip. With requireAdministrator, that path also needs
+			// IsAdministrator, else the server check runs.
 			if (CurrentAccessToken != null && CurrentAccessToken.Token != new Guid() && CurrentAccessToken.Expiration > DateTime.UtcNow && CurrentUser != null)
 			{
 				cachedCheck = CacheService.Value<bool>("EUA-" + (CurrentUser == null ? new Guid().ToString() : CurrentUser.Id.ToString()));
 			}
 
 			//- Use local token check to see if user is considered authenticated...
-			if (cachedCheck == true)
+			if (cachedCheck == true && (requireAdministrator == false || IsAdministrator == true))
 			{
 				//- Set all our variables for IsAuthenticated
 				IsAuthenticated = true;
@@ -639,7 +640,7 @@ namespace Garmerio.Services
 					// Go get it from the source...
 					var freshResult = await DataService.GetAsync(url, queryString, levels, unpublished, start, total, getUpdate, sort, sortasc, skip, take, getTotal);
 					// A successful fresh result replaces the cached one. CacheAdd only writes when
-					// the key is absent, so the stored copy isn't overwritten here.
+					// the key is absent, so the stored copy is removed first.
 					if (freshResult.Status.Code == 200)
 					{
 						getResult = new GetResult<T>();
@@ -665,6 +666,7 @@ namespace Garmerio.Services
 						getResult.ContentItem = restoredContent;
 
 						// Cache the result
+						await CacheRemove(cachekey);
 						await CacheAdd<T>(cachekey, getResult);
 					}
 					else
@@ -902,14 +904,14 @@ namespace Garmerio.Services
 			if (settingInfo == null) { return; }
 
 			// Only for type
-			string cacheKey = "setting-" + settingType.Name;
+			string cacheKey = "setting-" + settingType.Name + (DataService.CurrentUser == null ? string.Empty : "-" + DataService.CurrentUser.Id);
 			if (await CacheExists(cacheKey)) // Confirm cache item
 			{
 				await CacheRemove(cacheKey);
 			}
 
 			// For section of settings
-			cacheKey = "settings-" + settingInfo.Section;
+			cacheKey = "settings-" + settingInfo.Section + (DataService.CurrentUser == null ? string.Empty : "-" + DataService.CurrentUser.Id);
 			if (await CacheExists(cacheKey)) // Confirm cache item
 			{
 				await CacheRemove(cacheKey);
