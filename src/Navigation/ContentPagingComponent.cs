@@ -70,6 +70,7 @@ namespace Garmerio.Components.Navigation
         private int Start { get; set; }
         private Paging Paging { get; set; }
         private bool busy = false;
+        private Task pagingLoad = Task.CompletedTask;
 
         public async Task Reset()
         {
@@ -184,15 +185,29 @@ namespace Garmerio.Components.Navigation
         {
             // Start changes only when the new value lies within the results and differs from the
             // current start, so clicking the current page or going past either end does nothing.
-            if (start >= 0 && start < Paging.TotalResults && start != Start)
+            pagingLoad = Task.CompletedTask;
+            if (!busy && start >= 0 && start < Paging.TotalResults && start != Start)
             {
                 Start = start;
-                // UpdateData is started without awaiting it; it calls StateHasChanged itself once
-                // the data arrives.
-                UpdateData();
+                // UpdateData is started here and the click handlers await it; it calls
+                // StateHasChanged itself once the data arrives.
+                pagingLoad = LoadPage();
             }
 
             return new EventCallback();
+        }
+
+        private async Task LoadPage()
+        {
+            try
+            {
+                await UpdateData();
+            }
+            catch
+            {
+                busy = false;
+                throw;
+            }
         }
 
         protected override async Task OnParametersSetAsync()
@@ -317,9 +332,10 @@ namespace Garmerio.Components.Navigation
                 builder.OpenComponent<SfListboxComponent>(4);
                 builder.AddAttribute(5, "Options", visiblePages);
                 builder.AddAttribute(6, "OptionType", typeof(int));
-                builder.AddAttribute(7, "ChangeEvent", EventCallback.Factory.Create<object>(this, i =>
+                builder.AddAttribute(7, "ChangeEvent", EventCallback.Factory.Create<object>(this, async i =>
                 {
                     UpdatePaging(int.Parse(i.ToString()));
+                    await pagingLoad;
                 }));
                 builder.AddAttribute(8, "IncludeEmptySelection", false);
                 // The drop-down is set to the current start index, which matches the value of one
@@ -335,11 +351,12 @@ namespace Garmerio.Components.Navigation
 
                 builder.OpenElement(13, "a");
                 builder.AddAttribute(14, "class", "prev " + (Paging.StartIndex <= 0 ? "disabled" : ""));
-                builder.AddAttribute(15, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, e =>
+                builder.AddAttribute(15, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async e =>
                 {
                     // Moving back from a start smaller than one page goes to 0 rather than to a
                     // negative index.
                     UpdatePaging(Paging.StartIndex < Paging.PageSize ? 0 : Paging.StartIndex - Paging.PageSize);
+                    await pagingLoad;
                 }));
                 builder.AddMarkupContent(16, "<i class=\"fal fa-arrow-left\" aria-hidden=\"true\"></i>");
                 builder.CloseElement();
@@ -347,9 +364,10 @@ namespace Garmerio.Components.Navigation
                 if (showFirstPage)
                 {
                     builder.OpenElement(17, "a");
-                    builder.AddAttribute(18, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, e =>
+                    builder.AddAttribute(18, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async e =>
                     {
                         UpdatePaging(0);
+                        await pagingLoad;
                     }));
                     builder.AddContent(19, "1");
                     builder.CloseElement();
@@ -359,9 +377,10 @@ namespace Garmerio.Components.Navigation
                 else if (firstVisible == 1)
                 {
                     builder.OpenElement(22, "a");
-                    builder.AddAttribute(23, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, e =>
+                    builder.AddAttribute(23, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async e =>
                     {
                         UpdatePaging(0);
+                        await pagingLoad;
                     }));
                     builder.AddContent(24, "1");
                     builder.CloseElement();
@@ -373,9 +392,10 @@ namespace Garmerio.Components.Navigation
                     {
                         builder.OpenElement(25, "a");
                         builder.AddAttribute(26, "class", Paging.StartIndex == (int)page.Value ? "current" : "");
-                        builder.AddAttribute(27, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, e =>
+                        builder.AddAttribute(27, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async e =>
                         {
                             UpdatePaging((int)page.Value);
+                            await pagingLoad;
                         }));
                         builder.AddContent(28, page.Key.Replace("Page ", ""));
                         builder.CloseElement();
@@ -386,12 +406,13 @@ namespace Garmerio.Components.Navigation
                 {
                     builder.AddMarkupContent(29, "<span><i class=\"fal fa-ellipsis-h\"></i></span>\r\n                ");
                     builder.OpenElement(30, "a");
-                    builder.AddAttribute(31, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, e =>
+                    builder.AddAttribute(31, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async e =>
                     {
                         // lastViablePage + windowSize is the last page number when the window ends
                         // at lastViablePage; e.g. 5 + 5 gives page 10, start index 90 with page
                         // size 10.
                         UpdatePaging((lastViablePage + windowSize) * Paging.PageSize - Paging.PageSize);
+                        await pagingLoad;
                     }));
                     builder.AddContent(32, lastViablePage + windowSize);
                     builder.CloseElement();
@@ -400,9 +421,10 @@ namespace Garmerio.Components.Navigation
                 builder.OpenElement(33, "a");
                 // Next is disabled once the current start is on the last page.
                 builder.AddAttribute(34, "class", "next " + (Paging.StartIndex >= Paging.TotalResults - Paging.PageSize ? "disabled" : ""));
-                builder.AddAttribute(35, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, e =>
+                builder.AddAttribute(35, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async e =>
                 {
                     UpdatePaging(Paging.StartIndex + Paging.PageSize);
+                    await pagingLoad;
                 }));
                 builder.AddMarkupContent(36, "<i class=\"fal fa-arrow-right\" aria-hidden=\"true\"></i>");
                 builder.CloseElement();
