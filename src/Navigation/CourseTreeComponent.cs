@@ -435,15 +435,15 @@ namespace Garmerio.Components.Navigation
             var strokeWidth = remSize / 9;
             var strokeRadius = (remSize / 2) - strokeWidth;
             var strokeCircumference = strokeRadius * 2 * Math.PI;
-            var strokeDasharray = $"{strokeCircumference}rem {strokeCircumference}rem";
+            var strokeDasharray = FormattableString.Invariant($"{strokeCircumference}rem {strokeCircumference}rem");
             // Multiplying by 100 and dividing by 100 cancels out, leaving circumference × (1 −
             // PercentComplete).
             var strokeDashoffset = strokeCircumference - PercentComplete * 100 / 100 * strokeCircumference;
 
-            return new MarkupString($@"<svg class=""progress-ring"" style=""width: {remSize}rem; height: {remSize}rem;"">
+            return new MarkupString(FormattableString.Invariant($@"<svg class=""progress-ring"" style=""width: {remSize}rem; height: {remSize}rem;"">
                       <circle class=""progress-ring__inner-circle"" style=""transform: rotate(-90deg); transform-origin: 50% 50%; fill: transparent; stroke: rgba(0, 0, 0, 0.08); stroke-width: {strokeWidth}rem;"" r=""{strokeRadius}rem"" cx=""{remSize / 2}rem"" cy=""{remSize / 2}rem""/>
                       <circle class=""progress-ring__circle"" style=""transition: 0.35s stroke-dashoffset; transform: rotate(-90deg); transform-origin: 50% 50%; fill: transparent; stroke: var(--sf-color-progressring); stroke-dasharray: {strokeDasharray}; stroke-dashoffset: {strokeDashoffset}rem; stroke-width: {strokeWidth}rem;"" r=""{strokeRadius}rem"" cx=""{remSize / 2}rem"" cy=""{remSize / 2}rem""/>
-                </svg>");
+                </svg>"));
         }
 
         public MarkupString GetCompletionIcon(CourseTreeItem Branch, double pieRemSize = 0)
