@@ -289,13 +289,11 @@ namespace Garmerio.Components.Navigation
         #region Functions
         public async Task PrevPage()
         {
-            busy = true;
             // Never goes below zero: start 5 with page size 10 gives 0, and start 30 gives 20.
             await UpdatePaging((Paging.StartIndex < Paging.PageSize) ? 0 : Paging.StartIndex - Paging.PageSize);
         }
         public async Task NextPage()
         {
-            busy = true;
             await UpdatePaging(Paging.StartIndex + Paging.PageSize);
         }
         /// <summary>
