@@ -33,7 +33,7 @@ namespace Garmerio.Components.Reporting
         {
             ReportBoard.UpdateFilters(new()
             {
-                { "group", Group.Value != null ? Group.Value.ToString() : "persion"  },
+                { "group", Group.Value != null ? Group.Value.ToString() : "person"  },
                 { "period", Period.Value != null ? Period.Value.ToString() : "12months"  }
             });
 
