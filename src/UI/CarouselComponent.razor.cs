@@ -84,7 +84,7 @@ namespace Garmerio.Components.UI
 
         /// <summary>
         /// Only usable once OnAfterRenderAsync has run, because the script instance is created
-        /// there and Id may be generated there.
+        /// there.
         /// </summary>
         public async Task SelectSlide(int index)
         {
@@ -117,12 +117,18 @@ namespace Garmerio.Components.UI
             await OnClick.InvokeAsync(index);
         }
 
+        protected override void OnInitialized()
+        {
+            // A generated Id is assigned before the first render so element ids match the script.
+            if (string.IsNullOrEmpty(Id))
+                Id = Guid.NewGuid().GuidToId();
+        }
+
         protected override async Task OnAfterRenderAsync(bool isFirstRender)
         {
             if (isFirstRender)
             {
-                // A generated Id is assigned only after the first render, so every later script
-                // call depends on this value.
+                // Every later script call depends on this value.
                 if (string.IsNullOrEmpty(Id))
                     Id = Guid.NewGuid().GuidToId();
 
