@@ -139,7 +139,7 @@ namespace Garmerio.Components.UI
             {
                 // ChildContent and Id are kept out because they are not style values. CssClass is
                 // not excluded, so it also becomes "--cs-css-class".
-                if (c.Name != "ChildContent" && c.Name != "Id" && c.Value.ToString().HasValue())
+                if (c.Name != "ChildContent" && c.Name != "Id" && c.Value != null && c.Value.ToString().HasValue())
                 { 
                     // The capital-letter split turns "TabpColGap" into "--cs-tabp-col-gap".
                     // Capitals with no lowercase after them are dropped, so such names lose parts.
