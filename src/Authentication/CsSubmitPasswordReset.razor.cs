@@ -100,10 +100,9 @@ namespace Garmerio.Components.Authentication
 
 					if (response is not null)
 					{
-						StateService.NewEmail = "";
-
 						if (response.Status.Code == 200)
 						{
+							StateService.NewEmail = "";
 							submitButtonText = buttonText;
 							errorMessage = StateService.CreateResult(IStateService.ResultType.Success, "Your password has been changed! Redirecting...", resultId);
 							StateHasChanged();
@@ -112,6 +111,7 @@ namespace Garmerio.Components.Authentication
 							await StateService.FadeOutResult(resultId);
 							await Task.Delay(1000);
 							NavigationManager.NavigateTo(ClientRoutes.HomeUrl());
+							return;
 						}
 						else
 						{
