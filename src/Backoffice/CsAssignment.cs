@@ -214,6 +214,7 @@ namespace Garmerio.Components.Backoffice
         {
             Assigned = false;
             Unassigned = false;
+            AssignOrUnassign = null;
 
             StateHasChanged();
 
