@@ -211,6 +211,7 @@ namespace Garmerio.Components.Backoffice
             // Clearing both flags swaps the success message back to the form.
             Assigned = false;
             Unassigned = false;
+            AssignOrUnassign = null;
             StateHasChanged();
             // Only there to satisfy the async Task signature.
             await Task.FromResult<object>(null);
