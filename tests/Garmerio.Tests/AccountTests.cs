@@ -178,6 +178,23 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task AWrongResetCodeCanBeCorrected()
+        {
+            var request = Render<CsPasswordReset>(p => p.Add(x => x.UserType, typeof(Member)));
+            await Type(request, "alex.rivera@example.com");
+            request.Find("button").Click();
+            request.WaitForAssertion(() => Assert.EndsWith("/password/reset", Uri));
+
+            var reset = Render<CsSubmitPasswordReset>(p => p.Add(x => x.UserType, typeof(Member)));
+            await Type(reset, "000000", "Fresh3#pass", "Fresh3#pass");
+            reset.Find("button").Click();
+            reset.WaitForAssertion(() => Assert.Contains("That code is not valid", reset.Markup));
+            await Type(reset, Mailbox.LastCode("alex.rivera@example.com", "Reset your password"));
+            reset.Find("button").Click();
+            reset.WaitForAssertion(() => Assert.Contains("Your password has been changed!", reset.Markup));
+        }
+
+        [Fact]
         public async Task ForgottenUsernameIsMailedToAKnownAddress()
         {
             var cut = Render<CsRequestUsername>(p => p.Add(x => x.UserType, typeof(Member)));
