@@ -80,6 +80,21 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task TheFormAfterAnUnassignOffersToAssign()
+        {
+            await SignInAsAdministrator();
+            var cut = Render<CsAssignment>();
+            cut.Find("[cs-radio] input[value=unassign]").Change(true);
+            await Pick(cut, new Member { Id = Alex });
+            await Pick(cut, new Article { Id = Article });
+            cut.Find("[cs-button]").Click();
+            cut.WaitForAssertion(() => Assert.Contains("The items have been unassigned successfully", cut.Markup));
+
+            cut.Find("button.primary").Click();
+            Assert.StartsWith("Assign Items", cut.FindComponent<CsHeading>().Instance.HeadingText);
+        }
+
+        [Fact]
         public async Task AnAssignmentToATeamReachesEachOfItsMembers()
         {
             await SignInAsAdministrator();
