@@ -80,6 +80,14 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task AMembersSignInDoesNotPassTheAdministratorCheck()
+        {
+            await SignIn("alex", "Learn2024!");
+            await State.EnsureUserAdministrator();
+            Assert.False(State.IsAuthenticated);
+        }
+
+        [Fact]
         public async Task UnknownIdAnswersNotFound()
         {
             var result = await State.Get<Course>(Guid.NewGuid().ToString());
