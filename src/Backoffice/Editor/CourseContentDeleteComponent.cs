@@ -78,8 +78,7 @@ namespace Garmerio.Components.Backoffice.Editor
 
         /// <summary>
         /// Guarded by Deleting so that repeated clicks while a request is in flight do nothing.
-        /// Deleting is never reset, so after any attempt, successful or not, both buttons stay
-        /// inert until the component is recreated.
+        /// Deleting is reset after a failed attempt, so the delete can be retried or cancelled.
         /// </summary>
         private async Task DeleteContent()
         {
@@ -171,9 +170,16 @@ namespace Garmerio.Components.Backoffice.Editor
                 }
                 catch (Exception ex)
                 {
-                    // Network or parsing failures end up here; the message is shown but the
-                    // Deleting flag stays set.
+                    // Network or parsing failures end up here; the message is shown.
                     errorMessage = "Could not delete the content; " + ex.Message;
+                }
+
+                if (!ItemDeleted)
+                {
+                    Deleting = false;
+                    await StateService.SetButtonState(DeleteButton, () => {
+                        StateHasChanged();
+                    });
                 }
             }
 
