@@ -509,7 +509,8 @@ namespace Garmerio.Components.Backoffice.Editor {
                 // type is not generic.
                 if (property.Property.PropertyType.GetGenericTypeDefinition() == typeof(PropertyItem<>)) { field.MaxFiles = 1; }
                 object rawValue = property.Value(Content);
-                Media media = rawValue == null ? null : (Media)rawValue;
+                List<Media> mediaList = rawValue is IEnumerable<Media> files ? files.ToList() : null;
+                Media media = rawValue == null || mediaList != null ? null : (Media)rawValue;
                 builder.OpenComponent<SfUploadComponent>(106);
                 builder.AddAttribute(107, "TabpHorizontalLabelColumnWidthPct", field.TabpHorizontalLabelWidthPct);
                 builder.AddAttribute(108, "TablHorizontalLabelColumnWidthPct", field.TablHorizontalLabelWidthPct);
@@ -521,7 +522,7 @@ namespace Garmerio.Components.Backoffice.Editor {
                 builder.AddAttribute(114, "MaxFileCount", field.MaxFiles);
                 builder.AddAttribute(115, "Required", property.Required);
                 builder.AddAttribute(116, "RequiredText", field.RequiredText);
-                builder.AddAttribute(117, "InitialFiles", media == null ? null : new List<(string, long)> { (media.Filename, (long)media.FileSize) });
+                builder.AddAttribute(117, "InitialFiles", mediaList != null ? mediaList.Select(m => (m.Filename, (long)m.FileSize)).ToList() : media == null ? null : new List<(string, long)> { (media.Filename, (long)media.FileSize) });
                 builder.SetKey(property);
                 builder.AddComponentReferenceCapture(118, control => property.Control = (SfUploadComponent)control);
                 builder.CloseComponent();
