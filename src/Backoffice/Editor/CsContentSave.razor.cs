@@ -423,11 +423,12 @@ namespace Garmerio.Components.Backoffice.Editor
             {
                 await StateService.SetButtonState(DeclineButton, "Declined", "done", () => StateHasChanged());
                 string returnUrl = ClientRouteService.GetQueryParam(ClientRouteService.FullCurrentRoute, "ret");
+                if (returnUrl != null && !NavigationManager.ToAbsoluteUri(returnUrl).AbsoluteUri.StartsWith(NavigationManager.BaseUri, StringComparison.OrdinalIgnoreCase)) returnUrl = null;
                 // A ret route is reopened at start=0, the first page of the list, because the
                 // removed row can shift paging.
                 if (returnUrl != null) returnUrl = ClientRouteService.SetQueryParam(returnUrl, "start", "0");
-                // Without a ret value, the fallback is the edit return route for Content under
-                // RootContentId.
+                // Without a ret value within the app's base address, the fallback is the edit
+                // return route for Content under RootContentId.
                 NavigationManager.NavigateTo(returnUrl ?? ClientRoutes.GetEditReturnUrl(Content, RootContentId), false);
             }
             else
