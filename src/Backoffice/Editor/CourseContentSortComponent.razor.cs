@@ -169,7 +169,7 @@ namespace Garmerio.Components.Backoffice.Editor {
             // Render gate: 0 is set by each parameter change, the first pass moves to 1 and
             // requests another render, and the second pass moves to 2, which shows the sort list
             // in place of the loading component.
-            if (isFirstRender && renderLoading == 0 || renderLoading == 1) {
+            if (renderLoading == 0 || renderLoading == 1) {
                 if (renderLoading == 0) {
                     StateHasChanged();
                     renderLoading = 1;
