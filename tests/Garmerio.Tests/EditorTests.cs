@@ -263,6 +263,19 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task CancelsADeleteThatFailed()
+        {
+            // Someone else deleted the lesson first, so this delete answers NotFound; the panel can still be left.
+            var cut = Editor($"/delete/{CourseId}/{CourseId}/{HazardsId}");
+            cut.WaitForAssertion(() => Assert.Contains(cut.FindAll("[cs-button]"), b => b.TextContent.Trim() == "Yes, delete this item"), Wait);
+            await Data.DeleteAsync(Routes.ContentUrl("DataEntity", HazardsId));
+            Click(cut, "Yes, delete this item");
+            cut.WaitForAssertion(() => Assert.Contains("Could not delete the content (NotFound)", cut.Markup), Wait);
+            Click(cut, "No, cancel");
+            cut.WaitForAssertion(() => Assert.DoesNotContain("/delete/", Services.GetRequiredService<NavigationManager>().Uri), Wait);
+        }
+
+        [Fact]
         public async Task DuplicatesALesson()
         {
             var cut = Editor($"/duplicate/{CourseId}/{CourseId}/{HazardsId}");
