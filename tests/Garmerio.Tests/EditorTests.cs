@@ -306,6 +306,21 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task SortsTheLessonOfTheLastDrag()
+        {
+            // The first drag is let go outside any drop zone.
+            var cut = Editor($"/sort/{CourseId}");
+            cut.WaitForElement(".sort-list", Wait);
+            Act(() => cut.Find($"[id='{HazardsId}']").DragStart());
+            Act(() => cut.Find($"[id='{HazardsId}']").DragEnd());
+            Act(() => cut.Find($"[id='{QuizLessonId}']").DragStart());
+            Act(() => cut.Find($"[id='{WelcomeId}-top']").Drop());
+            Click(cut, "Save Sort Order");
+            await Eventually(async () => Assert.Equal(new[] { "Check Your Knowledge", "Welcome and Basics", "Hazards in Pictures" },
+                (await StoredList<Lesson>(Routes.ListUrl("Course", CourseId, "Children"))).Select(l => l.Name)));
+        }
+
+        [Fact]
         public async Task RevertsToAnEarlierVersion()
         {
             var lesson = await Stored<Lesson>(WelcomeId);
