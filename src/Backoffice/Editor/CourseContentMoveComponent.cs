@@ -118,7 +118,7 @@ namespace Garmerio.Components.Backoffice.Editor
                     await DataService.CachePurge("courseContent");
                     await TreeComponent.ReloadCourse();
 
-                    NavigationManager.NavigateTo(ClientRouteService.EditUrl(Guid.Parse(CourseId), CourseContent.ParentId, CourseContent.Id), false);
+                    NavigationManager.NavigateTo(ClientRouteService.EditUrl(Guid.Parse(CourseId), MoveTreeComponent.SelectedId, CourseContent.Id), false);
                 }
                 else
                 {
