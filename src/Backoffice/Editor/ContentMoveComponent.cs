@@ -94,7 +94,7 @@ public class ContentMoveComponent : ComponentBase
 			}
 			else
 			{
-				errorMessage = "<sf-row sf-error><strong>There was an error during save:</strong> " + response.Status.Message + " (" + response.Status.Code + ")</span></sf-row>";
+				errorMessage = "<sf-row sf-error><strong>There was an error during save:</strong> " + System.Net.WebUtility.HtmlEncode(response.Status.Message) + " (" + response.Status.Code + ")</span></sf-row>";
 				SavingError = true;
 
 				await StateService.SetButtonState(SaveButton, "Content Not Moved", "error", () =>
