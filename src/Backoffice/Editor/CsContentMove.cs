@@ -100,7 +100,7 @@ namespace Garmerio.Components.Backoffice.Editor
             }
             else
             {
-                errorMessage = "<div cs-row sf-error><strong>There was an error during save:</strong> " + response.Status.Message + " (" + response.Status.Code + ")</span><div>";
+                errorMessage = "<div cs-row sf-error><strong>There was an error during save:</strong> " + System.Net.WebUtility.HtmlEncode(response.Status.Message) + " (" + response.Status.Code + ")</span><div>";
                 SavingError = true;
                 await StateService.SetButtonState(SaveButton, "Content Not Moved", "error", new Action(() => { StateHasChanged(); }));
             }
