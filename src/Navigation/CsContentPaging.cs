@@ -273,13 +273,22 @@ namespace Garmerio.Components.Navigation
         #region Callbacks
         protected async Task UpdatePaging(int start)
         {
-            // Starts outside 0 to TotalResults, and the start already shown, are ignored.
-            if (start >= 0 && start < Paging.TotalResults && start != Start)
+            // Starts outside 0 to TotalResults, the start already shown, and any start asked for
+            // while a page is still loading are ignored.
+            if (!busy && start >= 0 && start < Paging.TotalResults && start != Start)
             {
                 Start = start;
                 busy = true;
 
-                UpdateData();
+                try
+                {
+                    await UpdateData();
+                }
+                catch
+                {
+                    busy = false;
+                    throw;
+                }
             }
 
             await Task.FromResult(true);
