@@ -648,12 +648,12 @@ namespace Garmerio.Components.Navigation
             double circumference = radius * 2 * Math.PI;
             double halfPie = pieSize / 2;
 
-            string pieCompletedAmount = $"{circumference}rem {circumference}rem";
+            string pieCompletedAmount = FormattableString.Invariant($"{circumference}rem {circumference}rem");
             double dashOffset = circumference - (PercentComplete * 100 / 100) * circumference;
-            string markup = $@"<svg class=""progress-ring"" style=""width: {pieSize}rem; height: {pieSize}rem;"">
+            string markup = FormattableString.Invariant($@"<svg class=""progress-ring"" style=""width: {pieSize}rem; height: {pieSize}rem;"">
                       <circle class=""progress-ring__inner-circle"" style=""transform: rotate(-90deg); transform-origin: 50% 50%; fill: transparent; stroke: {(!invert ? "rgba(0, 0, 0, 0.08)" : "rgba(255, 255, 255, 0.5)")}; stroke-width: {strokeWidth}rem;"" r=""{(radius)}rem"" cx=""{halfPie}rem"" cy=""{halfPie}rem""/>
                       <circle class=""progress-ring__circle"" style=""transition: 0.35s stroke-dashoffset; transform: rotate(-90deg); transform-origin: 50% 50%; fill: transparent; stroke: var(--cs-color-progressring); stroke-dasharray: {pieCompletedAmount}; stroke-dashoffset: {dashOffset}rem; stroke-width: {strokeWidth}rem;"" r=""{(radius)}rem"" cx=""{halfPie}rem"" cy=""{halfPie}rem""/>
-                </svg>";
+                </svg>");
             return new MarkupString(markup);
         }
         public void ClearSelections(TreeItem branch = null)
