@@ -496,17 +496,17 @@ namespace Garmerio.Components.Navigation
             double normalRadiusRem = (radiusRem / 2) - strokeRem;
             double pieCircumferenceRem = (normalRadiusRem * 2 * Math.PI);
 
-            var mySvgDashArray = $"{pieCircumferenceRem}rem {pieCircumferenceRem}rem";
+            var mySvgDashArray = FormattableString.Invariant($"{pieCircumferenceRem}rem {pieCircumferenceRem}rem");
             // The dash offset hides the unfinished share. At 0.25 it is about 2.566 rem, which
             // leaves a quarter of the ring drawn. The -90 degree rotation starts the arc at the
             // top.
             var mySvgDashoffset = pieCircumferenceRem - (((PercentComplete * 100) / 100) * pieCircumferenceRem);
 
             return new MarkupString(
-                $@"<svg class=""progress-ring"" style=""width: {radiusRem}rem; height: {radiusRem}rem;"">
+                FormattableString.Invariant($@"<svg class=""progress-ring"" style=""width: {radiusRem}rem; height: {radiusRem}rem;"">
                       <circle class=""progress-ring__inner-circle"" style=""transform: rotate(-90deg); transform-origin: 50% 50%; fill: transparent; stroke: rgba(0, 0, 0, 0.08); stroke-width: {strokeRem}rem;"" r=""{normalRadiusRem}rem"" cx=""{radiusRem/2}rem"" cy=""{radiusRem/2}rem""/>
                       <circle class=""progress-ring__circle"" style=""transition: 0.35s stroke-dashoffset; transform: rotate(-90deg); transform-origin: 50% 50%; fill: transparent; stroke: var(--sf-color-progressring); stroke-dasharray: {mySvgDashArray}; stroke-dashoffset: {mySvgDashoffset}rem; stroke-width: {strokeRem}rem;"" r=""{normalRadiusRem}rem"" cx=""{radiusRem/2}rem"" cy=""{radiusRem/2}rem""/>
-                </svg>"
+                </svg>")
             );
         }
 
