@@ -90,15 +90,19 @@ namespace Garmerio.Components.UI
             JS.InvokeVoidAsync("CarouselHelpers.dispose", Id);
         }
 
+    protected override void OnInitialized()
+        {
+            // The generated Id is set before the first render, so the element ids match the ones
+            // the script is given.
+            if (string.IsNullOrEmpty(Id))
+                Id = Strings.GuidToId(Guid.NewGuid());
+        }
+
     protected override async Task OnAfterRenderAsync(bool isFirstRender)
         {
             if (isFirstRender)
             {
                 
-                // The generated Id is set after the first render, so markup already rendered with
-                // an empty Id keeps ids such as "-inner" until a later render.
-                if (string.IsNullOrEmpty(Id))
-                    Id = Strings.GuidToId(Guid.NewGuid());
                 // Only four of the six per-size counts go to the script; the Phab, Note and Desk
                 // values get used only through the fallback chain above.
                 await JS.InvokeVoidAsync(
