@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -90,6 +91,28 @@ namespace Garmerio.Tests
             Assert.True((await Read<Lesson>(Page2)).Accessible);
             var progress = (CourseProgress)(await Data.GetAsync(Routes.CourseProgress(CourseId))).Result;
             Assert.Equal(13f / 27, progress.PercentComplete, 3);
+        }
+
+        [Fact]
+        public async Task TheTreesProgressRingReadsInACommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                await SignIn();
+                await Complete(Page1);
+                Services.GetRequiredService<NavigationManager>().NavigateTo("/view/" + Page2);
+                var tree = Render<CsTree>();
+                Render<CsContentRender>(p => p.Add(x => x.CsTree, tree.Instance));
+                tree.WaitForAssertion(() => Assert.Contains("progress-ring__circle", tree.Markup), Wait);
+                foreach (var ring in tree.FindAll(".progress-ring__circle"))
+                    Assert.DoesNotContain(",", ring.GetAttribute("r") + ring.GetAttribute("style"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
