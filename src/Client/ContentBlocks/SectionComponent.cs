@@ -56,8 +56,10 @@ namespace Garmerio.Components.Client.ContentBlocks
             return delegate (RenderTreeBuilder b)
             {
                 string componentName = GetComponentName(unit);
-                // Type.GetType returns null for a unit with no matching component, and
-                // OpenComponent would then fail.
+                // Type.GetType returns null for a unit with no matching component, which then
+                // renders nothing.
+                if (Type.GetType(componentName) == null)
+                    return;
                 b.OpenComponent(0, Type.GetType(componentName));
                 b.AddAttribute(1, "Content", unit);
                 b.AddAttribute(2, "TreeComponent", TreeComponent);
