@@ -42,6 +42,10 @@ namespace Garmerio.Components.Client.ContentBlocks
             return (builder) =>
             {
                 var componentName = GetComponentName(unit);
+                if (Type.GetType(componentName) == null)
+                {
+                    return;
+                }
                 builder.OpenComponent(0, Type.GetType(componentName));
                 builder.AddAttribute(1, "Content", unit);
                 builder.AddAttribute(2, "CsTree", CsTree);
