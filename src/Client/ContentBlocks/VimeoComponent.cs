@@ -40,7 +40,7 @@ namespace Garmerio.Components.Client.ContentBlocks
 
         protected override async System.Threading.Tasks.Task OnAfterRenderAsync(bool isFirstRender)
         {
-            if (isFirstRender)
+            if (isFirstRender && Content != null)
             {
                 // This runs after the first render so the iframe already exists. The script gets
                 // the bare id, without the "-vimeo" suffix, and a reference back to this
