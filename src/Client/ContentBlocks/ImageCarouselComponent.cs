@@ -40,8 +40,9 @@ namespace Garmerio.Components.Client.ContentBlocks
 
             builder.OpenComponent<CarouselComponent>(0);
             builder.AddAttribute(1, "Id", JsId);
-            // VisibleSlideCount must hold an integer string; int.Parse throws otherwise.
-            builder.AddAttribute(2, "VisibleSlides", int.Parse(Content.VisibleSlideCount));
+            // A VisibleSlideCount that is not an integer string leaves the carousel's default.
+            if (int.TryParse(Content.VisibleSlideCount, out var visibleSlideCount))
+                builder.AddAttribute(2, "VisibleSlides", visibleSlideCount);
             builder.AddAttribute(3, "ChildContent", (RenderFragment)(carouselBuilder =>
             {
                 // The fragment runs whenever the carousel renders it, so numbering restarts at 0
