@@ -155,8 +155,8 @@ namespace Garmerio.Components.Client.ContentBlocks
                         if (mcResponse != null)
                         {
                             // Only the first chosen answer is compared, with the first answer
-                            // marked correct.
-                            bool isCorrect = mcResponse.AnswerId.First() == ((MultipleChoiceQuestion)question.Question).Answers.First(a => a.IsCorrect).Id.Value;
+                            // marked correct; with none marked correct, it is wrong.
+                            bool isCorrect = mcResponse.AnswerId.First() == ((MultipleChoiceQuestion)question.Question).Answers.FirstOrDefault(a => a.IsCorrect)?.Id;
                             // Finds the question's slide index by id, because the carousel node is
                             // addressed by position.
                             int questionIndex = Questions.Select((q, index) => new { q, index }).First(qu => qu.q.Question.Id.Value == question.Question.Id.Value).index;
@@ -225,8 +225,9 @@ namespace Garmerio.Components.Client.ContentBlocks
                 if (qrResponse != null)
                 {
                     MultipleChoiceResponse mcResponse = (MultipleChoiceResponse)qrResponse;
-                    // Any chosen answer id that matches any correct answer counts as correct.
-                    correct = mcQuestion.Answers.Where(a => a.IsCorrect).Any(a => mcResponse.AnswerId.Any(r => r == a.Id));
+                    // Correct only when the chosen answer ids are exactly the correct ones.
+                    var correctIds = mcQuestion.Answers.Where(a => a.IsCorrect).Select(a => a.Id.Value);
+                    correct = correctIds.Intersect(mcResponse.AnswerId).Count() == correctIds.Count() && mcResponse.AnswerId.Length == correctIds.Count();
                 }
 
                 // HTML ballot box entities: empty for unanswered, a check for correct, a cross for
