@@ -135,6 +135,20 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task TheQuestionSelectorMarksAnAnswerWithAWrongOptionWrong()
+        {
+            await SignIn();
+            var quiz = (Quiz)(await Data.GetAsync(Routes.GenerateQuizUrl(Page3))).Result;
+            var question = quiz.Questions.Cast<MultipleChoiceQuestion>().First();
+            await Data.GetAsync(Routes.RespondToQuestionUrl(quiz.Id.Value, question.Id.Value, string.Join(',', question.Answers.Select(a => a.Id.Value.ToString()))));
+            QuizUnit block = (await Read<Lesson>(Page3)).Units.OfType<QuizUnit>().Single();
+            var cut = Render<CsQuizBlock>(p => p.Add(x => x.Content, block).Add(x => x.CurrentPageId, Page3));
+            cut.WaitForState(() => cut.Instance.Questions?.Count == 2, Wait);
+            int number = cut.Instance.Questions.FindIndex(q => q.Question.Id == question.Id) + 1;
+            Assert.Contains(cut.FindAll("[cs-listbox] .menu-item"), item => item.TextContent == $"&#9746; Question {number} of 2");
+        }
+
+        [Fact]
         public async Task APageIsSigned()
         {
             await SignIn();
