@@ -9,6 +9,7 @@ using Garmerio.API.Models.Attributes;
 using Garmerio.API.Models.Content;
 using Garmerio.API.Models.Response;
 using Garmerio.API.Models.User;
+using Garmerio.Components.Client.Articles;
 using Garmerio.Components.Client.ContentBlocks;
 using Garmerio.Components.Client.General;
 using Garmerio.Components.Client.LearningContent;
@@ -195,6 +196,18 @@ namespace Garmerio.Tests
             Assert.Contains("ergonomics", cut.Find("[cs-article-tags]").TextContent);
             cut.Find("[cs-community-reply] [cs-button]").Click();
             cut.WaitForAssertion(() => Assert.Contains("Please enter a comment", cut.Find("[cs-community-reply]").TextContent), Wait);
+        }
+
+        [Fact]
+        public async Task RelatedArticlesFollowTheArticleShown()
+        {
+            await SignIn();
+            await State.MapContentNames();
+            Article tagged = (await State.Get<Article>(Article.ToString())).ContentItem;
+            var cut = Render<CsArticleRelatedArticles>(p => p.Add(x => x.Content, tagged));
+            cut.WaitForAssertion(() => Assert.Contains("Carrying Loads on Stairs", cut.Markup), Wait);
+            cut.Render(p => p.Add(x => x.Content, new Article { Id = Guid.NewGuid(), Name = "Untagged" }));
+            cut.WaitForAssertion(() => Assert.Contains("No related", cut.Markup), Wait);
         }
 
         [Fact]
