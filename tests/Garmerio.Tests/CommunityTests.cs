@@ -158,6 +158,19 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task AReplyTheServerRefusesStaysInItsForm()
+        {
+            await SignIn("alex", "Learn2024!");
+            // A discussion the server no longer holds, as when it is removed while a member types.
+            var gone = new Post { Id = Guid.NewGuid(), Name = "Removed discussion" };
+            JSInterop.Setup<string>("CsRichTextEditor.getInnerHtml", _ => true).SetResult("<p>Still there?</p>");
+            var reply = Render<CsCommunityReply>(p => p.Add(x => x.Content, gone));
+            await reply.InvokeAsync(() => reply.FindComponent<CsRichTextEditor>().Instance.SetValue("<p>Still there?</p>"));
+            await reply.InvokeAsync(() => reply.Find("[cs-button]").ClickAsync(new MouseEventArgs()));
+            reply.WaitForAssertion(() => Assert.Equal("<p>Still there?</p>", reply.FindComponent<CsRichTextEditor>().Instance.Value));
+        }
+
+        [Fact]
         public async Task PendingPostsAreApprovedOrDeclined()
         {
             await Moderation(true);
