@@ -56,8 +56,12 @@ namespace Garmerio.Components.Client.LearningContent
         {
             return b =>
             {
-                string name = GetComponentName(unit);
-                b.OpenComponent(0, Type.GetType(name));
+                Type type = Type.GetType(GetComponentName(unit));
+                if (type == null)
+                {
+                    return;
+                }
+                b.OpenComponent(0, type);
                 b.AddAttribute(1, "Content", unit);
                 b.AddAttribute(2, "TreeComponent", this.TreeComponent);
                 b.AddAttribute(3, "OnComplete", EventCallback.Factory.Create<UnitBase>(this, OnComplete));
