@@ -301,6 +301,16 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task AnAddressWithNothingAfterAPageSaysSo()
+        {
+            await SignIn();
+            var cut = Open("/view/" + Page1);
+            cut.WaitForAssertion(() => Assert.Contains("Welcome to the course", cut.Markup), Wait);
+            await cut.InvokeAsync(() => Services.GetRequiredService<NavigationManager>().NavigateTo("/view/c0000000-0000-0000-0000-000000000099"));
+            cut.WaitForAssertion(() => Assert.Contains("Nothing exists at this address", cut.Markup), Wait);
+        }
+
+        [Fact]
         public async Task QuizAnswersCountWhenExactlyTheRightOnesAreSent()
         {
             await SignIn();
