@@ -155,14 +155,20 @@ namespace Garmerio.Components.FormInput
             {
                 this.IconClass = this.DefaultIconClass;
             }
+
+            this.WrapperAttributes.Clear();
+            if (this.Disabled)
+            {
+                this.WrapperAttributes.Add("disabled", true);
+            }
         }
 
         protected override async Task OnInitializedAsync()
         {
             await base.OnInitializedAsync();
 
-            // The Disabled parameter is applied only once here. Later changes take effect only
-            // through SetDisabled or SetEnabled.
+            // This runs once per instance. OnParametersSetAsync applies later changes to the
+            // Disabled parameter.
             if (this.Disabled)
             { 
                 this.SetDisabled();
