@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using System.Threading.Tasks;
 using Bunit;
 using Garmerio.Components.FormInput;
@@ -59,6 +63,17 @@ namespace Garmerio.Tests
             Assert.False(mismatch.Valid);
             Assert.Contains("Passwords must match", mismatch.Markup);
             Assert.True((await Validate("Secret1!", p => { }, options)).Valid);
+        }
+    }
+
+    public class CsFormInputChangeTests : ApiTestContext
+    {
+        [Fact]
+        public void AButtonFollowsADisabledParameterChangedLater()
+        {
+            var cut = Render<CsButton>(p => p.Add(x => x.Label, "Go"));
+            cut.Render(p => p.Add(x => x.Disabled, true));
+            Assert.True(cut.Find("[cs-button]").HasAttribute("disabled"));
         }
     }
 }
