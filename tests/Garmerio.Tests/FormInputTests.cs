@@ -75,5 +75,16 @@ namespace Garmerio.Tests
             cut.Render(p => p.Add(x => x.Disabled, true));
             Assert.True(cut.Find("[cs-button]").HasAttribute("disabled"));
         }
+
+        [Fact]
+        public void AListSelectionPassedBackUnchangedRaisesNoChange()
+        {
+            var changes = 0;
+            var radios = new Dictionary<string, object> { { "One", 1 }, { "Two", 2 } };
+            var cut = Render<CsListInput>(p => p.Add(x => x.Radios, radios).Add(x => x.Value, new object[] { 2 }).Add(x => x.ValueChanged, (object v) => changes++));
+            var before = changes;
+            cut.Render(p => p.Add(x => x.Value, new object[] { 2 }));
+            Assert.Equal(before, changes);
+        }
     }
 }
