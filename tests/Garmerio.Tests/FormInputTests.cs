@@ -86,5 +86,24 @@ namespace Garmerio.Tests
             cut.Render(p => p.Add(x => x.Value, new object[] { 2 }));
             Assert.Equal(before, changes);
         }
+
+        [Fact]
+        public void ClickingADayKeepsTheChosenTimeUnderADayFirstCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                DateTime? received = null;
+                var cut = Render<CsDatePicker>(p => p.Add(x => x.ShowTimePicker, true).Add(x => x.Value, new DateTime(2024, 1, 3, 15, 15, 0, DateTimeKind.Local).ToUniversalTime()).Add(x => x.ValueChanged, (DateTime? v) => received = v));
+                cut.Find("input[type=text]").Focus();
+                cut.FindAll("[cs-calendar] td").First(td => td.TextContent == "10" && !td.ClassList.Contains("dim")).Click();
+                Assert.Equal(new DateTime(2024, 1, 10, 15, 15, 0), received.Value.ToLocalTime());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
     }
 }
