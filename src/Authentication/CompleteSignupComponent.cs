@@ -181,7 +181,7 @@ namespace Garmerio.Components.Authentication
                         }
                         else
                         {
-                            errorMessage = "<p class=\"sf-color-danger\"><strong>" + apiResult.Status.Message + "</strong></p>";
+                            errorMessage = "<p class=\"sf-color-danger\"><strong>" + System.Net.WebUtility.HtmlEncode(apiResult.Status.Message) + "</strong></p>";
                         }
                     }
                     else
