@@ -103,7 +103,7 @@ namespace Garmerio.Components.Authentication
                         else
                         {
                             // The message is rendered as raw markup in the page.
-                            this.errorMessage = "<p class=\"sf-color-danger\"><strong>" + response.Status.Message + "</strong></p>";
+                            this.errorMessage = "<p class=\"sf-color-danger\"><strong>" + System.Net.WebUtility.HtmlEncode(response.Status.Message) + "</strong></p>";
                         }
                     }
                     else
