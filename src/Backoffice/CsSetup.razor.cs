@@ -158,7 +158,7 @@ namespace Garmerio.Components.Backoffice
                 else ErrorMessage = "<p class=\"sf-color-yield\"><strong>There was an issue signing in the new user</strong></p>";
               }
             }
-            else ErrorMessage = $"<p class=\"sf-color-danger\"><strong>{response.Status.Message}</strong></p>";
+            else ErrorMessage = $"<p class=\"sf-color-danger\"><strong>{System.Net.WebUtility.HtmlEncode(response.Status.Message)}</strong></p>";
           }
           else ErrorMessage = $"<p class=\"sf-color-danger\"><strong>Server did not respond</strong></p>";
         }
