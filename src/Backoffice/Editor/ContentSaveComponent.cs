@@ -452,9 +452,9 @@ namespace Garmerio.Components.Backoffice.Editor
                     }
                     else
                     {
-                        // The server message and status code are shown inline as markup, e.g. "...
+                        // The server message and status code are shown inline, the message HTML-encoded, e.g. "...
                         // failed (500)".
-                        errorMessage = "<sf-row sf-error><strong>There was an error during save:</strong> " + response.Status.Message + " (" + response.Status.Code + ")</span></sf-row>";
+                        errorMessage = "<sf-row sf-error><strong>There was an error during save:</strong> " + System.Net.WebUtility.HtmlEncode(response.Status.Message) + " (" + response.Status.Code + ")</span></sf-row>";
                         SavingError = !publish;
                         PublishingError = publish;
                         await StateService.SetButtonState(publish ? PublishButton : SaveButton, "Progress Not Saved", "error", () => { StateHasChanged(); });
