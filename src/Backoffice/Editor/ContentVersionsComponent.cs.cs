@@ -126,7 +126,7 @@ namespace Garmerio.Components.Backoffice.Editor
                 }
                 else
                 {
-                    errorMessage = $"<sf-row sf-error><strong>There was an error during save:</strong> {ar.Status.Message} ({ar.Status.Code})</span></sf-row>";
+                    errorMessage = $"<sf-row sf-error><strong>There was an error during save:</strong> {System.Net.WebUtility.HtmlEncode(ar.Status.Message)} ({ar.Status.Code})</span></sf-row>";
                     SavingError = true;
                     await StateService.SetButtonState(SaveButton, "Content Not Reverted", "error", () => { StateHasChanged(); });
                 }
@@ -205,7 +205,7 @@ namespace Garmerio.Components.Backoffice.Editor
                         }
                         else
                         {
-                            errorMessage = $"<sf-row sf-error>Course versions could not be loaded ({ar.Status.Code}; {ar.Status.Message}).</sf-row>";
+                            errorMessage = $"<sf-row sf-error>Course versions could not be loaded ({ar.Status.Code}; {System.Net.WebUtility.HtmlEncode(ar.Status.Message)}).</sf-row>";
                         }
                     }
                     catch (Exception ex)
