@@ -115,7 +115,7 @@ namespace Garmerio.Components.Backoffice.Editor
             {
                 // The message holds the API status text and code, and it is rendered as raw
                 // markup.
-                errorMessage = "<sf-row sf-error><strong>There was an error during save:</strong> " + apiResponse.Status.Message + " (" + apiResponse.Status.Code + ")</span></sf-row>";
+                errorMessage = "<sf-row sf-error><strong>There was an error during save:</strong> " + System.Net.WebUtility.HtmlEncode(apiResponse.Status.Message) + " (" + apiResponse.Status.Code + ")</span></sf-row>";
                 this.SavingError = true;
                 await this.StateService.SetButtonState(this.SaveButton, "Content Not Reverted", "error", () => { StateHasChanged(); });
             }
@@ -242,7 +242,7 @@ namespace Garmerio.Components.Backoffice.Editor
                                     }
                                     else
                                     {
-                                        this.errorMessage = $"<sf-row sf-error>Course versions could not be loaded ({(int)apiResponse.Status.Code}; {apiResponse.Status.Message}).</sf-row>";
+                                        this.errorMessage = $"<sf-row sf-error>Course versions could not be loaded ({(int)apiResponse.Status.Code}; {System.Net.WebUtility.HtmlEncode(apiResponse.Status.Message)}).</sf-row>";
                                     }
                                 }
                                 catch (Exception ex)
