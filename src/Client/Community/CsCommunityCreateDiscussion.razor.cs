@@ -110,7 +110,7 @@ namespace Garmerio.Components.Client.Community
                     }
                     else
                     {
-                        errorMessage = "<div cs-row sf-error><strong>There was an error saving:</strong> " + resp.Status.Message + " (" + resp.Status.Code + ")</span><div>";
+                        errorMessage = "<div cs-row sf-error><strong>There was an error saving:</strong> " + System.Net.WebUtility.HtmlEncode(resp.Status.Message) + " (" + resp.Status.Code + ")</span><div>";
                         SavingError = true;
                         await StateService.SetButtonState(SaveButton, "Discussion Not Saved", "error", () => { StateHasChanged(); });
 
