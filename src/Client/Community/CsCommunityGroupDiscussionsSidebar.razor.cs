@@ -62,9 +62,9 @@ namespace Garmerio.Components.Client.Community
 
         protected override async Task OnAfterRenderAsync(bool isFirstRender)
         {
-            // && binds tighter than ||, so stage 1 continues on any render, but stage 0 only
-            // advances on the first render.
-            if (isFirstRender && renderLoading == 0 || renderLoading == 1)
+            // Stages 0 and 1 run on any render, so a reset to 0 by a later parameter set starts
+            // them again.
+            if (renderLoading == 0 || renderLoading == 1)
             {
                 if (renderLoading == 0)
                 {
