@@ -40,11 +40,9 @@ namespace Garmerio.Components.Client.Reporting
         private int renderLoading;
         protected override async Task OnAfterRenderAsync(bool isFirstRender)
         {
-            // Because && binds tighter than ||, this reads (isFirstRender && renderLoading == 0)
-            // || renderLoading == 1. Stage 0 only starts on a first render, while stage 1 runs on
-            // whichever render follows. Once renderLoading is 2, nothing here runs again until
-            // SetParametersAsync resets it.
-            if (isFirstRender && renderLoading == 0 || renderLoading == 1)
+            // Stages 0 and 1 run on whichever render comes. Once renderLoading is 2, nothing here
+            // runs again until SetParametersAsync resets it.
+            if (renderLoading == 0 || renderLoading == 1)
             {
                 // Ensures Razor page is fully ready before making JavaScript calls
                 if (renderLoading == 0)
@@ -77,8 +75,6 @@ namespace Garmerio.Components.Client.Reporting
             // restarts the render stages at 0. A JsId passed in by the parent is overwritten
             // afterwards when its parameter is applied in base.SetParametersAsync.
             JsId = Strings.GuidToId(Guid.NewGuid());
-            // Once a first render has happened, OnAfterRenderAsync gets isFirstRender false, so a
-            // reset to 0 outside the first render leaves stage 0 unreachable.
             renderLoading = 0;
 
             // Parameters are applied and the normal lifecycle runs only after the fields above are
