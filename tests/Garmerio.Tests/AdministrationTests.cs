@@ -13,7 +13,6 @@ using Garmerio.Components.Backoffice;
 using Garmerio.Components.Backoffice.Reporting;
 using Garmerio.Components.FormInput;
 using Garmerio.Components.UI;
-using Garmerio.Components.Garmerio_Components.Backoffice.Reporting;
 using Garmerio.Core.Models;
 using Garmerio.Services;
 using Microsoft.AspNetCore.Components;

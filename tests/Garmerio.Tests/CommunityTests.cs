@@ -64,7 +64,7 @@ namespace Garmerio.Tests
         public async Task DashboardShowsTrendingTopicsAndGroupDiscussions()
         {
             await SignIn("alex", "Learn2024!");
-            var search = Render<Garmerio.Components.Garmerio_Components.Client.Community.CsCommunitySearch>();
+            var search = Render<CsCommunitySearch>();
             Assert.Contains("Search Community...", search.Markup);
             var trending = Render<CsCommunityTrending>();
             var topics = Render<CsCommunityTopicsSidebar>();
@@ -81,7 +81,7 @@ namespace Garmerio.Tests
         public async Task TheDashboardSearchListsThePublicPostsThatMatch()
         {
             await SignIn("alex", "Learn2024!");
-            var search = Render<Garmerio.Components.Garmerio_Components.Client.Community.CsCommunitySearch>();
+            var search = Render<CsCommunitySearch>();
             var word = JSInterop.Setup<string>("CsTextbox.getValue", _ => true);
             word.SetResult("first aid");
             search.Find("input[type=search]").KeyDown(new KeyboardEventArgs { Key = "Enter" });
