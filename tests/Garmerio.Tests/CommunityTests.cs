@@ -19,7 +19,7 @@ using Xunit;
 
 namespace Garmerio.Tests
 {
-    /// <summary>The community (jobs 13-16) and post moderation (job 38), with the rules they rest on.</summary>
+    /// <summary>The community and post moderation, with the rules they rest on.</summary>
     public class CommunityTests : ApiTestContext
     {
         private static readonly Guid Alex = Guid.Parse("d0000000-0000-0000-0000-000000000001");
