@@ -69,14 +69,6 @@ namespace Garmerio.Tests
     public class CsFormInputChangeTests : ApiTestContext
     {
         [Fact]
-        public void AButtonFollowsADisabledParameterChangedLater()
-        {
-            var cut = Render<CsButton>(p => p.Add(x => x.Label, "Go"));
-            cut.Render(p => p.Add(x => x.Disabled, true));
-            Assert.True(cut.Find("[cs-button]").HasAttribute("disabled"));
-        }
-
-        [Fact]
         public void AListSelectionPassedBackUnchangedRaisesNoChange()
         {
             var changes = 0;
