@@ -383,7 +383,7 @@ namespace Garmerio.Components.Backoffice.Editor
                 else
                 {
                     // A ret outside the app's base address is not followed.
-                    if (ret != null && !NavigationManager.ToAbsoluteUri(ret).AbsoluteUri.StartsWith(NavigationManager.BaseUri, StringComparison.OrdinalIgnoreCase)) ret = null;
+                    ret = ClientRouteService.LocalUrl(ret);
                     NavigationManager.NavigateTo(ret ?? ClientRoutes.DashboardUrl(), false);
                 }
                 timer.Stop();

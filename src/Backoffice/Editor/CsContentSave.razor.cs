@@ -422,8 +422,7 @@ namespace Garmerio.Components.Backoffice.Editor
             if ((await DataService.DeleteAsync(APIRouteService.ContentUrl(Content.GetType().Name, Content.Id))).StatusCode == System.Net.HttpStatusCode.OK)
             {
                 await StateService.SetButtonState(DeclineButton, "Declined", "done", () => StateHasChanged());
-                string returnUrl = ClientRouteService.GetQueryParam(ClientRouteService.FullCurrentRoute, "ret");
-                if (returnUrl != null && !NavigationManager.ToAbsoluteUri(returnUrl).AbsoluteUri.StartsWith(NavigationManager.BaseUri, StringComparison.OrdinalIgnoreCase)) returnUrl = null;
+                string returnUrl = ClientRouteService.LocalUrl(ClientRouteService.GetQueryParam(ClientRouteService.FullCurrentRoute, "ret"));
                 // A ret route is reopened at start=0, the first page of the list, because the
                 // removed row can shift paging.
                 if (returnUrl != null) returnUrl = ClientRouteService.SetQueryParam(returnUrl, "start", "0");

@@ -136,8 +136,8 @@ namespace Garmerio.Components.Backoffice.Editor
                     __builder3.AddAttribute(28, "class", "back-to-list" + ((Saving || Publishing || Unpublishing) ? " disabled" : ""));
                     __builder3.AddAttribute(29, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () =>
                     {
-                        var target = NavigationManager.ToAbsoluteUri(ret);
-                        if (target.AbsoluteUri.StartsWith(NavigationManager.BaseUri, StringComparison.OrdinalIgnoreCase)) NavigationManager.NavigateTo(ret);
+                        var target = ClientRouteService.LocalUrl(ret);
+                        if (target != null) NavigationManager.NavigateTo(target);
                     }));
                     __builder3.AddMarkupContent(30, "<i class=\"fal fa-bars\"></i>");
                     __builder3.AddMarkupContent(31, "<span>BACK</span>");

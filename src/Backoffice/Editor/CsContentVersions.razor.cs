@@ -72,7 +72,7 @@ namespace Garmerio.Components.Backoffice.Editor
                 {
                     await StateService.SetButtonState(SaveButton, "Content Reverted", "done", () => StateHasChanged());
                     await StateService.ClearSettingsCache(Content.GetType());
-                    var ret = LocalUrl(ClientRouteService.GetQueryParam(ClientRouteService.FullCurrentRoute, "ret"));
+                    var ret = ClientRouteService.LocalUrl(ClientRouteService.GetQueryParam(ClientRouteService.FullCurrentRoute, "ret"));
                     if (Content is Course)
                     {
                         // Courses purge the shared "courseContent" cache and reload the whole
@@ -130,32 +130,10 @@ namespace Garmerio.Components.Backoffice.Editor
         {
             if (!Saving)
             {
-                var ret = LocalUrl(ClientRouteService.GetQueryParam(ClientRouteService.FullCurrentRoute, "ret"));
+                var ret = ClientRouteService.LocalUrl(ClientRouteService.GetQueryParam(ClientRouteService.FullCurrentRoute, "ret"));
                 NavigationManager.NavigateTo(ret ?? ClientRoutes.GetEditUrl(Content, RootContentId));  
             }
             await Task.FromResult(true);
-        }
-
-        // Resolve a return URL and keep it only when it points inside this app
-        private string LocalUrl(string url)
-        {
-            // Null or empty passes through unchanged; Cancel then falls back on null, while Save's
-            // HasValue check rejects both.
-            if (string.IsNullOrEmpty(url))
-                return url;
-            Uri target;
-            try
-            {
-                target = NavigationManager.ToAbsoluteUri(url);
-            }
-            catch (UriFormatException)
-            {
-                return null;
-            }
-            // Returns the absolute form only when it begins with the app's base URI, compared
-            // case-insensitively; an off-site or malformed "ret" yields null, so callers fall back
-            // to the edit URL.
-            return target.AbsoluteUri.StartsWith(NavigationManager.BaseUri, StringComparison.OrdinalIgnoreCase) ? target.AbsoluteUri : null;
         }
 
         // After component finishes binding its input params.

@@ -88,6 +88,27 @@ namespace Garmerio.Services
 			return Join(parts.Path, parts.Query, parts.Hash);
 		}
 
+		// Resolve a return URL and keep it only when it points inside this app
+		public string LocalUrl(string url)
+		{
+			// Null or empty passes through unchanged.
+			if (string.IsNullOrEmpty(url))
+				return url;
+			Uri target;
+			try
+			{
+				target = NavigationManager.ToAbsoluteUri(url);
+			}
+			catch (UriFormatException)
+			{
+				return null;
+			}
+			// Returns the absolute form only when it begins with the app's base URI, compared
+			// case-insensitively; an off-site or malformed "ret" yields null, so callers fall back
+			// to their own address.
+			return target.AbsoluteUri.StartsWith(NavigationManager.BaseUri, StringComparison.OrdinalIgnoreCase) ? target.AbsoluteUri : null;
+		}
+
 		public string RemoveQueryParam(string route, string name)
 		{
 			var parts = Split(route);

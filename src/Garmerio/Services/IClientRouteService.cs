@@ -24,6 +24,7 @@ namespace Garmerio.Services
 		string GetQueryParam(string route, string name);
 		string SetQueryParam(string route, string name, string value);
 		string RemoveQueryParam(string route, string name);
+		string LocalUrl(string url);
 		string GetHash(string route);
 		string SetHash(string route, string hash);
 		bool IsValidRoute(string route);
