@@ -128,10 +128,6 @@ namespace Garmerio.Components.UI
         {
             if (isFirstRender)
             {
-                // Every later script call depends on this value.
-                if (string.IsNullOrEmpty(Id))
-                    Id = Guid.NewGuid().GuidToId();
-
                 // Of the per-size slide counts, only VisibleSlides, TabpVisibleSlides and
                 // TablVisibleSlides are passed to the script.
                 await JS.InvokeVoidAsync("CarouselHelpers.init", Id, DefaultSlide, DotNetObjectReference.Create(this), VisibleSlides, TabpVisibleSlides, TablVisibleSlides);

@@ -169,8 +169,6 @@ namespace Garmerio.Components.Backoffice.Editor
 		        await Task.Delay(1000);
 				// After one second the button goes back to its default state.
 				await StateService.SetButtonState(SaveButton, () => { base.StateHasChanged(); });
-				
-				SavingError = apiResponse.Status.Code != 200;
 		        Saving = false;
 		        
 		        base.StateHasChanged();
