@@ -223,10 +223,10 @@ namespace Garmerio.Components.FormInput
                     Valid = false;
                     ErrorMessage = "Must be fewer than " + MaxLength + " characters";
                 }
-                if (Strings.HasValue(ValidationPattern))
+                if (Strings.HasValue(ValidationPattern) && !Identify.MatchesPattern(Value, ValidationPattern))
                 {
-                    Valid = Identify.MatchesPattern(Value, ValidationPattern);
-                    if (!Valid) ErrorMessage = ValidationText;
+                    Valid = false;
+                    ErrorMessage = ValidationText;
                 }
                 // The match is checked only when options are passed and MustMatchValue is
                 // non-empty. It is an exact, case-sensitive comparison.
