@@ -130,13 +130,14 @@ namespace Garmerio.Components.FormInput {
                 else {
                     // Non-string values go through their text form and back. With OptionType int,
                     // the option value 7 becomes "7" and then 7 again, and "42" from free text
-                    // becomes the int 42. ConvertFromString throws on text the converter cannot
-                    // parse, and the exception leaves this setter.
+                    // becomes the int 42. Text the converter cannot parse gives null, and
+                    // Validate then reports the free text as invalid.
                     TypeConverter conv = TypeDescriptor.GetConverter(OptionType);
-                    var value2 = conv.ConvertFromString(value.ToString());
+                    object value2 = null;
+                    try { value2 = conv.ConvertFromString(value.ToString()); } catch (Exception) { }
                     // Uses Equals, so boxed values of the same type and content count as
                     // unchanged: a boxed 42 equals another boxed 42.
-                    if (!value2.Equals(_value))
+                    if (!Equals(value2, _value))
                     {
                         Dirty = true;
                         _value = value2;
@@ -285,8 +286,13 @@ namespace Garmerio.Components.FormInput {
             // reset state before control-level validation
             ResetState();
             
+            // free text that OptionType cannot take leaves Value null
+            if (AllowFreeText && Value == null && Strings.HasValue(FreeTextValue)) {
+                Valid = false;
+                ErrorMessage = "Not a valid value";
+            }
             // required validation
-            if (Required && Value == null) {
+            else if (Required && (Value == null || Value.ToString() == string.Empty)) {
                 Valid = false;
                 ErrorMessage = RequiredText;
             }
