@@ -125,7 +125,7 @@ namespace Garmerio.Components.Backoffice.Editor {
         }
       }
 
-      if (resetSearch) {
+      if (resetSearch && Search != null) {
         await Search.SetValue(string.Empty);
       }
 
@@ -267,7 +267,7 @@ namespace Garmerio.Components.Backoffice.Editor {
     }
 
     public async Task Reset(bool emptySearch = true, bool resetSort = true, bool updateData = true) {
-      if (emptySearch) { await Search.SetValue(string.Empty); }
+      if (emptySearch && Search != null) { await Search.SetValue(string.Empty); }
 
       if (resetSort && SortBox != null && SortOptions != null && SortOptions.Count > 0) {
         string sortVal = SortOptions.First().Value.ToString();
