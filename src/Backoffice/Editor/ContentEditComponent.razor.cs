@@ -108,6 +108,9 @@ namespace Garmerio.Components.Backoffice.Editor
                 NavigationManager.NavigateTo(ClientRouteService.EditUrl(new Guid(RootContentId)), false);
             else
                 this.ContentType = this.Content.GetType().Name.ToLower();
+
+            if (StateService.IsAuthenticated)
+                previewToken = StateService.CurrentAccessToken.PackageAndEncode();
         }
 
         private string previewToken { get; set; }
