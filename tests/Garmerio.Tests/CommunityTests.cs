@@ -93,6 +93,16 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task AListWithoutItsHeaderResetsAndTakesQueryParameters()
+        {
+            await SignIn("alex", "Learn2024!");
+            var list = Render<CsCommunitySearch>().FindComponent<Garmerio.Components.Backoffice.Editor.CsContentList>();
+            await list.InvokeAsync(() => list.Instance.SetQueryParams(new Dictionary<string, string> { { "filter", "public" } }));
+            await list.InvokeAsync(() => list.Instance.Reset());
+            list.WaitForAssertion(() => Assert.Contains("Where are the first aid kits?", list.Markup));
+        }
+
+        [Fact]
         public async Task TopicPageListsAndSearchesItsDiscussionsAndMine()
         {
             await SignIn("alex", "Learn2024!");

@@ -48,6 +48,14 @@ namespace Garmerio.Tests
         }
 
         [Fact]
+        public async Task ALengthErrorStandsWhenThePatternMatches()
+        {
+            var result = await Validate("ab", p => p.Add(x => x.MinLength, "3").Add(x => x.ValidationPattern, "^[a-z]+$"));
+            Assert.False(result.Valid);
+            Assert.Contains("Must be at least 3 characters", result.Markup);
+        }
+
+        [Fact]
         public async Task EmailTypeChecksTheAddressFormat()
         {
             var result = await Validate("not-an-email", p => p.Add(x => x.InputType, "email"));
@@ -63,6 +71,30 @@ namespace Garmerio.Tests
             Assert.False(mismatch.Valid);
             Assert.Contains("Passwords must match", mismatch.Markup);
             Assert.True((await Validate("Secret1!", p => { }, options)).Valid);
+        }
+    }
+
+    public class CsListboxValidationTests : BunitContext
+    {
+        public CsListboxValidationTests() { JSInterop.Mode = JSRuntimeMode.Loose; }
+
+        [Fact]
+        public async Task ARequiredListboxClearedToEmptyTextIsInvalid()
+        {
+            var cut = Render<CsListbox>(p => p.Add(x => x.Required, true).Add(x => x.RequiredText, "Pick one").Add(x => x.AllowFreeText, true));
+            await cut.InvokeAsync(() => cut.Instance.FreeTextValue = "Night shift");
+            await cut.InvokeAsync(() => cut.Instance.FreeTextValue = "");
+            Assert.False(await cut.InvokeAsync(() => cut.Instance.Validate()));
+            Assert.Contains("Pick one", cut.Markup);
+        }
+
+        [Fact]
+        public async Task FreeTextANumberListboxCannotTakeIsInvalid()
+        {
+            var cut = Render<CsListbox>(p => p.Add(x => x.OptionType, typeof(int)).Add(x => x.AllowFreeText, true));
+            await cut.InvokeAsync(() => cut.Instance.FreeTextValue = "twelve");
+            Assert.False(await cut.InvokeAsync(() => cut.Instance.Validate()));
+            Assert.Contains("Not a valid value", cut.Markup);
         }
     }
 
